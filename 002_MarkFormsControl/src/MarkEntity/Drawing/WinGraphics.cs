@@ -1,0 +1,64 @@
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Drawing.Text;
+
+namespace MarkEntity.Drawing;
+
+/// <summary>
+/// Forwards drawing calls to the Graphics given at construction; that Graphics is never disposed
+/// here, so its lifetime stays with the caller.
+/// </summary>
+public class WinGraphics : StandardGraphics
+{
+	private Graphics g;
+	public WinGraphics(Graphics g) => this.g = g;
+
+	public override SizeF MeasureString(string text, string fontName, int fontSize)
+	{
+		// Font(string, float) takes the size in points, so the measured size depends on the
+		// resolution of the wrapped Graphics.
+		Font font = new Font(fontName, fontSize);
+		return g.MeasureString(text, font);
+	}
+	public override void DrawRectangle(Color c, float bold, Rectangle r)
+	{
+		using Pen pen = new Pen(c, bold);
+		g.DrawRectangle(pen, r);
+	}
+	public override void DrawRectangle(Color c, float bold, Rectangle r, bool dash)
+	{
+		using Pen pen = new Pen(c, bold);
+		pen.DashStyle = DashStyle.DashDot;
+		g.DrawRectangle(pen, r);
+	}
+	public override void DrawString(string s, string fontName, int fontSize, int colorAlpha, Color color, Point p)
+	{
+		Font f = new Font(fontName, fontSize);
+		// colorAlpha goes to Color.FromArgb, so it must be 0–255 or an ArgumentException is
+		// thrown; 0 draws invisible text.
+		g.DrawString(s, f, new SolidBrush(Color.FromArgb(colorAlpha, color)), p);
+	}
+	public override void DrawString(string s, string fontName, int fontSize, int colorAlpha, Color color, RectangleF rect, int algin)
+	{
+		var vcenterStringFormat = new StringFormat();
+		// Text is centred horizontally and starts at the top edge of rect.
+		vcenterStringFormat.LineAlignment = StringAlignment.Near;
+		vcenterStringFormat.Alignment = StringAlignment.Center;
+		Font f = new Font(fontName, fontSize);
+		g.DrawString(s, f, new SolidBrush(Color.FromArgb(colorAlpha, color)), rect, vcenterStringFormat);
+	}
+	public override void FillRectangle(int colorAlpha, Color color, Rectangle rec)
+	{
+		g.FillRectangle(new SolidBrush(Color.FromArgb(colorAlpha, color)), rec);
+	}
+	public override void FillRectangle(int colorAlpha, Color color, RectangleF rec)
+	{
+		g.FillRectangle(new SolidBrush(Color.FromArgb(colorAlpha, color)), rec);
+	}
+	public override void DrawLine(Color c, float bold, float x1, float y1, float x2, float y2)
+	{
+		using Pen p = new Pen(c, bold);
+		g.DrawLine(p, x1, y1, x2, y2);
+	}
+
+}
