@@ -1,4 +1,4 @@
-namespace SysUp
+namespace MarkBase.Result
 {
 	public class ReturnRet<T> : ReturnRet
 	{
