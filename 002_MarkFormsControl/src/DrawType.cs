@@ -32,7 +32,7 @@ namespace MarkFormsControl
 		OmrOptional = 25,					// 任选
 		OmrAbsentMark = 26,					// 缺考
 		OmrCheatMark = 27,					// 违纪
-		EraserType = 28,					// 橡皮擦
+		Eraser = 28,					// 橡皮擦
 		LineType = 29,			// 绘画
 		ImageCut = 30,			// 抠图
 	}

@@ -3,13 +3,11 @@ using MarkBase;
 using Emgu.CV;
 using MarkBase.Entity;
 using MarkEntity.Drawing;
-using MarkService.Area;
+using ImageEngine.Function;
 using System.Drawing;
 using System.Windows.Forms;
 
-using MarkEntity.Model;
 
-using MarkService.Entity;
 using MarkEntity.Constant;
 using MarkEntity.Papers;
 using Point = System.Drawing.Point;
@@ -69,7 +67,7 @@ namespace MarkFormsControl
             maxPaperCount = MarkEntity.Constant.Global.ParaSys.ScanThumbCount;
             getSize();
 
-            Width = picWidth * perReadCount + thisDis;
+            Width = (picWidth + controlDis) * perReadCount + thisDis;
             var controls = Controls;
             controls.Clear();
 
@@ -100,13 +98,13 @@ namespace MarkFormsControl
             if (direction == 1)
             {
                 // Example: maxHeight 590, 2 rows → 290 high, 406 wide; with 2 per row, 822 > 800,
-                // so 395 wide and 207 high.
+                // so 395 wide and 282 high.
                 picHeight = maxHeight / maxPaperCount - controlDis;
                 picWidth = (int)(picHeight * 1.4);
                 if ((picWidth + controlDis) * perReadCount > maxWidth)
                 {
                     picWidth = maxWidth / perReadCount - controlDis;
-                    picHeight = (int)(picHeight / 1.4);
+                    picHeight = (int)(picWidth / 1.4);
                 }
             }
             else
@@ -116,7 +114,7 @@ namespace MarkFormsControl
                 if ((picWidth + controlDis) * perReadCount > maxWidth)
                 {
                     picWidth = maxWidth / perReadCount - controlDis;
-                    picHeight = (int)(picHeight * 1.4);
+                    picHeight = (int)(picWidth * 1.4);
                 }
             }
         }

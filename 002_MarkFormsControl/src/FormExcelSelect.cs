@@ -192,7 +192,7 @@ namespace MarkFormsControl
                 lblColName.Size = new Size(98, 21);
                 lblColName.TabIndex = 0;
                 // A leading '*' marks a required field.
-                if (item.ColumnName.StartsWith('*'))
+                if (item.ColumnName.StartsWith("*"))
                 {
                     lblColName.ForeColor = Color.Red;
                 }

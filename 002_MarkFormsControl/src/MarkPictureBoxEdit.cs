@@ -1,7 +1,6 @@
 using Emgu.CV;
 using MarkBase.Entity;
 using MarkEntity;
-using MarkEntity.Component;
 using MarkEntity.Drawing;
 using MarkEntity.Papers;
 using MarkEntity.Question;

@@ -11,6 +11,7 @@ namespace SysUp
 {
     internal class UpdateStatus
     {
+        internal const int nonestatus = 0, downStatus = 1, endStatus = 2;
         internal int status = 0;
         internal bool isError = false;
 
@@ -46,7 +47,7 @@ namespace SysUp
         internal void startDownLoad(string url)
         {
             rootUrl = url.Replace("\\","/");
-            if (!rootUrl.EndsWith('/'))
+            if (!rootUrl.EndsWith("/"))
             {
                 rootUrl += "/";
             }

@@ -6,7 +6,7 @@ using MarkEntity.Papers;
 using MarkEntity.Question;
 using MarkEntity.Read;
 using MarkFunction;
-using MarkService.Constants;
+using static MarkService.Constants;
 using System;
 using System.Drawing;
 using System.Windows.Forms;

@@ -7,7 +7,7 @@ using MarkEntity.Papers;
 using MarkEntity.Read;
 using MarkFunction;
 using MarkService;
-using MarkService.Constants;
+using static MarkService.Constants;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

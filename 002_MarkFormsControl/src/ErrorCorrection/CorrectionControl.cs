@@ -4,17 +4,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using MarkEntity.Read;
-using MarkService.Constants;
+using static MarkService.Constants;
 using MarkEntity.Enums;
 using MarkInterface;
 using MarkBase.Component;
 using MarkBase.Result;
 using MarkEntity.Keys;
-using MarkEntity.Setting;
 using MarkService;
 using MarkEntity.Constant;
 using MarkEntity.Question;
-using Read.Service;
 
 namespace MarkFormsControl.ErrorCorrection
 {

@@ -3,7 +3,7 @@ using MarkEntity.EntityClient;
 using MarkEntity.Papers;
 using MarkEntity.Read;
 using MarkInterface;
-using MarkService.Constants;
+using static MarkService.Constants;
 using System;
 using System.Drawing;
 using System.Windows.Forms;

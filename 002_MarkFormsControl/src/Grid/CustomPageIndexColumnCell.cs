@@ -2,7 +2,7 @@ using MarkBase.Result;
 using MarkEntity.EntityClient;
 using MarkEntity.Read;
 using MarkInterface;
-using MarkService.Constants;
+using static MarkService.Constants;
 using System;
 using System.Drawing;
 using System.Windows.Forms;

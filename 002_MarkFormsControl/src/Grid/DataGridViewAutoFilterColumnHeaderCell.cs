@@ -179,9 +179,10 @@ namespace MarkFormsControl.Grid
             IFilterListChild child = (DataGridView.DataSource as IFilterListChild);
             if (child == null) return;
             IFilterBindingList<ReadData> customCheckItemsBindList = child.Parent;
+            int.TryParse(this.OwningColumn.DataPropertyName, out int result);
             // The header state is cleared only when the list no longer holds a filter for this
             // column.
-            if (customCheckItemsBindList == null || !customCheckItemsBindList.ContainsByType(GetFilterTypes(), this.OwningColumn.DataPropertyName))
+            if (customCheckItemsBindList == null || !customCheckItemsBindList.ContainsByType(GetFilterTypes(), result.ToString()))
             {
                 filtered = false;
                 selectedFilterValue = null;

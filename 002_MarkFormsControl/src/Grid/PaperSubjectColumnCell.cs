@@ -1,6 +1,5 @@
 using MarkEntity.EntityClient;
-using MarkService.Constants;
-using MarkService.EntityEx;
+using static MarkService.Constants;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,0 +1,16 @@
+using System.Windows.Forms;
+
+namespace MarkFormsControl.Grid
+{
+    /// <summary>
+    /// 识别消息列，表头可按错误类型过滤
+    /// </summary>
+    public class CustomMessageTextBoxColumn : DataGridViewTextBoxColumn
+    {
+        public CustomMessageTextBoxColumn()
+        {
+            this.DefaultHeaderCellType = typeof(DataGridViewAutoFilterColumnHeaderCell);
+            this.ReadOnly = true;
+        }
+    }
+}

@@ -1,0 +1,174 @@
+using MarkEntity.CustomItems.Ext;
+using MarkEntity.Filters;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace MarkFormsControl.Grid
+{
+    /// <summary>
+    /// 带下拉按钮的列头：点按钮时由 PopulateFilters 生成 filters 并列在 dropDownListBox 中，选中一项时调用 UpdateFilter
+    /// </summary>
+    public class DataGridViewAutoFilterColumnHeaderCellSelf : DataGridViewColumnHeaderCell
+    {
+        protected List<CustomFilter> filters = new List<CustomFilter>();
+        protected ListBox dropDownListBox = new ListBox();
+        protected bool filteringEnabled = true;
+        protected bool filtered;
+        protected CustomFilter selectedFilterValue;
+        protected string currentColumnFilter = String.Empty;
+        private bool dropDownShowing;
+        private DataGridView hookedGrid;
+
+        protected virtual void PopulateFilters() { }
+
+        protected virtual void UpdateFilter()
+        {
+            selectedFilterValue = dropDownListBox.SelectedItem as CustomFilter;
+            filtered = selectedFilterValue != null && selectedFilterValue.ValueType != FilterValueTypes.Reset;
+        }
+
+        public virtual void ResetFilter()
+        {
+            filtered = false;
+            selectedFilterValue = null;
+            currentColumnFilter = String.Empty;
+        }
+
+        public virtual bool FilteringEnabled
+        {
+            get { return filteringEnabled; }
+            set
+            {
+                filteringEnabled = value;
+                if (!value) HideDropDownList();
+            }
+        }
+
+        /// <summary>
+        /// 消息列按错误类型过滤，页码列按页过滤，其它列按答案文本过滤
+        /// </summary>
+        public FilterTypes GetFilterTypes()
+        {
+            if (OwningColumn is CustomMessageTextBoxColumn) return FilterTypes.RecordCountFilter;
+            if (OwningColumn is CustomPageIndexColumn) return FilterTypes.PageIndexFilter;
+            return FilterTypes.ColumnTextFilter;
+        }
+
+        /// <summary>
+        /// 下拉按钮在单元格中的位置，bounds 为单元格的位置
+        /// </summary>
+        protected Rectangle DropDownButtonBounds(Rectangle bounds)
+        {
+            int size = Math.Min(bounds.Height - 4, 17);
+            return new Rectangle(bounds.Right - size - 3, bounds.Y + (bounds.Height - size) / 2, size, size);
+        }
+
+        protected override void Paint(Graphics graphics, Rectangle clipBounds, Rectangle cellBounds, int rowIndex, DataGridViewElementStates cellState, object value, object formattedValue, string errorText, DataGridViewCellStyle cellStyle, DataGridViewAdvancedBorderStyle advancedBorderStyle, DataGridViewPaintParts paintParts)
+        {
+            base.Paint(graphics, clipBounds, cellBounds, rowIndex, cellState, value, formattedValue, errorText, cellStyle, advancedBorderStyle, paintParts);
+            if (!FilteringEnabled || (paintParts & DataGridViewPaintParts.ContentBackground) == 0) return;
+            Rectangle button = DropDownButtonBounds(cellBounds);
+            ControlPaint.DrawComboButton(graphics, button, dropDownShowing ? ButtonState.Pushed : ButtonState.Normal);
+            if (filtered)
+            {
+                using (Pen pen = new Pen(Color.RoyalBlue, 2)) graphics.DrawRectangle(pen, button);
+            }
+        }
+
+        protected override void OnMouseDown(DataGridViewCellMouseEventArgs e)
+        {
+            if (DataGridView != null && FilteringEnabled && e.Button == MouseButtons.Left
+                && DropDownButtonBounds(new Rectangle(Point.Empty, Size)).Contains(e.Location))
+            {
+                if (dropDownShowing) HideDropDownList();
+                else ShowDropDownList();
+                return;
+            }
+            base.OnMouseDown(e);
+        }
+
+        /// <summary>
+        /// 生成过滤选项并显示在列头下方
+        /// </summary>
+        public void ShowDropDownList()
+        {
+            if (DataGridView == null) return;
+            DataGridView.EndEdit();
+            PopulateFilters();
+            dropDownListBox.Items.Clear();
+            int selected = 0;
+            foreach (CustomFilter filter in filters)
+            {
+                if (selectedFilterValue != null && filter.ValueType == selectedFilterValue.ValueType && filter.Value == selectedFilterValue.Value) selected = dropDownListBox.Items.Count;
+                dropDownListBox.Items.Add(filter);
+            }
+            if (dropDownListBox.Items.Count == 0) return;
+            dropDownListBox.SelectedIndex = selected;
+            Rectangle header = DataGridView.GetCellDisplayRectangle(ColumnIndex, -1, false);
+            dropDownListBox.IntegralHeight = false;
+            dropDownListBox.Font = DataGridView.Font;
+            dropDownListBox.Bounds = new Rectangle(header.Left, header.Bottom, Math.Max(header.Width, 120),
+                Math.Max(dropDownListBox.ItemHeight + 4, Math.Min(dropDownListBox.ItemHeight * dropDownListBox.Items.Count + 4, DataGridView.ClientSize.Height - header.Bottom)));
+            dropDownListBox.MouseClick += DropDownListBox_MouseClick;
+            dropDownListBox.KeyDown += DropDownListBox_KeyDown;
+            dropDownListBox.LostFocus += DropDownListBox_LostFocus;
+            dropDownShowing = true;
+            DataGridView.Controls.Add(dropDownListBox);
+            dropDownListBox.Visible = true;
+            dropDownListBox.BringToFront();
+            dropDownListBox.Focus();
+            DataGridView.InvalidateCell(this);
+        }
+
+        public void HideDropDownList()
+        {
+            bool wasShowing = dropDownShowing;
+            dropDownShowing = false;
+            dropDownListBox.MouseClick -= DropDownListBox_MouseClick;
+            dropDownListBox.KeyDown -= DropDownListBox_KeyDown;
+            dropDownListBox.LostFocus -= DropDownListBox_LostFocus;
+            dropDownListBox.Visible = false;
+            if (DataGridView == null) return;
+            DataGridView.Controls.Remove(dropDownListBox);
+            if (wasShowing) DataGridView.Focus();
+            DataGridView.InvalidateCell(this);
+        }
+
+        private void DropDownListBox_MouseClick(object sender, MouseEventArgs e)
+        {
+            if (dropDownListBox.IndexFromPoint(e.Location) == ListBox.NoMatches) return;
+            UpdateFilter();
+            HideDropDownList();
+        }
+
+        private void DropDownListBox_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.Enter) UpdateFilter();
+            if (e.KeyCode == Keys.Enter || e.KeyCode == Keys.Escape) HideDropDownList();
+        }
+
+        private void DropDownListBox_LostFocus(object sender, EventArgs e)
+        {
+            if (dropDownShowing) HideDropDownList();
+        }
+
+        /// <summary>
+        /// 数据源重置后，按数据源中的过滤条件重置列头状态
+        /// </summary>
+        protected override void OnDataGridViewChanged()
+        {
+            if (hookedGrid != null) hookedGrid.DataBindingComplete -= DataGridView_DataBindingComplete;
+            hookedGrid = DataGridView;
+            if (hookedGrid != null) hookedGrid.DataBindingComplete += DataGridView_DataBindingComplete;
+            base.OnDataGridViewChanged();
+        }
+
+        private void DataGridView_DataBindingComplete(object sender, DataGridViewBindingCompleteEventArgs e)
+        {
+            if (e.ListChangedType == ListChangedType.Reset) ResetFilter();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace MarkEntity.Question;
+
+// An area whose value is read from the scan (its block code keys the answers).
+public class AreaRead : Area
+{
+	public AreaRead() { }
+	public AreaRead(Part part, short blockCode) : base(part, blockCode) { }
+}
+
+public class AreaBarcode : AreaRead { }
+
+public class AreaOcr : AreaRead { }
+
+public class AreaHandMark : AreaRead { }

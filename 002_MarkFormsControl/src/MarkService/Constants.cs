@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using MarkBase.Entity;
+using MarkBase.Result;
+using MarkEntity.EntityClient;
+using MarkEntity.Papers;
+using MarkEntity.Question;
+
+namespace MarkService;
+
+public static class Constants
+{
+	// The open project's data file; the client sets it when a project opens.
+	public static SqliteHelper DataHelper { get; set; } = new SqliteHelper("mark");
+
+	// Papers (answer-sheet templates) as stored in the data file, read once per sheet block.
+	public static class Projects
+	{
+		static readonly Dictionary<long, ReturnRet<SheetPaper>> papers = new Dictionary<long, ReturnRet<SheetPaper>>();
+		static SqliteHelper papersOf;
+
+		public static ReturnRet<SheetPaper> getPaperBySheetBlockId(long sheetBlockId)
+		{
+			if (papersOf != DataHelper)
+			{
+				papers.Clear();
+				papersOf = DataHelper;
+			}
+			if (!papers.TryGetValue(sheetBlockId, out var ret))
+			{
+				ret = load(sheetBlockId);
+				if (!ret.isError()) papers[sheetBlockId] = ret;
+			}
+			return ret;
+		}
+
+		// The test paper's default sheet block, else its first.
+		public static ReturnRet<SheetPaper> getDefaultPaperByTestPaperId(long testPaperId)
+		{
+			var id = DataHelper.ExecuteScalar("select sheet_block_id from mk_sheet_block where test_paper_id=@id order by is_default desc, sheet_block_id limit 1",
+				new DataPara("@id", testPaperId));
+			return id == null ? new ReturnRet<SheetPaper>("没有找到试卷的答题卡") : getPaperBySheetBlockId(Convert.ToInt64(id));
+		}
+
+		static ReturnRet<SheetPaper> load(long sheetBlockId)
+		{
+			var id = new DataPara("@id", sheetBlockId);
+			var ds = DataHelper.ExecuteDataset("select b.*, t.test_paper_title from mk_sheet_block b left join mk_test_paper t on b.test_paper_id=t.test_paper_id where b.sheet_block_id=@id;"
+				+ "select * from mk_paper_part where sheet_block_id=@id order by part_index;"
+				+ "select * from mk_paper_area where sheet_block_id=@id order by block_code", id);
+			if (ds.Tables[0].Rows.Count == 0) return new ReturnRet<SheetPaper>("没有找到答题卡：" + sheetBlockId);
+			var b = ds.Tables[0].Rows[0];
+			var sp = new SheetPaper
+			{
+				sheetBlock = new SheetBlock { SheetBlockId = sheetBlockId, TestPaperId = l(b["test_paper_id"]), SheetBlockTitle = b["sheet_block_title"].ToString(), IsDefault = l(b["is_default"]) != 0 },
+				testPaper = new TestPaper { TestPaperId = l(b["test_paper_id"]), TestPaperTitle = b["test_paper_title"].ToString() },
+			};
+			var paper = sp.paper = new Paper
+			{
+				TestPaperId = sp.testPaper.TestPaperId, SheetBlockId = sheetBlockId, PerReadCount = Math.Max(1, (int)l(b["per_read_count"])),
+				ScanPara = new ScanPara { PixelDepthScan = (int)l(b["pixel_depth_scan"]), ScanSolution = (int)l(b["scan_solution"]) },
+			};
+			foreach (DataRow r in ds.Tables[1].Rows)
+				paper.Add(new Part { PartIndex = (int)l(r["part_index"]), IsHorizontal = l(r["is_horizontal"]) != 0 });
+			var rows = ds.Tables[2].Rows.Cast<DataRow>().ToList();
+			foreach (var r in rows)
+			{
+				var part = paper.FirstOrDefault(p => p.PartIndex == l(r["part_index"]));
+				if (part == null) return new ReturnRet<SheetPaper>($"答题卡{sheetBlockId}的区域{r["block_code"]}没有所在页");
+				AreaRead area = r["area_type"].ToString() switch
+				{
+					"omr" => new AreaOmr
+					{
+						RectValueType = (RectValueType)l(r["value_type"]), OptionString = r["option_string"].ToString(),
+						OptionValue = r["option_value"] is string ov && ov.Length > 0 ? ov.Split(',').Select(int.Parse).ToArray() : null,
+						PaperSets = r["paper_sets"] is string ps && ps.Length > 0 ? ps.Split(',').Select(x => x.Split(':')).ToDictionary(x => int.Parse(x[0]), x => int.Parse(x[1])) : null,
+					},
+					"option" => new AreaOmrOptions { MaxOptionCount = (int)l(r["max_option_count"]) },
+					"barcode" => new AreaBarcode(),
+					"ocr" => new AreaOcr(),
+					"handmark" => new AreaHandMark(),
+					_ => new AreaRead(),
+				};
+				area.Part = part;
+				area.BlockCode = (short)l(r["block_code"]);
+				area.Rect = new System.Drawing.Rectangle((int)l(r["x"]), (int)l(r["y"]), (int)l(r["width"]), (int)l(r["height"]));
+				paper.AreasObject[area.BlockCode] = area;
+				if (r["title"] is string t) paper.Titles[area.BlockCode] = t;
+				if (l(r["is_user_code"]) != 0) (part.AreasUserCode ??= new List<AreaRead>()).Add(area);
+			}
+			foreach (var r in rows.Where(r => r["parent_code"] is not DBNull))
+			{
+				var row = paper.AreasObject[(short)l(r["block_code"])] as AreaOmrOptions;
+				if (row == null || !paper.AreasObject.TryGetValue((short)l(r["parent_code"]), out var g) || g is not AreaOmr omr)
+					return new ReturnRet<SheetPaper>($"答题卡{sheetBlockId}的区域{r["block_code"]}没有所属的填涂组");
+				row.AreaOmr = omr;
+				omr.Options.Add(row);
+			}
+			return new ReturnRet<SheetPaper>(sp);
+		}
+
+		static long l(object o) => o is DBNull ? 0 : Convert.ToInt64(o);
+	}
+
+	public static class Client
+	{
+		public static class PaperSubjectService
+		{
+			public static ReturnRet<List<PaperSubject>> getList(long testPaperId)
+			{
+				try
+				{
+					var t = DataHelper.ExecuteDataset("select paper_subject_id, paper_subject_title from mk_paper_subject where test_paper_id=@id order by paper_subject_id",
+						new DataPara("@id", testPaperId)).Tables[0];
+					return new ReturnRet<List<PaperSubject>>(t.Rows.Cast<DataRow>().Select(r => new PaperSubject(Convert.ToInt64(r[0]), r[1].ToString())).ToList());
+				}
+				catch (Exception e)
+				{
+					return new ReturnRet<List<PaperSubject>>(e.Message);
+				}
+			}
+		}
+	}
+}
