@@ -13,7 +13,6 @@ public class Mat : IDisposable
 	public int Rows { get; private set; }
 	public int Cols { get; private set; }
 	public int NumberOfChannels { get; private set; }
-	public DepthType Depth => DepthType.Cv8U;
 
 	public Mat() { }
 	public Mat(int rows, int cols, DepthType type, int channels) => Create(rows, cols, type, channels);
@@ -31,7 +30,7 @@ public class Mat : IDisposable
 	public Size Size => new Size(Cols, Rows);
 	public bool IsEmpty => data.Length == 0;
 
-	public byte[] GetRawData(params int[] indices) => (byte[])data.Clone();
+	public byte[] GetRawData() => (byte[])data.Clone();
 
 	public void SetTo(byte[] values)
 	{

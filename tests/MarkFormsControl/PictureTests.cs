@@ -7,14 +7,20 @@ using Emgu.CV.CvEnum;
 using Emgu.CV.Structure;
 using MarkBase.Entity;
 using MarkEntity.Constant;
+using MarkEntity.CustomItems.Ext;
+using MarkEntity.Filters;
 using MarkEntity.Drawing;
 using MarkEntity.Papers;
 using MarkEntity.Question;
+using MarkEntity.Read;
 using MarkFormsControl;
+using MarkFunction;
+using MarkService;
 using Xunit;
 
 namespace Tests.MarkFormsControl
 {
+	[Collection("MarkData")]
 	public class PictureTests
 	{
 		internal static MatSelf Page(int w, int h, byte v = 255, int channels = 1)
@@ -26,13 +32,14 @@ namespace Tests.MarkFormsControl
 
 		class Box : MarkPictureBox
 		{
-			public void Move(int x, int y) => OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, x, y, 0));
+			public void Hover(int x, int y) => OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, x, y, 0));
 			public void Drag(MouseButtons b, Point from, Point to)
 			{
 				OnMouseDown(this, new MouseEventArgs(b, 1, from.X, from.Y, 0));
 				OnMouseUp(new MouseEventArgs(b, 1, to.X, to.Y, 0));
 			}
 			public void PaintTo(Graphics g) => OnPaint(new PaintEventArgs(g, ClientRectangle));
+			public void Wheel(int delta) => OnMouseWheel(this, new MouseEventArgs(MouseButtons.None, 0, 10, 10, delta));
 		}
 
 		static Box NewBox(double zoom = 1)
@@ -83,6 +90,18 @@ namespace Tests.MarkFormsControl
 		}
 
 		[Fact]
+		public void WheelScrollsAndMiddleDragPans()
+		{
+			using var box = NewBox(2);
+			int step = box.VerticalScrollBar.SmallChange;
+			box.Wheel(-120);
+			Assert.Equal(step, box.VerticalScrollBar.Value);
+			box.OnMouseDown(box, new MouseEventArgs(MouseButtons.Middle, 1, 100, 100, 0));
+			box.Hover(60, 80);
+			Assert.Equal(new Point(20, step + 10), new Point(box.HorizontalScrollBar.Value, box.VerticalScrollBar.Value));
+		}
+
+		[Fact]
 		public void LeftDragWithAnActionGivesTheFrameInImagePixels()
 		{
 			using var box = NewBox(2);
@@ -98,11 +117,11 @@ namespace Tests.MarkFormsControl
 			using var box = new Box { Size = new Size(400, 300) };
 			var area = new Area { Rect = new Rectangle(50, 50, 40, 30) };
 			box.CurrentArea = area;
-			box.Move(60, 60);
+			box.Hover(60, 60);
 			Assert.Equal(Cursors.SizeAll, box.Cursor);
 			box.Drag(MouseButtons.Left, new Point(60, 60), new Point(80, 90));
 			Assert.Equal(new Rectangle(70, 80, 40, 30), area.Rect);
-			box.Move(110, 110);
+			box.Hover(110, 110);
 			Assert.Equal(Cursors.SizeNWSE, box.Cursor);
 			box.Drag(MouseButtons.Left, new Point(110, 110), new Point(130, 120));
 			Assert.Equal(new Rectangle(70, 80, 60, 40), area.Rect);
@@ -243,6 +262,73 @@ namespace Tests.MarkFormsControl
 			}
 			Assert.Equal(new[] { 255, 236 }, new[] { (int)Mid(0).R, (int)Mid(0).G / 2 * 2 });
 			Assert.Equal(41, Mid(1).R);
+		}
+
+		[Theory]
+		[InlineData(typeof(MarkPictureBoxMulti), 1, 1)]
+		[InlineData(typeof(MarkPictureBoxEdit), 8, 1)]
+		[InlineData(typeof(MarkPictureBoxMulti), 24, 3)]
+		public void LoadImageShowsTheSheetsPagePicture(System.Type type, int depth, int channels)
+		{
+			string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "picture-tests");
+			Constants.DataHelper = new SqliteHelper("pic", folder);
+			var rd = new ReadData { TestPaperId = 5, UserSheetPagesId = 9 };
+			string file = ReadFunc.GetLocalPicturePath(Constants.DataHelper, rd) + "_1.jpg";
+			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+			using (var scan = new Bitmap(60, 40))
+			{
+				using (var g = Graphics.FromImage(scan))
+				{
+					g.Clear(Color.White);
+					g.FillRectangle(Brushes.Black, 0, 0, 30, 40);
+				}
+				scan.Save(file, System.Drawing.Imaging.ImageFormat.Jpeg);
+			}
+			using var box = (MarkPictureBoxMulti)System.Activator.CreateInstance(type);
+			box.Paper = new Paper { ScanPara = new ScanPara { PixelDepthScan = depth, ScanSolution = 200 } };
+			Assert.Null(box.LoadImage(rd, 0, 1, true));
+			Assert.Equal(new Size(60, 40), box.Image.Size);
+			Assert.Equal(channels, box.ImageMat.NumberOfChannels);
+			byte[] px = box.ImageMat.GetRawData();
+			Assert.InRange(px[(20 * 60 + 10) * channels], 0, 20);
+			Assert.InRange(px[(20 * 60 + 50) * channels], 235, 255);
+		}
+
+		[Fact]
+		public void MissingPagePictureLeavesTheBoxEmptyAndSaysSo()
+		{
+			Constants.DataHelper = new SqliteHelper("pic", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "picture-tests"));
+			using var box = new MarkPictureBoxMulti { Paper = new Paper() };
+			Assert.Contains("图片不存在", box.LoadImage(new ReadData { TestPaperId = 5, UserSheetPagesId = 404 }, 0, 0, true));
+			Assert.Null(box.Image);
+		}
+
+		[Fact]
+		public void CropKeepsOnlyThePartInsideThePage()
+		{
+			using var page = Page(100, 50, 7);
+			using var piece = new MatSelf(page, new Rectangle(90, -10, 30, 30));
+			Assert.Equal(new Size(10, 20), piece.Size);
+			Assert.All(piece.GetRawData(), b => Assert.Equal(7, b));
+		}
+
+		class OneFilterHeader : global::MarkFormsControl.Grid.DataGridViewAutoFilterColumnHeaderCellSelf
+		{
+			protected override void PopulateFilters() => filters.Add(new CustomFilter(FilterTypes.ColumnTextFilter, "答案", "1", FilterValueTypes.Reset, "全部"));
+		}
+
+		[Fact]
+		public void GridInitHidesTheOpenFilterLists()
+		{
+			using var form = new Form();
+			var grid = new global::MarkFormsControl.DataGrid { Dock = DockStyle.Fill };
+			form.Controls.Add(grid);
+			grid.Columns.Add(new DataGridViewTextBoxColumn { HeaderCell = new OneFilterHeader() });
+			form.Show();
+			((OneFilterHeader)grid.Columns[0].HeaderCell).ShowDropDownList();
+			Assert.Contains(grid.Controls.OfType<ListBox>(), l => l.Visible);
+			grid.Init();
+			Assert.DoesNotContain(grid.Controls.OfType<ListBox>(), l => l.Visible);
 		}
 
 		[Fact]

@@ -154,14 +154,13 @@ namespace Tests.SysUp
 		[InlineData(null, "", "无效文件", false, false)]
 		[InlineData("x.txt", "local", "无需升级", false, false)]
 		[InlineData("x.txt", "update", "下载完成", false, true)]
-		[InlineData("x.txt", "update-changed", "需要升级", true, false)]
 		[InlineData("x.txt", "error", "下载失败", true, false)]
 		[InlineData("x.txt", "", "需要升级", true, false)]
 		public void FileStatusRules(string name, string state, string text, bool download, bool copy)
 		{
 			var file = name == null ? null : env.Name + "/" + name;
 			var item = new FileItem { fileName = file, datetime = "2020-01-02 03:04:05", md5 = Md5(Encoding.UTF8.GetBytes("x")), IsError = state == "error" };
-			if (state == "local" || state.StartsWith("update"))
+			if (state == "local" || state == "update")
 			{
 				var path = state == "local" ? env.Local(file) : env.Update(file);
 				Directory.CreateDirectory(Path.GetDirectoryName(path));

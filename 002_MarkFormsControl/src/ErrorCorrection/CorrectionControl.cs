@@ -1,6 +1,7 @@
 using MarkBase.Entity;
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using MarkEntity.Read;

@@ -7,6 +7,7 @@ using MarkBase.Result;
 using MarkEntity.EntityClient;
 using MarkEntity.Papers;
 using MarkEntity.Question;
+using MarkEntity.Enums;
 
 namespace MarkService;
 

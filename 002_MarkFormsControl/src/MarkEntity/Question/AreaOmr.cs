@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using MarkEntity.Enums;
 
 namespace MarkEntity.Question;
 

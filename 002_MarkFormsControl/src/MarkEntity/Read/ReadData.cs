@@ -69,7 +69,7 @@ public class ReadData
 	public void SetEmptyObj(Paper paper)
 	{
 		foreach (var ud in AnswersObj.Values.Where(IsObjective))
-			ud.SetBlockString(0, null);
+			ud.SetBlockString("", paper);
 		isUpload = false;
 		CheckErrorObject(paper);
 	}

@@ -75,11 +75,16 @@ public class UploadData
 		var bits = omr.OptionValue;
 		if (value < 0 || (value & ~bits.Aggregate(0, (a, b) => a | b)) != 0) return "选项超出范围";
 		int marked = bits.Count(b => (value & b) != 0);
-		if (marked > 1 && (row.MaxOptionCount == 1 || omr.RectValueType == RectValueType.SingleSelect)) return "单选题只能选一个选项";
-		if (row.MaxOptionCount > 1 && marked > row.MaxOptionCount) return $"最多只能选{row.MaxOptionCount}个选项";
+		int error = OptionsError(row, marked);
+		if (error != 0) return error == ReadErrorType.选择题错误 ? "单选题只能选一个选项" : $"最多只能选{row.MaxOptionCount}个选项";
 		Set(value, new string(omr.OptionString.Where((c, i) => (value & bits[i]) != 0).ToArray()));
 		return null;
 	}
+
+	// Too many marks: a single choice with more than one, or more than MaxOptionCount.
+	static int OptionsError(AreaOmrOptions row, int marked) =>
+		marked > 1 && (row.MaxOptionCount == 1 || row.AreaOmr.RectValueType == RectValueType.SingleSelect) ? ReadErrorType.选择题错误
+		: row.MaxOptionCount > 1 && marked > row.MaxOptionCount ? ReadErrorType.选做题错误 : 0;
 
 	void Set(int value, string text)
 	{
@@ -90,33 +95,29 @@ public class UploadData
 		isProofBatch = DifferentValue = false;
 	}
 
-	// The answer's error bits as the paper sees its value now.
+	// The answer's error code as the paper sees its value now; without one it keeps the reader's mark error.
 	internal int CheckError(Paper paper)
 	{
-		int kept = readErrorNumber & ~(ReadErrorType.AnswerErrors & ~ReadErrorType.标记错误);
 		var area = Area(paper);
-		if (area == null || isProof) return area == null ? readErrorNumber : kept;
+		if (area == null) return readErrorNumber;
+		int kept = readErrorNumber & ~(ReadErrorType.AnswerErrors & ~ReadErrorType.标记错误), found = isProof ? 0 : Found(area);
+		return found != 0 ? found : kept;
+	}
+
+	int Found(AreaRead area)
+	{
 		if (area is AreaOmrOptions row)
 		{
 			var omr = row.AreaOmr;
 			int v = BlockValue[0], marked = omr.OptionValue.Count(b => (v & b) != 0);
-			switch (omr.RectValueType)
-			{
-				// The absent (缺考) and cheating (舞弊) marks: a marked one waits for a person.
-				case RectValueType.Char: return v != 0 ? kept | ReadErrorType.缺考 : kept;
-				case RectValueType.Digit: return v != 0 ? kept | ReadErrorType.舞弊 : kept;
-			}
-			if (marked > 1 && (row.MaxOptionCount == 1 || omr.RectValueType == RectValueType.SingleSelect)) return kept | ReadErrorType.选择题错误;
-			if (row.MaxOptionCount > 1 && marked > row.MaxOptionCount) return kept | ReadErrorType.选做题错误;
-			return kept;
+			// A Char block is the absent (缺考) mark, a Digit block the cheating (舞弊) one: marked, they wait for a person.
+			if (omr.RectValueType == RectValueType.Char) return v != 0 ? ReadErrorType.缺考 : 0;
+			if (omr.RectValueType == RectValueType.Digit) return v != 0 ? ReadErrorType.舞弊 : 0;
+			return OptionsError(row, marked);
 		}
-		if (blockValueType == RectValueType.Exam_number || area is AreaBarcode)
-		{
-			if (string.IsNullOrEmpty(BlockString)) return kept | ReadErrorType.条码为空;
-			var omr = area as AreaOmr;
-			if (BlockString.Any(c => c == '?' || c == '*' || (omr != null && omr.OptionString.Length > 0 && omr.OptionString.IndexOf(c) < 0)))
-				return kept | ReadErrorType.条码错误;
-		}
-		return kept;
+		if (blockValueType != RectValueType.Exam_number && area is not AreaBarcode) return 0;
+		if (string.IsNullOrEmpty(BlockString)) return ReadErrorType.条码为空;
+		var group = area as AreaOmr;
+		return BlockString.Any(c => c == '?' || c == '*' || (group != null && group.OptionString.Length > 0 && group.OptionString.IndexOf(c) < 0)) ? ReadErrorType.条码错误 : 0;
 	}
 }

@@ -1,4 +1,4 @@
-namespace MarkEntity.Question;
+namespace MarkEntity.Enums;
 
 public enum RectValueType
 {
