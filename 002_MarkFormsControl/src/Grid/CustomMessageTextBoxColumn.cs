@@ -10,6 +10,7 @@ namespace MarkFormsControl.Grid
         public CustomMessageTextBoxColumn()
         {
             this.DefaultHeaderCellType = typeof(DataGridViewAutoFilterColumnHeaderCell);
+            this.HeaderCell = new DataGridViewAutoFilterColumnHeaderCell();
             this.ReadOnly = true;
         }
     }

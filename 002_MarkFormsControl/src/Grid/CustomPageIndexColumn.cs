@@ -27,6 +27,8 @@ namespace MarkFormsControl.Grid
         {
             base.CellTemplate = new CustomPageIndexColumnCell();
             this.DefaultHeaderCellType = typeof(DataGridViewAutoFilterColumnHeaderCell);
+            // Mono makes the header cell before DefaultHeaderCellType is set.
+            this.HeaderCell = new DataGridViewAutoFilterColumnHeaderCell();
         }
 
         public override object Clone()

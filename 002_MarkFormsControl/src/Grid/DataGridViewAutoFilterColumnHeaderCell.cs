@@ -54,7 +54,7 @@ namespace MarkFormsControl.Grid
                 }
                 foreach (KeyValuePair<int, string> kv in MarkEntity.Enums.ReadErrorType.Strings)
                 {
-                    if (kv.Key != 0 && (readState & kv.Key) != 0)
+                    if (kv.Key > 0 && (readState & kv.Key) != 0)
                         filters.Add(new CustomFilter(FilterTypes.RecordCountFilter, kv.Value, "", FilterValueTypes.Text, kv.Value, kv.Key.ToString()));
                 }
                 if (haveErr)

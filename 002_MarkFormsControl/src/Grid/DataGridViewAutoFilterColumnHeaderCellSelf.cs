@@ -78,16 +78,13 @@ namespace MarkFormsControl.Grid
             }
         }
 
-        protected override void OnMouseDown(DataGridViewCellMouseEventArgs e)
+        // Mono does not pass header mouse events to the header cell, so the grid's header click is used.
+        private void DataGridView_ColumnHeaderMouseClick(object sender, DataGridViewCellMouseEventArgs e)
         {
-            if (DataGridView != null && FilteringEnabled && e.Button == MouseButtons.Left
-                && DropDownButtonBounds(new Rectangle(Point.Empty, Size)).Contains(e.Location))
-            {
-                if (dropDownShowing) HideDropDownList();
-                else ShowDropDownList();
-                return;
-            }
-            base.OnMouseDown(e);
+            if (e.ColumnIndex != ColumnIndex || !FilteringEnabled || e.Button != MouseButtons.Left
+                || !DropDownButtonBounds(new Rectangle(Point.Empty, Size)).Contains(e.Location)) return;
+            if (dropDownShowing) HideDropDownList();
+            else ShowDropDownList();
         }
 
         /// <summary>
@@ -156,13 +153,21 @@ namespace MarkFormsControl.Grid
         }
 
         /// <summary>
-        /// 数据源重置后，按数据源中的过滤条件重置列头状态
+        /// 跟随所在的表格：数据源重置后按其中的过滤条件重置列头状态，点列头的下拉按钮时显示或隐藏列表
         /// </summary>
         protected override void OnDataGridViewChanged()
         {
-            if (hookedGrid != null) hookedGrid.DataBindingComplete -= DataGridView_DataBindingComplete;
+            if (hookedGrid != null)
+            {
+                hookedGrid.DataBindingComplete -= DataGridView_DataBindingComplete;
+                hookedGrid.ColumnHeaderMouseClick -= DataGridView_ColumnHeaderMouseClick;
+            }
             hookedGrid = DataGridView;
-            if (hookedGrid != null) hookedGrid.DataBindingComplete += DataGridView_DataBindingComplete;
+            if (hookedGrid != null)
+            {
+                hookedGrid.DataBindingComplete += DataGridView_DataBindingComplete;
+                hookedGrid.ColumnHeaderMouseClick += DataGridView_ColumnHeaderMouseClick;
+            }
             base.OnDataGridViewChanged();
         }
 
