@@ -84,6 +84,11 @@ namespace Tests.MarkFormsControl
         }
     }
 
+    // Other tests answer any message box of the process: these run alone.
+    [CollectionDefinition("Excel", DisableParallelization = true)]
+    public class ExcelCollection { }
+
+    [Collection("Excel")]
     public class ExcelTests
     {
         public static string Data(string name) => Path.Combine(AppContext.BaseDirectory, "data", "MarkFormsControl", name);

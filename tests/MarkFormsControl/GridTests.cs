@@ -376,6 +376,10 @@ insert into bc_school values (1, '一中'), (2, '二中');");
 			items[2].PerformClick();
 			Assert.Equal((g[0, 1], sheets[1], (byte)4), moved.Single());
 			Assert.Null(col.ContextMenuStrip.Tag);
+			// Clicks on one cell alternate between opening the menu and only releasing it.
+			g.MouseUpCell(0, 2);
+			g.MouseUpCell(0, 2);
+			Assert.Null(col.ContextMenuStrip.Tag);
 		}
 
 		static ListBox DropDown(GridHost g, int column)
@@ -410,19 +414,26 @@ insert into bc_school values (1, '一中'), (2, '二中');");
 			Choose(list, "考号重复");
 			Assert.False(list.Visible);
 			Assert.Equal(new[] { sheets.All[1] }, sheets);
-			// The choice stays the header's after the list reset.
+			// ResetFilter keeps the header's choice while the list holds its filter, and drops it when the caller removed it.
+			var header = (DataGridViewAutoFilterColumnHeaderCellSelf)msg.HeaderCell;
+			header.ResetFilter();
 			Assert.Equal("考号重复", DropDown(g, 0).SelectedItem.ToString());
 			g.Focus();
 			Assert.Equal(new[] { "所有", "B" }, Texts(DropDown(g, 2)));
 			g.Focus();
-			Choose(DropDown(g, 0), "所有");
-			Assert.Equal(4, sheets.Count);
+			sheets.All.Filters.Clear();
+			sheets.All.FilterChange();
+			header.ResetFilter();
+			Assert.Equal("所有", DropDown(g, 0).SelectedItem.ToString());
+			g.Focus();
 			Assert.Equal(new[] { "所有", "1", "2", "3" }, Texts(DropDown(g, 1)));
 			g.Focus();
 			list = DropDown(g, 2);
 			Assert.Equal(new[] { "所有", "所有为空", "所有非空", "A", "B" }, Texts(list));
 			Choose(list, "所有为空");
 			Assert.Equal(new[] { sheets.All[2] }, sheets);
+			Choose(DropDown(g, 2), "所有");
+			Assert.Equal(4, sheets.Count);
 		}
 	}
 }

@@ -82,7 +82,7 @@ namespace MarkFormsControl.Grid
         private void DataGridView_ColumnHeaderMouseClick(object sender, DataGridViewCellMouseEventArgs e)
         {
             if (e.ColumnIndex != ColumnIndex || !FilteringEnabled || e.Button != MouseButtons.Left
-                || !DropDownButtonBounds(new Rectangle(Point.Empty, Size)).Contains(e.Location)) return;
+                || !DropDownButtonBounds(new Rectangle(Point.Empty, DataGridView.GetCellDisplayRectangle(ColumnIndex, -1, false).Size)).Contains(e.Location)) return;
             if (dropDownShowing) HideDropDownList();
             else ShowDropDownList();
         }
@@ -92,7 +92,7 @@ namespace MarkFormsControl.Grid
         /// </summary>
         public void ShowDropDownList()
         {
-            if (DataGridView == null) return;
+            if (DataGridView == null || dropDownShowing) return;
             DataGridView.EndEdit();
             PopulateFilters();
             dropDownListBox.Items.Clear();
