@@ -59,7 +59,6 @@ namespace MarkFormsControl
                 MessageBox.Show(frm, "系统需要重新登录", "错误信息提示", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 frm.DialogResult = DialogResult.None;
                 frm.Close();
-                return;
             }
             else
             {
