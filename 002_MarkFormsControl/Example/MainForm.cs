@@ -33,7 +33,7 @@ static class Program
 }
 
 // The library's controls on the tabs of a KMenuTabControl; the status line shows what the library asked of the caller.
-public class MainForm : Form
+class MainForm : Form
 {
 	readonly Paper paper;
 	readonly Sheets sheets;
@@ -89,15 +89,8 @@ public class MainForm : Form
 	{
 		var pic = new MarkPictureBoxEdit { Dock = DockStyle.Fill, Paper = paper };
 		var rd = sheets[0];
-		string err = pic.LoadImage(rd, 0, rd.PageIndex, true);
-		if (err != null) Say(err);
+		pic.LoadImage(rd, 0, rd.PageIndex, true);
 		return new Control[] { pic, Bar(
-			Button("复制考号区到剪贴板", () =>
-			{
-				using var part = new MatSelf(pic.ImageMat, paper.AreasObject[1].Rect);
-				Clipboard.SetImage(part.ToBitmap(false));
-				Say("已复制，在图片上点一下再按 Ctrl+V 粘贴");
-			}),
 			Button("粘贴 (Ctrl+V)", pic.PastImage),
 			Button("删除选中的粘贴", pic.RemoveCurrentImage),
 			Button("应用到图片", () => Say(pic.Apply() == null ? "没有可应用的粘贴" : "已把粘贴的图片写入页面图像"))) };
@@ -227,7 +220,7 @@ public class MainForm : Form
 
 	Control[] ExcelTab()
 	{
-		var grid = new DataGridView { Dock = DockStyle.Fill, ReadOnly = true };
+		var grid = new DataGridView { Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false };
 		return new Control[] { grid, Bar(Button("从Excel导入名单…", () =>
 		{
 			var ret = FormExcelSelect.SelectDatas("*考号", "*姓名", "学校");
@@ -249,14 +242,14 @@ public class MainForm : Form
 			.OrderBy(a => a.Part.PartIndex).ThenBy(a => a.BlockCode).ToList();
 		var columns = new List<DataGridViewColumn>
 		{
-			new DataGridViewCheckBoxColumn { HeaderText = "选", DataPropertyName = "Selected", TrueValue = 1, FalseValue = 0, Width = 30 },
+			new DataGridViewCheckBoxColumn { Name = "sel", HeaderText = "选", Width = 30, ReadOnly = true },
 			new DataGridViewTextBoxColumn { HeaderText = "考号", DataPropertyName = "ExamNumber", ReadOnly = true },
 			new CustomMessageTextBoxColumn { HeaderCell = new DataGridViewAutoFilterColumnHeaderCell(), Name = "msg", HeaderText = "识别错误", Width = 120 },
 		};
 		foreach (var a in codes)
 			columns.Add(new DataGridViewTextBoxColumn { HeaderCell = new DataGridViewAutoFilterColumnHeaderCell(), Name = a.BlockCode.ToString(),
 				DataPropertyName = a.BlockCode.ToString(), HeaderText = paper.GetOmrTitle(a.BlockCode), ReadOnly = true, Width = 70 });
-		var grid = SheetGrid((rd, name) => name == "msg" ? Errors(rd) : rd.AnswersObj.TryGetValue(short.Parse(name), out var ud) ? ud : null, columns.ToArray());
+		var grid = SheetGrid((rd, name) => name == "sel" ? rd.Selected == 1 : name == "msg" ? Errors(rd) : rd.AnswersObj.TryGetValue(short.Parse(name), out var ud) ? ud : null, columns.ToArray());
 		grid.CellFormatting += (s, e) =>
 		{
 			if (e.Value is not UploadData ud) return;
@@ -282,9 +275,19 @@ public class MainForm : Form
 			var ud = correction.SetCurrentData(row, cell);
 			shown = ud != null && paper.AreasObject.TryGetValue(ud.BlockCode, out var a) ? a : null;
 			pic.Invalidate();
-			Say(err ?? $"SetCurrentData：{rd.ExamNumber} 第{rd.PageIndex + 1}页 {(ud == null ? "无可纠正的错误" : paper.GetOmrTitle(ud.BlockCode) + " = " + ud.BlockString)}");
+			Say(err ?? $"SetCurrentData：{rd.ExamNumber} 第{rd.PageIndex + 1}页 " + (ud != null ? paper.GetOmrTitle(ud.BlockCode) + " = " + ud.BlockString
+				: correction.CurrentCorrect != null ? "整张答题卡：" + Errors(rd) : "没有要纠正的错误"));
 		}
-		grid.CellClick += Click;
+		grid.CellClick += (s, e) =>
+		{
+			// The tick is set here, not by editing the cell: Mono's grid fails to reset its rows after a check box cell was edited.
+			if (e.RowIndex >= 0 && e.ColumnIndex == 0)
+			{
+				sheets.Rows[e.RowIndex].Selected ^= 1;
+				grid.InvalidateCell(0, e.RowIndex);
+			}
+			Click(s, e);
+		};
 		correction.CellClick += Click;
 		Shown += (s, e) => Click(grid, new DataGridViewCellEventArgs(1, 0));
 		correction.SaveFinish += (s, rd) => Say($"SaveFinish：{rd.ExamNumber} 已保存");

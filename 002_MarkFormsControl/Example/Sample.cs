@@ -17,7 +17,7 @@ namespace MarkFormsControl.Example;
 
 // The sample project: a new data file (the library applies its schema), a test paper whose sheet template has
 // two single-sided pages, a roster across two schools, ten read sheets with errors, and their scans as jpg files.
-public static class Sample
+static class Sample
 {
 	public const long TestPaperId = 1, SheetBlockId = 1;
 	public const int PageWidth = 800, PageHeight = 1130;
@@ -45,14 +45,15 @@ public static class Sample
 		return l;
 	}
 
-	// exam number, page, school of the scan batch, answers: exam number / barcode text, then the marks of the rows.
-	static readonly (string en, int page, long school, string code, string marks)[] sheets =
+	// exam number, page, school of the scan batch, answers: exam number / barcode text, then the marks of the rows; an error the reader found on the scan.
+	static readonly (string en, int page, long school, string code, string marks, int scanError)[] sheets =
 	{
-		("240101", 0, 1, "240101", "ABCDA"), ("240101", 1, 1, "240101", "AB,BCD,A"),
-		("240102", 0, 1, "240102", "B,AC,A,C,D"), ("240102", 1, 1, "", "C,AD,B"),
-		("240199", 0, 1, "240199", "ABDDC"), ("240201", 0, 2, "240201", "缺"),
-		("240201", 1, 2, "240201", "A,ABCD,CD"), ("240202", 0, 2, "240202", "DCBAD"),
-		("240202", 0, 2, "240202", "DCBAB"), ("240203", 1, 2, "2402?3", "B,B,B"),
+		("240101", 0, 1, "240101", "ABCDA", 0), ("240101", 1, 1, "240101", "AB,BCD,A", 0),
+		("240102", 0, 1, "240102", "B,AC,A,C,D", 0), ("240102", 1, 1, "", "C,AD,B", 0),
+		("240199", 0, 1, "240199", "ABDDC", 0), ("240201", 0, 2, "240201", "缺", 0),
+		("240201", 1, 2, "240201", "A,ABCD,CD", 0), ("240202", 0, 2, "240202", "DCBAD", 0),
+		("240202", 0, 2, "240202", "DCBAB", 0), ("240203", 1, 2, "2402?3", "B,B,B", 0),
+		("240103", 1, 1, "240103", "D,A,C", ReadErrorType.试卷折角),
 	};
 
 	public static Paper Create()
@@ -85,8 +86,9 @@ public static class Sample
 		tran = DataHelper.Transaction;
 		foreach (var s in sheets)
 		{
-			var rd = Read(paper, s.en, s.page, s.school, s.code, s.marks);
+			var rd = Read(paper, s.page, s.school, s.code, s.marks);
 			rd.CheckErrorObject(paper);
+			if (s.scanError != 0) rd.ReadMessage.Add(s.scanError);
 			if (rd.ExamNumber.Length > 0)
 			{
 				var ret = DBHelper.ReadDataCheckUser(tran, rd, new ReadDataSaveAction().ExamNumber(rd.ExamNumber));
@@ -126,7 +128,7 @@ public static class Sample
 	}
 
 	// A sheet as the reader hands it over: the user code's text and the raw marks of each option row.
-	static ReadData Read(Paper paper, string en, int page, long school, string code, string marks)
+	static ReadData Read(Paper paper, int page, long school, string code, string marks)
 	{
 		var rd = new ReadData { TestPaperId = TestPaperId, SheetBlockId = SheetBlockId, PageIndex = page, SchoolId = school, ExamNumber = code.Contains('?') ? "" : code, ReadedExamNumber = true };
 		var user = areas.First(a => a.Page == page && a.UserCode);

@@ -70,15 +70,18 @@ class Sheets : List<ReadData>, IFilterBindingList<ReadData>, IDatas
 		Rows.ResetBindings();
 	}
 
-	// Removes the row and, with deleteData, the sheet from the data file; the sheets of the same student are refreshed.
+	// Removes the row and, with deleteData, the sheet from the data file with its scan; the sheets of the same student are refreshed.
 	public ReturnRet<List<ReadData>> RemoveRow(Transaction tran, int rowIndex, bool deleteData)
 	{
 		var rd = Rows[rowIndex];
 		Rows.RemoveAt(rowIndex);
 		Remove(rd);
 		if (deleteData)
+		{
 			foreach (var table in new[] { "mk_user_sheet_answer", "mk_user_sheet_pages" })
 				DataHelper.ExecuteNonQuery(tran, $"delete from {table} where user_sheet_pages_id=@id", new DataPara("@id", rd.UserSheetPagesId));
+			System.IO.File.Delete(MarkFunction.ReadFunc.GetLocalPicturePath(DataHelper, rd) + "_" + rd.PageIndex + ".jpg");
+		}
 		return new ReturnRet<List<ReadData>>(this.Where(r => r.ExamNumber.Length > 0 && r.ExamNumber == rd.ExamNumber).ToList());
 	}
 }
