@@ -201,6 +201,13 @@ insert into mk_test_paper_roster (test_paper_id, exam_number, student_id, studen
 
 		public void Press(string text, Control parent = null) => Find<Button>(parent ?? View, text).PerformClick();
 
+		// A key typed into box: the autocomplete list follows after its interval.
+		public void Typed(Control box)
+		{
+			typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new KeyPressEventArgs('4') });
+			for (var end = DateTime.Now.AddSeconds(2); DateTime.Now < end && !Cc.autoMenu.Visible;) Application.DoEvents();
+		}
+
 		// Ctrl (or not) and an arrow key on the panel.
 		public void Key(Keys key)
 		{

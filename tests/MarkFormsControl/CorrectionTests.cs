@@ -55,8 +55,7 @@ namespace Tests.MarkFormsControl
 			b.Find<CheckBox>(b.View, "只显示未匹配学生").Checked = false;
 			box.Text = "王";
 			Assert.Equal("无", b.Text("lblUserCode"));
-			b.Cc.autoMenu.TargetControlWrapper = box;
-			b.Cc.autoMenu.ShowList();
+			b.Typed(box);
 			Assert.True(b.Cc.autoMenu.Visible);
 			Assert.Equal(new[] { "王五 2024003 一中" }, b.Cc.autoMenu.VisibleItems.Select(i => i.MenuText));
 			typeof(global::MarkFormsControl.Menu.AutocompleteMenu).GetMethod("selectCurrent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(b.Cc.autoMenu, new object[] { true });
@@ -66,7 +65,7 @@ namespace Tests.MarkFormsControl
 			Assert.Equal(("", ReadErrorType.考号不存在 | ReadErrorType.考号重复), (b.Sheet(1).ExamNumber, b.Sheet(1).ReadState));
 			b.Find<CheckBox>(b.View, "只显示未匹配学生").Checked = true;
 			box.Text = "2024";
-			b.Cc.autoMenu.ShowList();
+			b.Typed(box);
 			Assert.Equal(new[] { "2024002" }, b.Cc.autoMenu.VisibleItems.Select(i => i.Text));
 			box.Text = "2024002";
 			b.Press("提交");
