@@ -23,7 +23,7 @@ namespace MarkFormsControl.Menu
             list.TabStop = false;
             list.IntegralHeight = false;
             list.MouseClick += (s, e) => { if (ClickSelected) selectCurrent(false); };
-            list.MouseDoubleClick += (s, e) => selectCurrent(false);
+            list.MouseDoubleClick += (s, e) => { if (!ClickSelected) selectCurrent(false); };
             list.SelectedIndexChanged += (s, e) => Hovered?.Invoke(this, new HoveredEventArgs { Item = list.SelectedItem as AutocompleteItem });
             timer.Tick += (s, e) => { timer.Stop(); ShowList(); };
         }
