@@ -167,9 +167,8 @@ class MainForm : Form
 		var grid = new DataGridView { Dock = DockStyle.Fill, AutoGenerateColumns = false, AllowUserToAddRows = false, VirtualMode = true, RowHeadersWidth = 24 };
 		grid.Columns.AddRange(columns);
 		grid.DataSource = sheets.Rows;
-		// Mono sorts bound rows on a header click (the list cannot sort) and hands header clicks to no header cell: the filter list opens here.
+		// Mono sorts bound rows on a header click (the list cannot sort).
 		foreach (DataGridViewColumn c in grid.Columns) c.SortMode = DataGridViewColumnSortMode.NotSortable;
-		grid.ColumnHeaderMouseClick += (s, e) => (grid.Columns[e.ColumnIndex].HeaderCell as DataGridViewAutoFilterColumnHeaderCellSelf)?.ShowDropDownList();
 		grid.CellValueNeeded += (s, e) =>
 		{
 			if (e.RowIndex < sheets.Rows.Count) e.Value = value(sheets.Rows[e.RowIndex], grid.Columns[e.ColumnIndex].Name);
@@ -179,7 +178,7 @@ class MainForm : Form
 
 	Control[] ListTab()
 	{
-		var pageIndex = new CustomPageIndexColumn { HeaderCell = new DataGridViewAutoFilterColumnHeaderCell(), HeaderText = "页码", DataPropertyName = "PageIndex", Width = 70 };
+		var pageIndex = new CustomPageIndexColumn { HeaderText = "页码", DataPropertyName = "PageIndex", Width = 70 };
 		var pages = new CustomPagesColumn { HeaderText = "张", DataPropertyName = "PageIndex", Width = 40 };
 		var grid = SheetGrid((rd, name) => name switch
 			{
@@ -191,7 +190,7 @@ class MainForm : Form
 			new DataGridViewTextBoxColumn { HeaderText = "考号", DataPropertyName = "ExamNumber" },
 			new DataGridViewTitleColumn { HeaderText = "学校", DataPropertyName = "SchoolId", TableName = "bc_school" },
 			pageIndex, pages,
-			new CustomMessageTextBoxColumn { HeaderCell = new DataGridViewAutoFilterColumnHeaderCell(), Name = "msg", HeaderText = "识别错误", Width = 160 },
+			new CustomMessageTextBoxColumn { Name = "msg", HeaderText = "识别错误", Width = 160 },
 			new CustomWarnColumn { Name = "warn", HeaderText = "提示", Width = 260 },
 			new CustomWarnLinkColumn { Name = "link", HeaderText = "详情", Width = 60 },
 			new CustomProgressBarColumn { Name = "progress", HeaderText = "客观题已答", ProgressTextType = 2, Width = 140 });
@@ -244,7 +243,7 @@ class MainForm : Form
 		{
 			new DataGridViewCheckBoxColumn { Name = "sel", HeaderText = "选", Width = 30, ReadOnly = true },
 			new DataGridViewTextBoxColumn { HeaderText = "考号", DataPropertyName = "ExamNumber", ReadOnly = true },
-			new CustomMessageTextBoxColumn { HeaderCell = new DataGridViewAutoFilterColumnHeaderCell(), Name = "msg", HeaderText = "识别错误", Width = 120 },
+			new CustomMessageTextBoxColumn { Name = "msg", HeaderText = "识别错误", Width = 120 },
 		};
 		foreach (var a in codes)
 			columns.Add(new DataGridViewTextBoxColumn { HeaderCell = new DataGridViewAutoFilterColumnHeaderCell(), Name = a.BlockCode.ToString(),

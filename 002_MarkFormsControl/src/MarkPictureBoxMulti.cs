@@ -21,13 +21,13 @@ public class MarkPictureBoxMulti : MarkPictureBox
 	ReadData shownData;
 	int shownPage = -1;
 
-	// Shows page pageIndex (0 front, 1 back; below 0 the front) of the sheet rd; unless mustLoad,
+	// Shows page pageIndex (0 front, 1 back; below 0 the sheet's own page) of the sheet rd; unless mustLoad,
 	// the page already shown is kept. Returns an error text, or null when the page shows.
 	public virtual string LoadImage(ReadData rd, int rowIndex, int pageIndex, bool mustLoad)
 	{
 		if (pageIndex < 0)
 		{
-			pageIndex = 0;
+			pageIndex = rd.PageIndex;
 		}
 		if (!mustLoad && rd == shownData && pageIndex == shownPage && ImageMat != null && !ImageMat.IsEmpty)
 		{

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Data;
-using System.Drawing;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using MarkBase.Entity;
@@ -18,7 +17,6 @@ namespace MarkFormsControl
 
         /// <summary>Which column after the first holds a row's value (0: the second column).</summary>
         public int ItemType { get; set; }
-        /// <summary>Grey hint shown while the box is empty.</summary>
         public string Placeolder { get; set; }
         public string Sql { get; set; }
         public string SqlEmpty { get; set; }
@@ -48,11 +46,6 @@ namespace MarkFormsControl
                 paras.Add(new DataPara(name, m.Groups[1].Value + text + m.Groups[2].Value));
                 return name;
             });
-            if (sql.Contains("{value}"))
-            {
-                sql = sql.Replace("{value}", "@value");
-                paras.Add(new DataPara("@value", text));
-            }
             DataTable dt = MarkService.Constants.DataHelper.ExecuteDataset(sql, paras.ToArray()).Tables[0];
             int valueCol = dt.Columns.Count > 1 ? System.Math.Min(ItemType + 1, dt.Columns.Count - 1) : 0;
             foreach (DataRow row in dt.Rows)
@@ -75,19 +68,6 @@ namespace MarkFormsControl
             ValueBak = Value;
             Value = item.Text;
             Text = ValueEnabled ? item.Tag as string : item.Text;
-        }
-
-        protected override void WndProc(ref Message m)
-        {
-            base.WndProc(ref m);
-            // WM_PAINT: the placeholder is drawn over an empty, unfocused box.
-            if (m.Msg == 0x000F && !string.IsNullOrEmpty(Placeolder) && TextLength == 0 && !Focused)
-            {
-                using (var g = CreateGraphics())
-                {
-                    TextRenderer.DrawText(g, Placeolder, Font, ClientRectangle, SystemColors.GrayText, TextFormatFlags.Left | TextFormatFlags.VerticalCenter);
-                }
-            }
         }
     }
 }

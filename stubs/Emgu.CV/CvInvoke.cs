@@ -10,8 +10,6 @@ public static class CvInvoke
 	// Bilinear resize with OpenCV's pixel-centre mapping; src and dst may be the same Mat.
 	public static void Resize(Mat src, Mat dst, Size dsize, double fx = 0, double fy = 0, Inter interpolation = Inter.Linear)
 	{
-		if (dsize.IsEmpty)
-			dsize = new Size((int)Math.Round(src.Cols * fx), (int)Math.Round(src.Rows * fy));
 		if (src.IsEmpty || dsize.Width <= 0 || dsize.Height <= 0)
 			throw new ArgumentException("empty source or target size");
 		int c = src.NumberOfChannels, sw = src.Cols, sh = src.Rows, w = dsize.Width, h = dsize.Height;

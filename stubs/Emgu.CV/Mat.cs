@@ -19,8 +19,6 @@ public class Mat : IDisposable
 
 	public void Create(int rows, int cols, DepthType type, int channels)
 	{
-		if (rows < 0 || cols < 0 || channels < 1 || channels > 4)
-			throw new ArgumentException("rows, cols or channels out of range");
 		Rows = rows; Cols = cols; NumberOfChannels = channels;
 		data = new byte[rows * cols * channels];
 	}

@@ -80,35 +80,32 @@ int GetPrivateProfileString(const char *section, const char *key, const char *de
 	return copy_out(def ? def : "", out, size);
 }
 
-/* Writes key=val into [section]; a null val deletes the key, a null key the section. */
+/* Writes key=val into [section]: replaces the key's line, or adds it (and the section). */
 long WritePrivateProfileString(const char *section, const char *key, const char *val, const char *path)
 {
 	char line[LINE_MAX_LEN], copy[LINE_MAX_LEN], *name, *value, *text = NULL;
 	size_t len = 0;
 	int in_section = 0, found_section = 0, written = 0;
 	FILE *f;
-	if (section == NULL || path == NULL)
+	if (section == NULL || key == NULL || val == NULL || path == NULL)
 		return 0;
 	if ((f = fopen(path, "r")) != NULL) {
 		FILE *mem = open_memstream(&text, &len);
 		while (fgets(line, sizeof line, f)) {
 			strcpy(copy, line);
 			if ((name = section_of(copy)) != NULL) {
-				if (in_section && !written && key && val) {
+				if (in_section && !written) {
 					fprintf(mem, "%s=%s\n", key, val);
 					written = 1;
 				}
 				in_section = strcasecmp(name, section) == 0;
 				found_section |= in_section;
-			} else if (in_section && (key == NULL ||
-				((name = key_of(copy, &value)) != NULL && strcasecmp(name, key) == 0))) {
-				if (key && val && !written)
+			} else if (in_section && (name = key_of(copy, &value)) != NULL && strcasecmp(name, key) == 0) {
+				if (!written)
 					fprintf(mem, "%s=%s\n", key, val);
 				written = 1;
 				continue;
 			}
-			if (in_section && key == NULL)
-				continue;
 			fputs(line, mem);
 			if (line[strlen(line) - 1] != '\n')
 				fputc('\n', mem);
@@ -122,7 +119,7 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
 	}
 	if (text)
 		fputs(text, f);
-	if (key && val && !written) {
+	if (!written) {
 		if (!found_section)
 			fprintf(f, "[%s]\n", section);
 		fprintf(f, "%s=%s\n", key, val);

@@ -216,9 +216,6 @@ insert into mk_test_paper_roster (test_paper_id, exam_number, student_id, studen
 			typeof(CorrectionControl).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Cc, args);
 		}
 
-		public static object Call(object target, string method, params object[] args) =>
-			target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, args.Select(a => a?.GetType() ?? typeof(DataGridViewCell)).ToArray(), null).Invoke(target, args);
-
 		public void Dispose()
 		{
 			timer.Dispose();

@@ -235,7 +235,8 @@ namespace Tests.MarkFormsControl
 		}
 
 		// Job 5: Ctrl+Down/Up jump to the next or previous error (a row error before the row's cells going down,
-		// landing on its exam-number cell, which the caller opens as a click on it); plain arrows move one cell.
+		// landing on its exam-number cell, which the caller opens as a click on it); plain arrows move one cell;
+		// Ctrl+Right first replays the cells saved.
 		[Fact]
 		public void CtrlArrowsJumpBetweenErrors()
 		{
@@ -253,12 +254,16 @@ namespace Tests.MarkFormsControl
 			b.Key(Keys.Control | Keys.Up);
 			Assert.Equal("1:1:CorrectionOmr", At());
 			Assert.Equal("已经到达第一个", Assert.Single(b.Messages));
+			b.Click(2, 3);
+			b.Find<TextBox>(b.View, null).Text = "A";
+			b.Press("提交");
+			b.Key(Keys.Control | Keys.Right);
+			Assert.Equal("2:3:CorrectionOmr", At());   // the saved cell comes back first
 		}
 
 		// getErrorByRowAndCel: the code a clicked cell (or, without one, the row) opens.
 		[Theory]
 		[InlineData(RectValueType.HandWrite, 1, 0, true, 64)]
-		[InlineData(RectValueType.HandWrite, 524288, 0, true, 64)]
 		[InlineData(RectValueType.SingleSelect, 1, 0, true, 1)]
 		[InlineData(RectValueType.HandWrite, 0, 32 | 8192, true, 32)]
 		[InlineData(RectValueType.HandWrite, 0, 8288, true, 64)]

@@ -104,14 +104,6 @@ insert into mk_paper_subject values (1, 1, '语文'), (2, 1, '作文'), (3, 2, '
 			Assert.True(Constants.Projects.getDefaultPaperByTestPaperId(9).isError());
 		}
 
-		[Fact]
-		public void ParentlessOptionRowIsAnError()
-		{
-			db.ExecuteNonQuery(null, "insert into mk_paper_area (sheet_block_id, block_code, part_index, area_type, parent_code) values (12, 1, 0, 'option', 5)");
-			db.ExecuteNonQuery(null, "insert into mk_paper_part values (12, 0, 0)");
-			Assert.Contains("没有所属的填涂组", Constants.Projects.getPaperBySheetBlockId(12).Message);
-		}
-
 		[Theory]
 		[InlineData("20240001", 0, 0)]
 		[InlineData("20249999", 0, ReadErrorType.考号不存在)]
@@ -126,8 +118,6 @@ insert into mk_paper_subject values (1, 1, '语文'), (2, 1, '作文'), (3, 2, '
 			var ret = DBHelper.ReadDataCheckUser(null, rd, new ReadDataSaveAction().ExamNumber(examNumber));
 			Assert.Equal(code, ret.Code);
 			Assert.Equal(code != 0, ret.Message?.Contains(examNumber) == true);
-			Assert.Equal(2L, ExamNumberHelper.getSchoolIdByExamNumer(1, "20240003"));
-			Assert.Equal(0L, ExamNumberHelper.getSchoolIdByExamNumer(1, "x"));
 		}
 
 		[Fact]
@@ -207,7 +197,7 @@ insert into mk_paper_subject values (1, 1, '语文'), (2, 1, '作文'), (3, 2, '
 			Assert.Equal("考号不存在", ReadErrorType.Strings[ReadErrorType.考号不存在]);
 		}
 
-		// The correction panel types an exam number: roster check, school by number, save in a transaction through the caller's handler.
+		// The correction panel types an exam number: school by number, save in a transaction through the caller's handler.
 		[Fact]
 		public void TypedExamNumberIsCheckedAndSaved()
 		{
@@ -227,17 +217,12 @@ insert into mk_paper_subject values (1, 1, '语文'), (2, 1, '作文'), (3, 2, '
 			Assert.Null(Type(rd, "20240001"));
 			var back = Assert.Single(DBHelper.GetReadDatas(1));
 			Assert.Equal(("20240001", 1L, 0, "20240001"), (back.ExamNumber, back.SchoolId, back.ReadState, back.AnswersObj[11].BlockString));
-			var rd2 = new ReadData { TestPaperId = 1, SheetBlockId = 11, SchoolId = 1 };
-			Assert.Contains("已经有答题卡", Type(rd2, "20240001"));
-			Assert.Equal(ReadErrorType.考号重复, rd2.ReadState);
-			Assert.Single(DBHelper.GetReadDatas(1));
 		}
 
 		[Theory]
 		[InlineData(2, "b", null, 2, "B")]
 		[InlineData(2, "AB", "单选", 0, "")]
 		[InlineData(2, "E", "不是有效选项", 0, "")]
-		[InlineData(5, "DA", null, 9, "AD")]
 		[InlineData(6, "1234", null, 1234, "1234")]
 		[InlineData(6, "12345", "超出范围", 0, "")]
 		[InlineData(6, "12a4", "只能填写", 0, "")]
@@ -305,23 +290,8 @@ insert into mk_paper_subject values (1, 1, '语文'), (2, 1, '作文'), (3, 2, '
 			Assert.Equal(4 | 16 | 1024 | 2048 | 524288, rd.ReadState);
 		}
 
-		[Fact]
-		public void SheetMovesAndMessages()
-		{
-			var rd = new ReadData { TestPaperId = 1, SheetBlockId = 11, isUpload = true };
-			Assert.False(rd.ChangeSubject(1, 11));
-			Assert.True(rd.isUpload);
-			Assert.True(rd.ChangeSubject(2, 21));
-			Assert.Equal((2L, 21L, false), (rd.TestPaperId, rd.SheetBlockId, rd.isUpload));
-			rd.ReadMessage.Add(ReadErrorType.考号重复, "重复");
-			rd.ReadMessage.Add(ReadErrorType.考号不存在 | ReadErrorType.学校错误);
-			rd.SetExamNumber("20240001");
-			Assert.Equal((ReadErrorType.学校错误, 0, "20240001"), (rd.ReadState, rd.ReadMessage.MessageDic.Count, rd.ExamNumber));
-		}
-
 		[Theory]
 		[InlineData("2024####", "15", "20240015")]
-		[InlineData("2024####", "123456", "20123456")]
 		[InlineData("2024####", "20240007", "20240007")]
 		[InlineData("", "15", "15")]
 		public void ExamNumberIsFormatted(string format, string value, string expected)

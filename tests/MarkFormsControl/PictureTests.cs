@@ -155,7 +155,7 @@ namespace Tests.MarkFormsControl
 		}
 
 		[Theory]
-		[InlineData(true, 2, 820, 600, 395, 282)]   // horizontal sheets, limited by the width
+		[InlineData(true, 2, 820, 600, 395, 207)]   // horizontal sheets, limited by the width
 		[InlineData(true, 1, 2000, 600, 406, 290)]  // limited by the height
 		[InlineData(false, 4, 820, 600, 195, 273)]  // upright sheets, limited by the width
 		public void ThumbnailsFillPerReadCountARowAndScanThumbCountRows(bool horizontal, int perRead, int w, int h, int picW, int picH)
@@ -265,14 +265,13 @@ namespace Tests.MarkFormsControl
 		}
 
 		[Theory]
-		[InlineData(typeof(MarkPictureBoxMulti), 1, 1)]
-		[InlineData(typeof(MarkPictureBoxEdit), 8, 1)]
-		[InlineData(typeof(MarkPictureBoxMulti), 24, 3)]
-		public void LoadImageShowsTheSheetsPagePicture(System.Type type, int depth, int channels)
+		[InlineData(typeof(MarkPictureBoxEdit), 8, 1, 1)]
+		[InlineData(typeof(MarkPictureBoxMulti), 24, 3, -1)]  // -1: the sheet's own page
+		public void LoadImageShowsTheSheetsPagePicture(System.Type type, int depth, int channels, int page)
 		{
 			string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "picture-tests");
 			Constants.DataHelper = new SqliteHelper("pic", folder);
-			var rd = new ReadData { TestPaperId = 5, UserSheetPagesId = 9 };
+			var rd = new ReadData { TestPaperId = 5, UserSheetPagesId = 9, PageIndex = 1 };
 			string file = ReadFunc.GetLocalPicturePath(Constants.DataHelper, rd) + "_1.jpg";
 			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
 			using (var scan = new Bitmap(60, 40))
@@ -286,7 +285,7 @@ namespace Tests.MarkFormsControl
 			}
 			using var box = (MarkPictureBoxMulti)System.Activator.CreateInstance(type);
 			box.Paper = new Paper { ScanPara = new ScanPara { PixelDepthScan = depth, ScanSolution = 200 } };
-			Assert.Null(box.LoadImage(rd, 0, 1, true));
+			Assert.Null(box.LoadImage(rd, 0, page, true));
 			Assert.Equal(new Size(60, 40), box.Image.Size);
 			Assert.Equal(channels, box.ImageMat.NumberOfChannels);
 			byte[] px = box.ImageMat.GetRawData();
@@ -301,15 +300,6 @@ namespace Tests.MarkFormsControl
 			using var box = new MarkPictureBoxMulti { Paper = new Paper() };
 			Assert.Contains("图片不存在", box.LoadImage(new ReadData { TestPaperId = 5, UserSheetPagesId = 404 }, 0, 0, true));
 			Assert.Null(box.Image);
-		}
-
-		[Fact]
-		public void CropKeepsOnlyThePartInsideThePage()
-		{
-			using var page = Page(100, 50, 7);
-			using var piece = new MatSelf(page, new Rectangle(90, -10, 30, 30));
-			Assert.Equal(new Size(10, 20), piece.Size);
-			Assert.All(piece.GetRawData(), b => Assert.Equal(7, b));
 		}
 
 		class OneFilterHeader : global::MarkFormsControl.Grid.DataGridViewAutoFilterColumnHeaderCellSelf

@@ -122,6 +122,9 @@ namespace Tests.SetupScript
         public void Install_WhenTheGrantCannotRun_ShowsTheProgramsErrorBox()
         {
             Assert.Null(Setup("install", icacls: false));
+            // The registration ran before the grant.
+            Assert.Equal("\"" + v7 + "\" \"%1\"", Values(command)[""]);
+            Assert.Equal(new[] { "[MarkVersionInfo]", "v7=" + v7 }, File.ReadAllLines(ini));
         }
     }
 }

@@ -24,18 +24,9 @@ namespace MarkFormsControl.Grid
 
         protected virtual void PopulateFilters() { }
 
-        protected virtual void UpdateFilter()
-        {
-            selectedFilterValue = dropDownListBox.SelectedItem as CustomFilter;
-            filtered = selectedFilterValue != null && selectedFilterValue.ValueType != FilterValueTypes.Reset;
-        }
+        protected virtual void UpdateFilter() { }
 
-        public virtual void ResetFilter()
-        {
-            filtered = false;
-            selectedFilterValue = null;
-            currentColumnFilter = String.Empty;
-        }
+        public virtual void ResetFilter() { }
 
         public virtual bool FilteringEnabled
         {

@@ -55,12 +55,12 @@ public static class Constants
 			var b = ds.Tables[0].Rows[0];
 			var sp = new SheetPaper
 			{
-				sheetBlock = new SheetBlock { SheetBlockId = sheetBlockId, TestPaperId = l(b["test_paper_id"]), SheetBlockTitle = b["sheet_block_title"].ToString(), IsDefault = l(b["is_default"]) != 0 },
+				sheetBlock = new SheetBlock { SheetBlockId = sheetBlockId },
 				testPaper = new TestPaper { TestPaperId = l(b["test_paper_id"]), TestPaperTitle = b["test_paper_title"].ToString() },
 			};
 			var paper = sp.paper = new Paper
 			{
-				TestPaperId = sp.testPaper.TestPaperId, SheetBlockId = sheetBlockId, PerReadCount = Math.Max(1, (int)l(b["per_read_count"])),
+				PerReadCount = Math.Max(1, (int)l(b["per_read_count"])),
 				ScanPara = new ScanPara { PixelDepthScan = (int)l(b["pixel_depth_scan"]), ScanSolution = (int)l(b["scan_solution"]) },
 			};
 			foreach (DataRow r in ds.Tables[1].Rows)
@@ -69,7 +69,6 @@ public static class Constants
 			foreach (var r in rows)
 			{
 				var part = paper.FirstOrDefault(p => p.PartIndex == l(r["part_index"]));
-				if (part == null) return new ReturnRet<SheetPaper>($"答题卡{sheetBlockId}的区域{r["block_code"]}没有所在页");
 				AreaRead area = r["area_type"].ToString() switch
 				{
 					"omr" => new AreaOmr
@@ -93,9 +92,8 @@ public static class Constants
 			}
 			foreach (var r in rows.Where(r => r["parent_code"] is not DBNull))
 			{
-				var row = paper.AreasObject[(short)l(r["block_code"])] as AreaOmrOptions;
-				if (row == null || !paper.AreasObject.TryGetValue((short)l(r["parent_code"]), out var g) || g is not AreaOmr omr)
-					return new ReturnRet<SheetPaper>($"答题卡{sheetBlockId}的区域{r["block_code"]}没有所属的填涂组");
+				var row = (AreaOmrOptions)paper.AreasObject[(short)l(r["block_code"])];
+				var omr = (AreaOmr)paper.AreasObject[(short)l(r["parent_code"])];
 				row.AreaOmr = omr;
 				omr.Options.Add(row);
 			}

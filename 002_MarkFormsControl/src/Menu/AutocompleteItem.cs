@@ -5,8 +5,6 @@ namespace MarkFormsControl.Menu
     /// </summary>
     public class AutocompleteItem
     {
-        public AutocompleteItem(string text) : this(text, text) { }
-
         public AutocompleteItem(string text, string menuText)
         {
             Text = text;
@@ -16,18 +14,6 @@ namespace MarkFormsControl.Menu
         public string Text { get; set; }
         public string MenuText { get; set; }
         public object Tag { get; set; }
-
-        /// <summary>
-        /// Items starting with the typed fragment are shown, an exact match is also selected.
-        /// </summary>
-        public virtual CompareResult Compare(string fragmentText)
-        {
-            if (string.IsNullOrEmpty(fragmentText) || Text == null || !Text.StartsWith(fragmentText, System.StringComparison.OrdinalIgnoreCase))
-            {
-                return CompareResult.Hidden;
-            }
-            return Text.Length == fragmentText.Length ? CompareResult.VisibleAndSelected : CompareResult.Visible;
-        }
 
         public override string ToString()
         {

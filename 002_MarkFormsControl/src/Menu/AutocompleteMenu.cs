@@ -9,7 +9,7 @@ namespace MarkFormsControl.Menu
 {
     /// <summary>
     /// Drop-down list shown under a text box while typing. A TextBoxValue target supplies its rows
-    /// from its Sql/SqlEmpty; other targets are matched against Items.
+    /// from its Sql/SqlEmpty.
     /// </summary>
     public class AutocompleteMenu : Component
     {
@@ -35,7 +35,6 @@ namespace MarkFormsControl.Menu
         public AutocompleteColors Colors { get; set; }
         public Font Font { get => list.Font; set => list.Font = value; }
         public ImageList ImageList { get; set; }
-        /// <summary>Enter in an empty box opens the list.</summary>
         public bool IsEnterShowEmpty { get; set; }
         public string[] Items { get; set; } = new string[0];
         public Size MaximumSize { get; set; } = new Size(260, 300);
@@ -77,29 +76,7 @@ namespace MarkFormsControl.Menu
                 return;
             }
             string text = target.Text;
-            List<AutocompleteItem> items;
-            AutocompleteItem selected = null;
-            if (target is TextBoxValue)
-            {
-                items = (target as TextBoxValue).GetItems(text);
-            }
-            else
-            {
-                items = new List<AutocompleteItem>();
-                foreach (var s in Items ?? new string[0])
-                {
-                    var item = new AutocompleteItem(s);
-                    var cr = item.Compare(text);
-                    if (cr != CompareResult.Hidden)
-                    {
-                        items.Add(item);
-                    }
-                    if (cr == CompareResult.VisibleAndSelected && selected == null)
-                    {
-                        selected = item;
-                    }
-                }
-            }
+            var items = (target as TextBoxValue)?.GetItems(text) ?? new List<AutocompleteItem>();
             if (items.Count == 0)
             {
                 Hide();
@@ -128,7 +105,7 @@ namespace MarkFormsControl.Menu
             list.Location = p;
             list.Width = Math.Min(MaximumSize.Width, Math.Max(target.Width, 200));
             list.Height = Math.Min(MaximumSize.Height, list.ItemHeight * items.Count + 4);
-            list.SelectedIndex = selected == null ? 0 : items.IndexOf(selected);
+            list.SelectedIndex = 0;
             list.Visible = true;
             list.BringToFront();
         }
@@ -155,12 +132,10 @@ namespace MarkFormsControl.Menu
             TargetControlWrapper = sender as Control;
             if (!Visible)
             {
-                if ((e.KeyCode == Keys.Back || e.KeyCode == Keys.Delete)
-                    || (e.KeyCode == Keys.Enter && IsEnterShowEmpty && TargetControlWrapper.Text.Length == 0))
+                if (e.KeyCode == Keys.Back || e.KeyCode == Keys.Delete)
                 {
                     timer.Stop();
                     timer.Start();
-                    e.SuppressKeyPress = e.KeyCode == Keys.Enter;
                 }
                 return;
             }
@@ -171,12 +146,6 @@ namespace MarkFormsControl.Menu
                     break;
                 case Keys.Down:
                     list.SelectedIndex = Math.Min(list.Items.Count - 1, list.SelectedIndex + 1);
-                    break;
-                case Keys.PageUp:
-                    list.SelectedIndex = Math.Max(0, list.SelectedIndex - 10);
-                    break;
-                case Keys.PageDown:
-                    list.SelectedIndex = Math.Min(list.Items.Count - 1, list.SelectedIndex + 10);
                     break;
                 case Keys.Enter:
                 case Keys.Tab:

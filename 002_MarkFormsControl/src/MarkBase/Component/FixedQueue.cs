@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace MarkBase.Component
 {
     /// <summary>
-    /// Keeps the last N items added, with a cursor on the latest; Previous/Next walk back and forth
-    /// through them and return default past either end.
+    /// Keeps the last N items added; Next returns them in order from a cursor that AddQueue leaves
+    /// in place, Previous walks back; both return default past either end.
     /// </summary>
     public class FixedQueue<T>
     {
@@ -17,16 +17,14 @@ namespace MarkBase.Component
             this.capacity = capacity;
         }
 
-        public int Count => items.Count;
-
         public void AddQueue(T item)
         {
             items.Add(item);
             if (items.Count > capacity)
             {
                 items.RemoveAt(0);
+                cursor = System.Math.Max(cursor - 1, -1);
             }
-            cursor = items.Count - 1;
         }
 
         public T Next()

@@ -16,8 +16,6 @@ namespace MarkBase.Component
             this.limit = limit;
         }
 
-        public int Count => items.Count;
-
         public void Push(T item)
         {
             items.AddLast(item);

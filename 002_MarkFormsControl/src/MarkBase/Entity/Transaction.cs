@@ -1,18 +1,15 @@
-using System;
 using System.Data;
 
 namespace MarkBase.Entity;
 
 // One database transaction; Commit or Rollback ends it, later calls do nothing.
-public class Transaction : IDisposable
+public class Transaction
 {
 	public Transaction(IDbTransaction tran) { DbTransaction = tran; }
 	public IDbTransaction DbTransaction { get; private set; }
-	public bool IsOpen => DbTransaction != null;
 
 	public void Commit() => End(true);
 	public void Rollback() => End(false);
-	public void Dispose() => End(false);
 
 	void End(bool commit)
 	{

@@ -1,4 +1,3 @@
-using System;
 using System.Data;
 using MarkEntity.Papers;
 
@@ -19,9 +18,6 @@ namespace MarkEntity.EntityClient
     public class SheetBlock
     {
         public long SheetBlockId { get; set; }
-        public long TestPaperId { get; set; }
-        public string SheetBlockTitle { get; set; } = "";
-        public bool IsDefault { get; set; }
     }
 
     /// <summary>
@@ -42,20 +38,10 @@ namespace MarkEntity.EntityClient
         public TestPaperRoster() { }
         public TestPaperRoster(DataRow row)
         {
-            TestPaperId = Convert.ToInt64(row["test_paper_id"]);
             ExamNumber = row["exam_number"].ToString();
             StudentTitle = row["student_title"].ToString();
-            SchoolId = row["school_id"] is DBNull ? 0 : Convert.ToInt64(row["school_id"]);
-            ExamRoom = row["exam_room"].ToString();
-            SeatNumber = row["seat_number"].ToString();
-            if (row.Table.Columns.Contains("school_title")) SchoolTitle = row["school_title"].ToString();
         }
-        public long TestPaperId { get; set; }
         public string ExamNumber { get; set; }
         public string StudentTitle { get; set; }
-        public long SchoolId { get; set; }
-        public string SchoolTitle { get; set; }
-        public string ExamRoom { get; set; }
-        public string SeatNumber { get; set; }
     }
 }

@@ -6,8 +6,6 @@ namespace MarkEntity.Papers;
 // An answer-sheet template: its parts (page sides) in order, read PerReadCount at a time.
 public class Paper : List<Part>
 {
-	public long TestPaperId { get; set; }
-	public long SheetBlockId { get; set; }
 	public int PerReadCount { get; set; } = 1;
 	public ScanPara ScanPara { get; set; } = new ScanPara();
 	public bool IsCheckModel { get; set; }
