@@ -171,7 +171,7 @@ insert into mk_test_paper_roster (test_paper_id, exam_number, student_id, studen
 			Cc.show();
 		}
 
-		public static UploadData Answer(ReadData rd, short code, RectValueType type, int value, string text)
+		public static UploadData Answer(ReadData rd, short code, RectValueType type, int value = 0, string text = "")
 		{
 			var u = new UploadData(rd, code) { blockValueType = type, BlockString = text };
 			u.BlockValue[0] = value;

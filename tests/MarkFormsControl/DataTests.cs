@@ -12,6 +12,7 @@ using MarkFormsControl.ErrorCorrection;
 using MarkFunction;
 using MarkService;
 using Xunit;
+using static Tests.MarkFormsControl.CorrectionBench;
 
 namespace Tests.MarkFormsControl
 {
@@ -68,14 +69,6 @@ insert into mk_paper_subject values (1, 1, '语文'), (2, 1, '作文'), (3, 2, '
 		}
 
 		static Paper Paper(long block = 11) => Constants.Projects.getPaperBySheetBlockId(block).Data.paper;
-
-		static UploadData Answer(ReadData rd, short code, RectValueType type, int value = 0, string text = "")
-		{
-			var u = new UploadData(rd, code) { blockValueType = type, BlockString = text };
-			u.BlockValue[0] = value;
-			rd.AnswersObj[code] = u;
-			return u;
-		}
 
 		[Fact]
 		public void PaperIsReadBackWithItsAreas()
