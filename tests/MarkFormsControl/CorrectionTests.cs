@@ -57,8 +57,10 @@ namespace Tests.MarkFormsControl
 			Assert.Equal("无", b.Text("lblUserCode"));
 			b.Typed(box);
 			Assert.True(b.Cc.autoMenu.Visible);
-			Assert.Equal(new[] { "王五 2024003 一中" }, b.Cc.autoMenu.VisibleItems.Select(i => i.MenuText));
-			typeof(global::MarkFormsControl.Menu.AutocompleteMenu).GetMethod("selectCurrent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(b.Cc.autoMenu, new object[] { true });
+			var menu = typeof(global::MarkFormsControl.Menu.AutocompleteMenu);
+			var shown = (ListBox)menu.GetField("list", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(b.Cc.autoMenu);
+			Assert.Equal(new[] { "王五 2024003 一中" }, shown.Items.Cast<global::MarkFormsControl.Menu.AutocompleteItem>().Select(i => i.MenuText));
+			menu.GetMethod("selectCurrent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(b.Cc.autoMenu, null);
 			Assert.Equal(("2024003", "王五", false), (box.Text, b.Text("lblUserCode"), b.Cc.autoMenu.Visible));
 			b.Press("提交");
 			Assert.Equal("考号2024003已经有答题卡", Assert.Single(b.Messages));
@@ -66,7 +68,7 @@ namespace Tests.MarkFormsControl
 			b.Find<CheckBox>(b.View, "只显示未匹配学生").Checked = true;
 			box.Text = "2024";
 			b.Typed(box);
-			Assert.Equal(new[] { "2024002" }, b.Cc.autoMenu.VisibleItems.Select(i => i.Text));
+			Assert.Equal(new[] { "2024002" }, shown.Items.Cast<global::MarkFormsControl.Menu.AutocompleteItem>().Select(i => i.Text));
 			box.Text = "2024002";
 			b.Press("提交");
 			Assert.Equal(("2024002", 0), (b.Sheet(1).ExamNumber, b.Sheet(1).ReadState));

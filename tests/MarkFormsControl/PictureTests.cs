@@ -305,6 +305,8 @@ namespace Tests.MarkFormsControl
 		class OneFilterHeader : global::MarkFormsControl.Grid.DataGridViewAutoFilterColumnHeaderCellSelf
 		{
 			protected override void PopulateFilters() => filters.Add(new CustomFilter(FilterTypes.ColumnTextFilter, "答案", "1", FilterValueTypes.Reset, "全部"));
+			protected override void UpdateFilter() { }
+			public override void ResetFilter() { }
 		}
 
 		[Fact]

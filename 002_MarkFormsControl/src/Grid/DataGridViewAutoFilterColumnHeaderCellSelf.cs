@@ -11,7 +11,7 @@ namespace MarkFormsControl.Grid
     /// <summary>
     /// 带下拉按钮的列头：点按钮时由 PopulateFilters 生成 filters 并列在 dropDownListBox 中，选中一项时调用 UpdateFilter
     /// </summary>
-    public class DataGridViewAutoFilterColumnHeaderCellSelf : DataGridViewColumnHeaderCell
+    public abstract class DataGridViewAutoFilterColumnHeaderCellSelf : DataGridViewColumnHeaderCell
     {
         protected List<CustomFilter> filters = new List<CustomFilter>();
         protected ListBox dropDownListBox = new ListBox();
@@ -22,11 +22,11 @@ namespace MarkFormsControl.Grid
         private bool dropDownShowing;
         private DataGridView hookedGrid;
 
-        protected virtual void PopulateFilters() { }
+        protected abstract void PopulateFilters();
 
-        protected virtual void UpdateFilter() { }
+        protected abstract void UpdateFilter();
 
-        public virtual void ResetFilter() { }
+        public abstract void ResetFilter();
 
         public virtual bool FilteringEnabled
         {

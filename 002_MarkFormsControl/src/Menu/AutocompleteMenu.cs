@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
-using System.Linq;
 using System.Windows.Forms;
 
 namespace MarkFormsControl.Menu
@@ -22,15 +21,13 @@ namespace MarkFormsControl.Menu
             list.Visible = false;
             list.TabStop = false;
             list.IntegralHeight = false;
-            list.MouseClick += (s, e) => { if (ClickSelected) selectCurrent(false); };
-            list.MouseDoubleClick += (s, e) => { if (!ClickSelected) selectCurrent(false); };
-            list.SelectedIndexChanged += (s, e) => Hovered?.Invoke(this, new HoveredEventArgs { Item = list.SelectedItem as AutocompleteItem });
+            list.MouseClick += (s, e) => { if (ClickSelected) selectCurrent(); };
             timer.Tick += (s, e) => { timer.Stop(); ShowList(); };
         }
 
         /// <summary>Delay in milliseconds between a key press and the list appearing.</summary>
         public int AppearInterval { get => timer.Interval; set => timer.Interval = Math.Max(1, value); }
-        /// <summary>One click on a row selects it (otherwise a double click).</summary>
+        /// <summary>One click on a row selects it.</summary>
         public bool ClickSelected { get; set; }
         public AutocompleteColors Colors { get; set; }
         public Font Font { get => list.Font; set => list.Font = value; }
@@ -41,10 +38,6 @@ namespace MarkFormsControl.Menu
         /// <summary>The text box the list currently belongs to.</summary>
         public Control TargetControlWrapper { get; set; }
         public bool Visible => list.Visible && list.Parent != null;
-        public IList<AutocompleteItem> VisibleItems => list.Items.Cast<AutocompleteItem>().ToList();
-
-        public event EventHandler<SelectedEventArgs> Selected;
-        public event EventHandler<HoveredEventArgs> Hovered;
 
         /// <summary>
         /// Attaches menu to target, or detaches target when menu is null.
@@ -92,11 +85,6 @@ namespace MarkFormsControl.Menu
             list.Items.Clear();
             list.Items.AddRange(items.ToArray());
             list.EndUpdate();
-            if (Colors != null)
-            {
-                list.ForeColor = Colors.ForeColor;
-                list.BackColor = Colors.BackColor;
-            }
             if (list.Parent != host)
             {
                 host.Controls.Add(list);
@@ -149,7 +137,7 @@ namespace MarkFormsControl.Menu
                     break;
                 case Keys.Enter:
                 case Keys.Tab:
-                    selectCurrent(true);
+                    selectCurrent();
                     break;
                 case Keys.Escape:
                     Hide();
@@ -168,7 +156,7 @@ namespace MarkFormsControl.Menu
             }
         }
 
-        private void selectCurrent(bool enterKey)
+        private void selectCurrent()
         {
             var item = list.SelectedItem as AutocompleteItem;
             var target = TargetControlWrapper;
@@ -190,7 +178,6 @@ namespace MarkFormsControl.Menu
                 (target as TextBoxBase).SelectionStart = target.Text.Length;
             }
             target.Focus();
-            Selected?.Invoke(this, new SelectedEventArgs(item, target, enterKey));
         }
 
         protected override void Dispose(bool disposing)
@@ -205,11 +192,9 @@ namespace MarkFormsControl.Menu
     }
 
     /// <summary>
-    /// Colours of the autocomplete list.
+    /// Type of the Colors property, which the designer sets to null.
     /// </summary>
     public class AutocompleteColors
     {
-        public Color ForeColor { get; set; } = SystemColors.WindowText;
-        public Color BackColor { get; set; } = SystemColors.Window;
     }
 }

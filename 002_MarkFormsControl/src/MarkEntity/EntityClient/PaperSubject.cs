@@ -7,7 +7,6 @@ namespace MarkEntity.EntityClient
     {
         public long PaperSubjectId { get; set; }
         public string PaperSubjectTitle { get; set; } = "";
-        public PaperSubject() { }
         public PaperSubject(long paperSubjectId, string paperSubjectTitle)
         {
             PaperSubjectId = paperSubjectId;

@@ -35,7 +35,6 @@ namespace MarkEntity.EntityClient
     /// </summary>
     public class TestPaperRoster
     {
-        public TestPaperRoster() { }
         public TestPaperRoster(DataRow row)
         {
             ExamNumber = row["exam_number"].ToString();

@@ -15,17 +15,14 @@ public class Area : AreaBase
 	public short BlockCode { get; set; }
 	public bool Selected { get; set; }
 
-	// Frame in blue, or red with the resize handle when selected; the title above its top-left.
+	// Frame in blue, or red with the resize handle when selected. title is unused: the caller
+	// (MarkPictureBoxEdit) passes null.
 	public virtual void Draw(StandardGraphics g, string title)
 	{
 		g.DrawRectangle(Selected ? Color.Red : Color.Blue, Selected ? 2 : 1, Rect);
 		if (Selected)
 		{
 			g.FillRectangle(255, Color.Red, ResizeRegion);
-		}
-		if (!string.IsNullOrEmpty(title))
-		{
-			g.DrawString(title, "宋体", 9, 255, Color.Red, new Point(Rect.X, Rect.Y - 14));
 		}
 	}
 }

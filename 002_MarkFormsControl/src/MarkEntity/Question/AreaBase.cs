@@ -5,7 +5,7 @@ namespace MarkEntity.Question;
 // A rectangle on the page image, in image pixels.
 public abstract class AreaBase
 {
-	public const int HandleSize = 8;
+	private const int HandleSize = 8;
 	public Rectangle Rect { get; set; }
 
 	// Square handle centred on the bottom-right corner: dragging it resizes the area.

@@ -1,11 +1,7 @@
 namespace MarkEntity.Question;
 
 // An area whose value is read from the scan (its block code keys the answers).
-public class AreaRead : Area
-{
-	public AreaRead() { }
-	public AreaRead(Part part, short blockCode) : base(part, blockCode) { }
-}
+public class AreaRead : Area { }
 
 public class AreaBarcode : AreaRead { }
 
