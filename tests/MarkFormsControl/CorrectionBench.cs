@@ -1,64 +1,26 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using MarkBase.Entity;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using MarkEntity.EntityClient;
 using MarkEntity.Enums;
 using MarkEntity.Read;
 using MarkFormsControl;
 using MarkFormsControl.ErrorCorrection;
+using MarkFormsControl.Example;
 using MarkFunction;
-using MarkInterface;
 using MarkService;
 using Timer = System.Windows.Forms.Timer;
 
 namespace Tests.MarkFormsControl
 {
-	// The caller's list of sheets behind the grid, handed over as IDatas through a proxy: the interface returns the
-	// library's ReturnRet, which this project cannot name (SysUp holds the same name).
-	sealed class CorrectionDatas : RealProxy
-	{
-		public readonly BindingList<ReadData> List;
-		public int Loads;
-		public CorrectionDatas(IList<ReadData> list) : base(typeof(IDatas)) => List = new BindingList<ReadData>(list);
-		public IDatas Datas => (IDatas)GetTransparentProxy();
-
-		public override IMessage Invoke(IMessage msg)
-		{
-			var call = (IMethodCallMessage)msg;
-			object ret = null;
-			switch (call.MethodName)
-			{
-				case "get_ExamListFilter": ret = List; break;
-				case "get_SelectedItem": ret = SelectedItem; break;
-				case "set_SelectedItem": SelectedItem = (ReadData)call.Args[0]; break;
-				case "SelectedCount": ret = List.Count(r => r.Selected == 1); break;
-				case "StartLoad": Loads++; break;
-				case "FinishLoad": Loads--; break;
-				case "RemoveRow":
-					var rd = List[(int)call.Args[1]];
-					Constants.DataHelper.ExecuteNonQuery((Transaction)call.Args[0], "delete from mk_user_sheet_pages where user_sheet_pages_id=@id", new DataPara("@id", rd.UserSheetPagesId));
-					List.Remove(rd);
-					ret = Activator.CreateInstance(((MethodInfo)call.MethodBase).ReturnType, new List<ReadData>());
-					break;
-			}
-			return new ReturnMessage(ret, null, 0, call.LogicalCallContext, call);
-		}
-
-		public ReadData SelectedItem;
-	}
-
-	// A form with a grid of the sheets read from a temporary data file (one column per block code holding
-	// its UploadData) and the correction panel under it, wired as the client wires it. Message boxes are
-	// answered with Answer and recorded in Messages; other dialogs go to Dialog.
+	// A form with a grid of the sheets read from a temporary data file into the example's Sheets (one column per
+	// block code holding its UploadData) and the correction panel under it, wired as the client wires it. Message
+	// boxes are answered with Answer and recorded in Messages; other dialogs go to Dialog.
 	sealed class CorrectionBench : IDisposable
 	{
 		// Paper 1 (语文) on sheet block 10: exam number 1, single choice rows 3 and 4 (group 2), the absent mark 6,
@@ -89,7 +51,7 @@ insert into mk_test_paper_roster (test_paper_id, exam_number, student_id, studen
 		public readonly DataGridView Grid = new DataGridView { Dock = DockStyle.Top, Height = 250, AutoGenerateColumns = false, AllowUserToAddRows = false, VirtualMode = true };
 		public readonly CorrectionControl Cc = new CorrectionControl { Dock = DockStyle.Fill };
 		public readonly MarkPictureBoxMulti Pic = new MarkPictureBoxMulti { Dock = DockStyle.Right, Width = 200 };
-		public readonly CorrectionDatas Datas;
+		public readonly Sheets Datas;
 		public readonly List<string> Calls = new List<string>();
 		public readonly List<string> Messages = new List<string>();
 		public DialogResult Reply = DialogResult.OK;
@@ -129,7 +91,8 @@ insert into mk_test_paper_roster (test_paper_id, exam_number, student_id, studen
 			}
 			tran.Commit();
 
-			Datas = new CorrectionDatas(DBHelper.GetReadDatas(1));
+			Datas = new Sheets(DBHelper.GetReadDatas(1));
+			Datas.FilterChange();
 			Grid.Columns.Add(new DataGridViewTextBoxColumn { Name = "ExamNumber", DataPropertyName = "ExamNumber" });
 			foreach (var code in Codes) Grid.Columns.Add(new DataGridViewTextBoxColumn { Name = code.ToString(), ValueType = typeof(object) });
 			Grid.CellValueNeeded += (s, e) =>
@@ -137,17 +100,17 @@ insert into mk_test_paper_roster (test_paper_id, exam_number, student_id, studen
 				var rd = Grid.Rows[e.RowIndex].DataBoundItem as ReadData;
 				if (rd != null && e.ColumnIndex > 0 && rd.AnswersObj.TryGetValue(short.Parse(Grid.Columns[e.ColumnIndex].Name), out var u)) e.Value = u;
 			};
-			Grid.DataSource = Datas.List;
+			Grid.DataSource = Datas.Rows;
 			Pic.Paper = paper;
 			Form.Controls.Add(Cc);
 			Form.Controls.Add(Pic);
 			Form.Controls.Add(Grid);
 			Cc.Init((t, rd, h) =>
 				{
-					if (t != null) DBHelper.SaveReadData(t, Datas.Datas, rd);
+					if (t != null) DBHelper.SaveReadData(t, Datas, rd);
 					Calls.Add("change:" + h + ":" + rd.ExamNumber);
 					return null;
-				}, Grid, Datas.Datas, 1, Pic, tabCheckModel, () => Calls.Add("start"), () => Calls.Add("batch"), t => Calls.Add("school"),
+				}, Grid, Datas, 1, Pic, tabCheckModel, () => Calls.Add("start"), () => Calls.Add("batch"), t => Calls.Add("school"),
 				new List<TestPaper> { new TestPaper { TestPaperId = 1, TestPaperTitle = "语文" }, new TestPaper { TestPaperId = 2, TestPaperTitle = "数学" } },
 				n => Calls.Add("submit:" + n));
 			Cc.SetPaper(1, paper);
@@ -178,7 +141,7 @@ insert into mk_test_paper_roster (test_paper_id, exam_number, student_id, studen
 			return rd.AnswersObj[code] = u;
 		}
 
-		public ReadData Sheet(int row) => Datas.List[row];
+		public ReadData Sheet(int row) => Datas.Rows[row];
 		public UploadData Ud(int row, short code) => Sheet(row).AnswersObj[code];
 		public ReadData Saved(int row) => DBHelper.GetReadDatas(1).First(r => r.UserSheetPagesId == Sheet(row).UserSheetPagesId);
 		public CorrectionBase View => Cc.CurrentCorrect;

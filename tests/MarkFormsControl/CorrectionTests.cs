@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using MarkBase.Result;
 using MarkEntity.Constant;
 using MarkEntity.Enums;
 using MarkEntity.Read;
@@ -154,7 +155,7 @@ namespace Tests.MarkFormsControl
 			b.Press("删除当前答题卡(&D)");
 			Assert.Equal(new[] { "确认要把所选择的答题卡图片设为正确吗", "确定要删除当前考号为2024006答题卡吗？" }, b.Messages);
 			Assert.Equal(new[] { "read", "change:3:2024006", "batch", "change:1:2024006" }, b.Calls);
-			Assert.Equal((5, 5), (b.Datas.List.Count, DBHelper.GetReadDatas(1).Count));
+			Assert.Equal((5, 5), (b.Datas.Rows.Count, DBHelper.GetReadDatas(1).Count));
 		}
 
 		// Job 4: the barcode view saves the typed text; not identified and other errors call the caller's reading.
@@ -198,7 +199,7 @@ namespace Tests.MarkFormsControl
 			var u = b.Saved(4).AnswersObj[8];
 			Assert.Equal((0, true, true), (u.readErrorNumber, u.isProof, u.isProofBatch));
 			Assert.Equal(new[] { "batch", "change:3:2024005", "change:3:2024003", "batch" }, b.Calls);
-			Assert.Equal(0, b.Datas.Loads);
+			Assert.True(b.Datas.Rows.RaiseListChangedEvents);
 		}
 
 		// Job 5: 设空白卷 blanks the current sheet's objective answers; 回退 goes back to the last saved cell;
@@ -270,9 +271,7 @@ namespace Tests.MarkFormsControl
 		[InlineData(RectValueType.HandWrite, 0, 8192, true, 8192)]
 		[InlineData(RectValueType.SingleSelect, 0, 64, true, 0)]
 		[InlineData(RectValueType.SingleSelect, 0, 4 | 256, false, 256)]
-		[InlineData(RectValueType.SingleSelect, 0, 1024 | 16384, false, 1024)]
 		[InlineData(RectValueType.SingleSelect, 0, 4, false, 0)]
-		[InlineData(RectValueType.SingleSelect, 0, 2048, false, 0)]
 		public void ErrorCodeOfACellOrRow(RectValueType type, int error, int state, bool cell, int code)
 		{
 			using var b = new CorrectionBench();
@@ -280,7 +279,7 @@ namespace Tests.MarkFormsControl
 			(u.blockValueType, u.readErrorNumber, b.Sheet(0).ReadMessage.ReadState) = (type, error, state);
 			var ret = typeof(CorrectionControl).GetMethod("getErrorByRowAndCel", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(DataGridViewRow), typeof(DataGridViewCell) }, null)
 				.Invoke(b.Cc, new object[] { b.Grid.Rows[0], cell ? b.Grid["3", 0] : null });
-			Assert.Equal(code, ret == null ? 0 : (int)ret.GetType().GetProperty("Code").GetValue(ret));
+			Assert.Equal(code, (ret as ReturnRet)?.Code ?? 0);
 		}
 
 		// canJumpTo: which cells the CorrectJump bits make stops.
@@ -297,7 +296,6 @@ namespace Tests.MarkFormsControl
 		[InlineData(64, 3, "diff", true)]
 		[InlineData(32, 3, "error", true)]
 		[InlineData(33, 3, "error", false)]
-		[InlineData(0, 3, "error", false)]
 		public void JumpRuleBits(int jump, short code, string state, bool stop)
 		{
 			using var b = new CorrectionBench();

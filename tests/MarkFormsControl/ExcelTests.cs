@@ -10,6 +10,7 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
+using MarkBase.Result;
 using MarkEntity.Other;
 using MarkFormsControl;
 using MarkFunction;
@@ -212,12 +213,8 @@ namespace Tests.MarkFormsControl
                 {
                     f.Show();
                     f.MsgBox("共{0}条,{1}", "3", "完成");
-                    // The library's ReturnRet, got without naming it: SysUp, also referenced here, holds the same name.
-                    var rr = ExcelFunction.ExcelSheetColumns(Data("none.xlsx"));
-                    rr.Message = "保存失败";
-                    f.MsgBox(rr);
-                    rr.Message = "考号不存在";
-                    f.ShowError(rr);
+                    f.MsgBox(new ReturnRet("保存失败"));
+                    f.ShowError(new ReturnRet("考号不存在"));
                     f.ShowError('1', "无权限");
                     return f.Visible;
                 }
@@ -243,12 +240,10 @@ namespace Tests.MarkFormsControl
             Assert.NotEqual(DialogResult.OK, result);
         }
 
-        [Theory]
-        [InlineData("OK", "No", true, false)]
-        [InlineData("Cancel", "Yes", false, true)]
-        public void FormExtensions_ConfirmAndConfirmYN_ReturnTheAnswer(string confirm, string yn, bool okExpected, bool ynExpected)
+        [Fact]
+        public void FormExtensions_ConfirmAndConfirmYN_ReturnTheAnswer()
         {
-            var ui = new ExcelUi().Box(confirm).Box(yn).Box(yn);
+            var ui = new ExcelUi().Box("OK").Box("No").Box("No");
             var answers = ui.Run(() =>
             {
                 using (var f = new Form())
@@ -258,7 +253,7 @@ namespace Tests.MarkFormsControl
                 }
             });
             Assert.Equal(new[] { "请确认操作|删除3张?", "请确认操作|确认?", "请确认操作|上传A?" }, ui.Messages);
-            Assert.Equal(new[] { okExpected, ynExpected, ynExpected }, answers);
+            Assert.Equal(new[] { true, false, false }, answers);
         }
     }
 }

@@ -1,19 +1,17 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using MarkBase.Entity;
-using MarkEntity.CustomItems.Ext;
 using MarkEntity.EntityClient;
 using MarkEntity.Enums;
 using MarkEntity.Filters;
 using MarkEntity.Read;
+using MarkFormsControl.Example;
 using MarkFormsControl.Grid;
-using MarkInterface;
 using MarkService;
 using Xunit;
 
@@ -78,50 +76,6 @@ namespace Tests.MarkFormsControl
 			base.Dispose(disposing);
 			f?.Dispose();
 		}
-	}
-
-	// The caller's data source: the shown records (child) of a list that holds the filters (parent).
-	sealed class FilterSheets : BindingList<ReadData>, IFilterListChild
-	{
-		public readonly AllSheets All;
-		public FilterSheets(params ReadData[] sheets)
-		{
-			All = new AllSheets(this);
-			All.AddRange(sheets);
-			All.FilterChange();
-		}
-		public IFilterBindingList<ReadData> Parent => All;
-	}
-
-	sealed class AllSheets : List<ReadData>, IFilterBindingList<ReadData>
-	{
-		readonly FilterSheets child;
-		public readonly Dictionary<(FilterTypes, string), CustomFilter> Filters = new Dictionary<(FilterTypes, string), CustomFilter>();
-		public AllSheets(FilterSheets child) => this.child = child;
-		static bool Pass(ReadData rd, CustomFilter f)
-		{
-			if (f.FilterType == FilterTypes.RecordCountFilter)
-				return f.ValueType == FilterValueTypes.AllError ? rd.ReadState != 0 : f.ValueType == FilterValueTypes.AllAccurate ? rd.ReadState == 0 : (rd.ReadState & int.Parse(f.Value)) != 0;
-			if (f.FilterType == FilterTypes.PageIndexFilter) return rd.PageIndex == int.Parse(f.Value);
-			string s = rd.AnswersObj.TryGetValue(short.Parse(f.Key), out var u) ? u.BlockString : "";
-			return f.ValueType == FilterValueTypes.AllNull ? s == "" : f.ValueType == FilterValueTypes.NotNull ? s != "" : s == f.Value;
-		}
-		public void FilterList(FilterTypes filterType, string key, IList<ReadData> result)
-		{
-			foreach (var rd in this.Where(rd => Filters.Where(f => !f.Key.Equals((filterType, key))).All(f => Pass(rd, f.Value))).ToList()) result.Add(rd);
-		}
-		public void AddFilterByType(FilterTypes filterType, string key, CustomFilter filter) => Filters[(filterType, key)] = filter;
-		public void RemoveFilterByType(FilterTypes filterType, string key) => Filters.Remove((filterType, key));
-		public bool ContainsByType(FilterTypes filterType, string key) => Filters.ContainsKey((filterType, key));
-		public void FilterChange()
-		{
-			child.RaiseListChangedEvents = false;
-			child.Clear();
-			FilterList((FilterTypes)(-1), null, child);
-			child.RaiseListChangedEvents = true;
-			child.ResetBindings();
-		}
-		public void LoadAnswersBatch() { }
 	}
 
 	[Collection("MarkData")]
@@ -354,16 +308,21 @@ insert into bc_school values (1, '一中'), (2, '二中');");
 			return rd;
 		}
 
-		static FilterSheets Sheets() => new FilterSheets(Sheet(0, 0, "A"), Sheet(2, ReadErrorType.考号重复, "B"),
-			Sheet(4, ReadErrorType.缺考 | ReadErrorType.考号不存在, ""), Sheet(2, 0, "A", 0));
+		// The caller's list: all sheets and, in Rows, the ones its filters let through.
+		static Sheets Caller()
+		{
+			var sheets = new Sheets(new[] { Sheet(0, 0, "A"), Sheet(2, ReadErrorType.考号重复, "B"), Sheet(4, ReadErrorType.缺考 | ReadErrorType.考号不存在, ""), Sheet(2, 0, "A", 0) });
+			sheets.FilterChange();
+			return sheets;
+		}
 
 		// Job 6: the page column shows each record's sheet; its menu (without the record's own sheet) moves the record.
 		[Fact]
 		public void PageMenuMovesTheRecordToAnotherSheet()
 		{
-			var sheets = Sheets();
+			var sheets = Caller();
 			var col = new CustomPageIndexColumn();
-			using var g = new GridHost(sheets, col);
+			using var g = new GridHost(sheets.Rows, col);
 			col.SetPageInfo(3, Constants.Projects.getPaperBySheetBlockId(11).Data.paper);
 			Assert.Equal(new object[] { 1, 2, 3, null }, Enumerable.Range(0, 4).Select(r => g[0, r].Value));
 			var moved = new List<(object, ReadData, byte)>();
@@ -403,17 +362,17 @@ insert into bc_school values (1, '一中'), (2, '二中');");
 		[Fact]
 		public void HeaderFilterListsChoicesAndFilters()
 		{
-			var sheets = Sheets();
+			var sheets = Caller();
 			var msg = new CustomMessageTextBoxColumn { DataPropertyName = "ExamNumber" };
 			var page = new CustomPageIndexColumn();
 			var answer = new DataGridViewTextBoxColumn { DataPropertyName = "1", HeaderCell = new DataGridViewAutoFilterColumnHeaderCell(), Width = 120 };
-			using var g = new GridHost(sheets, msg, page, answer);
+			using var g = new GridHost(sheets.Rows, msg, page, answer);
 			page.SetPageInfo(3, Constants.Projects.getPaperBySheetBlockId(11).Data.paper);
 			var list = DropDown(g, 0);
 			Assert.Equal(new[] { "所有", "所有正确", "所有错误", "缺考", "考号重复", "考号不存在" }, Texts(list));
 			Choose(list, "考号重复");
 			Assert.False(list.Visible);
-			Assert.Equal(new[] { sheets.All[1] }, sheets);
+			Assert.Equal(new[] { sheets[1] }, sheets.Rows);
 			// ResetFilter keeps the header's choice while the list holds its filter, and drops it when the caller removed it.
 			var header = (DataGridViewAutoFilterColumnHeaderCellSelf)msg.HeaderCell;
 			header.ResetFilter();
@@ -421,8 +380,8 @@ insert into bc_school values (1, '一中'), (2, '二中');");
 			g.Focus();
 			Assert.Equal(new[] { "所有", "B" }, Texts(DropDown(g, 2)));
 			g.Focus();
-			sheets.All.Filters.Clear();
-			sheets.All.FilterChange();
+			sheets.RemoveFilterByType(FilterTypes.RecordCountFilter, "0");
+			sheets.FilterChange();
 			header.ResetFilter();
 			Assert.Equal("所有", DropDown(g, 0).SelectedItem.ToString());
 			g.Focus();
@@ -431,9 +390,9 @@ insert into bc_school values (1, '一中'), (2, '二中');");
 			list = DropDown(g, 2);
 			Assert.Equal(new[] { "所有", "所有为空", "所有非空", "A", "B" }, Texts(list));
 			Choose(list, "所有为空");
-			Assert.Equal(new[] { sheets.All[2] }, sheets);
+			Assert.Equal(new[] { sheets[2] }, sheets.Rows);
 			Choose(DropDown(g, 2), "所有");
-			Assert.Equal(4, sheets.Count);
+			Assert.Equal(4, sheets.Rows.Count);
 		}
 	}
 }

@@ -1,3 +1,4 @@
+extern alias SysUp;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -28,8 +29,8 @@ namespace Tests.SysUp
 		public Env()
 		{
 			// xunit shadow-copies SysUp.exe; Mono looks for libkernel32.so beside the copy.
-			var exeDir = Path.GetDirectoryName(typeof(global::SysUp.FormUpdate).Assembly.Location);
-			var so = Path.Combine(Path.GetDirectoryName(new Uri(typeof(global::SysUp.FormUpdate).Assembly.CodeBase).LocalPath), "libkernel32.so");
+			var exeDir = Path.GetDirectoryName(typeof(SysUp::SysUp.FormUpdate).Assembly.Location);
+			var so = Path.Combine(Path.GetDirectoryName(new Uri(typeof(SysUp::SysUp.FormUpdate).Assembly.CodeBase).LocalPath), "libkernel32.so");
 			if (!File.Exists(Path.Combine(exeDir, "libkernel32.so")))
 				File.Copy(so, Path.Combine(exeDir, "libkernel32.so"));
 			Files = new[] { Name + "/a.txt", Name + "/big.bin", Name + "/sub/b.txt" };

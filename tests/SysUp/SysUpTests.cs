@@ -1,3 +1,4 @@
+extern alias SysUp;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,7 +10,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using SysUp;
+using SysUp::SysUp;
 using Xunit;
 using static Tests.SysUp.Env;
 
