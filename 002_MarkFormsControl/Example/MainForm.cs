@@ -132,7 +132,7 @@ class MainForm : Form
 				TestPaperId = Sample.TestPaperId, PaperSubjectId = 1, ObjectiveNo = paper.GetOmrTitle(r.BlockCode), MaxOptionCount = r.MaxOptionCount,
 				ObjectiveOption = string.Join(",", r.AreaOmr.OptionString.ToCharArray()), Score = r.MaxOptionCount == 1 ? 2 : 3,
 			}).ToList());
-		var grid = new DataGridView { Dock = DockStyle.Fill, AutoGenerateColumns = false, AllowUserToAddRows = false };
+		var grid = new DataGrid { Dock = DockStyle.Fill, AutoGenerateColumns = false, AllowUserToAddRows = false };
 		var answer = new ObjectiveAnswerColumn { HeaderText = "答案", DataPropertyName = "AnswerString" };
 		var subject = new PaperSubjectColumn { HeaderText = "科目", DataPropertyName = "PaperSubjectId" };
 		grid.Columns.AddRange(new DataGridViewTextBoxColumn { HeaderText = "题号", DataPropertyName = "ObjectiveNo", ReadOnly = true },
@@ -162,9 +162,9 @@ class MainForm : Form
 	}
 
 	// A grid over the filtered sheets whose unbound columns take their values from the sheet.
-	DataGridView SheetGrid(Func<ReadData, string, object> value, params DataGridViewColumn[] columns)
+	DataGrid SheetGrid(Func<ReadData, string, object> value, params DataGridViewColumn[] columns)
 	{
-		var grid = new DataGridView { Dock = DockStyle.Fill, AutoGenerateColumns = false, AllowUserToAddRows = false, VirtualMode = true, RowHeadersWidth = 24 };
+		var grid = new DataGrid { Dock = DockStyle.Fill, AutoGenerateColumns = false, AllowUserToAddRows = false, VirtualMode = true, RowHeadersWidth = 24 };
 		grid.Columns.AddRange(columns);
 		grid.DataSource = sheets.Rows;
 		// Mono sorts bound rows on a header click (the list cannot sort).
@@ -212,31 +212,45 @@ class MainForm : Form
 		grid.CellContentClick += (s, e) =>
 		{
 			if (e.RowIndex >= 0 && grid.Columns[e.ColumnIndex].Name == "link")
-				MessageBox.Show(this, Errors(sheets.Rows[e.RowIndex]) + "\n" + Messages(sheets.Rows[e.RowIndex]), "识别错误");
+				this.MsgBox(Errors(sheets.Rows[e.RowIndex]) + "\n" + Messages(sheets.Rows[e.RowIndex]));
 		};
 		return new Control[] { grid };
 	}
 
+	// The imported rows, each with its elective subjects (PaperPreSubjectColumn works on a list of TestPaperRosterImport).
 	Control[] ExcelTab()
 	{
-		var grid = new DataGridView { Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false };
+		var grid = new DataGrid { Dock = DockStyle.Fill, AutoGenerateColumns = false, AllowUserToAddRows = false, VirtualMode = true };
+		System.Data.DataTable table = null;
+		grid.CellValueNeeded += (s, e) =>
+		{
+			if (grid.Columns[e.ColumnIndex].DataPropertyName.Length == 0) e.Value = table.Rows[e.RowIndex][e.ColumnIndex];
+		};
 		return new Control[] { grid, Bar(Button("从Excel导入名单…", () =>
 		{
 			var ret = FormExcelSelect.SelectDatas("*考号", "*姓名", "学校");
 			if (ret.isError())
 			{
+				if (ret.Message.Length > 0) this.ShowError(ret);
 				Say("SelectDatas：" + (ret.Message.Length == 0 ? "已取消" : ret.Message));
 				return;
 			}
-			grid.DataSource = ret.Data;
-			Say($"SelectDatas：读入 {ret.Data.Rows.Count} 行");
+			table = ret.Data;
+			grid.DataSource = null;
+			grid.Columns.Clear();
+			foreach (System.Data.DataColumn c in table.Columns) grid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = c.ColumnName, ReadOnly = true });
+			grid.Columns.Add(new PaperPreSubjectColumn { HeaderText = "选考科目", DataPropertyName = "PreSubject" });
+			grid.DataSource = table.Rows.Cast<System.Data.DataRow>().Select(r => new TestPaperRosterImport()).ToList();
+			Say($"SelectDatas：读入 {table.Rows.Count} 行");
+			this.MsgBox("读入 {0} 行", table.Rows.Count.ToString());
 		})) };
 	}
 
 	Control[] CorrectionTab()
 	{
 		var pic = new MarkPictureBoxMulti { Dock = DockStyle.Right, Width = 560, Paper = paper };
-		var correction = new CorrectionControl { Dock = DockStyle.Top };
+		// Across the tab above the grid and the picture, the views get their designed width; at least three tool-strip rows high.
+		var correction = new CorrectionControl { Dock = DockStyle.Top, MinimumSize = new Size(0, 84), Height = 84 };
 		var codes = paper.AreasObject.Values.Where(a => a.Part.AreasUserCode?.Contains(a) == true || a is AreaOmrOptions o && o.AreaOmr.RectValueType != RectValueType.Exam_number)
 			.OrderBy(a => a.Part.PartIndex).ThenBy(a => a.BlockCode).ToList();
 		var columns = new List<DataGridViewColumn>
@@ -289,6 +303,7 @@ class MainForm : Form
 		};
 		correction.CellClick += Click;
 		Shown += (s, e) => Click(grid, new DataGridViewCellEventArgs(1, 0));
+		correction.tsbReadCurPos.Click += (s, e) => Say("手动识别：重新识别当前答题卡（示例没有扫描仪）");
 		correction.SaveFinish += (s, rd) => Say($"SaveFinish：{rd.ExamNumber} 已保存");
 		correction.Init(ReadDataChange, grid, sheets, 3, pic, false,
 			() => Say("startRead：开始识别（示例没有扫描仪）"),
@@ -312,9 +327,7 @@ class MainForm : Form
 		type.Items.AddRange(ReadErrorType.Strings.Where(e => e.Key > 0).Select(e => e.Value).ToArray());
 		type.SelectedIndex = 0;
 		type.SelectedIndexChanged += (s, e) => correction.CurrentErrorType = ReadErrorType.Strings.FirstOrDefault(x => x.Value == (string)type.SelectedItem).Key;
-		var left = new Panel { Dock = DockStyle.Fill };
-		left.Controls.AddRange(new Control[] { grid, correction, Bar(new Label { Text = "纠错类型", AutoSize = true, Padding = new Padding(0, 6, 0, 0) }, type) });
-		return new Control[] { left, pic };
+		return new Control[] { grid, new Splitter { Dock = DockStyle.Right }, pic, correction, Bar(new Label { Text = "纠错类型", AutoSize = true, Padding = new Padding(0, 6, 0, 0) }, type) };
 	}
 
 	// The caller's hook for a changed sheet: save it through DBHelper (inside the caller's transaction when there is one).

@@ -16,7 +16,7 @@ using static MarkService.Constants;
 namespace MarkFormsControl.Example;
 
 // The sample project: a new data file (the library applies its schema), a test paper whose sheet template has
-// two single-sided pages, a roster across two schools, ten read sheets with errors, and their scans as jpg files.
+// two single-sided pages, a roster across two schools, sixteen read sheets with errors, and their scans as jpg files.
 static class Sample
 {
 	public const long TestPaperId = 1, SheetBlockId = 1;
@@ -53,7 +53,9 @@ static class Sample
 		("240199", 0, 1, "240199", "ABDDC", 0), ("240201", 0, 2, "240201", "缺", 0),
 		("240201", 1, 2, "240201", "A,ABCD,CD", 0), ("240202", 0, 2, "240202", "DCBAD", 0),
 		("240202", 0, 2, "240202", "DCBAB", 0), ("240203", 1, 2, "2402?3", "B,B,B", 0),
-		("240103", 1, 1, "240103", "D,A,C", ReadErrorType.试卷折角),
+		("240103", 1, 1, "240103", "D,A,C", ReadErrorType.试卷折角), ("240103", 0, 1, "240103", "CABDA", ReadErrorType.定位点错误),
+		("240104", 0, 1, "240104", "DDCBA", ReadErrorType.图片尺寸错误), ("240204", 1, 2, "240204", "A,B,C", ReadErrorType.图片方向错误),
+		("240203", 0, 1, "240203", "BADCB", ReadErrorType.学校错误), ("240202", 1, 2, "240202", "AB,C,D", ReadErrorType.其他错误),
 	};
 
 	public static Paper Create()
@@ -77,7 +79,7 @@ static class Sample
 			Insert(tran, "mk_paper_subject", ("paper_subject_id", id), ("test_paper_id", TestPaperId), ("paper_subject_title", title));
 		foreach (var (id, title) in new[] { (1, "第一中学"), (2, "实验中学") })
 			Insert(tran, "bc_school", ("school_id", id), ("school_title", title));
-		foreach (var (en, name, school) in new[] { ("240101", "张三", 1), ("240102", "李四", 1), ("240103", "王五", 1), ("240201", "赵六", 2), ("240202", "孙七", 2), ("240203", "周八", 2) })
+		foreach (var (en, name, school) in new[] { ("240101", "张三", 1), ("240102", "李四", 1), ("240103", "王五", 1), ("240201", "赵六", 2), ("240202", "孙七", 2), ("240203", "周八", 2), ("240104", "吴九", 1), ("240204", "郑十", 2) })
 			Insert(tran, "mk_test_paper_roster", ("test_paper_id", TestPaperId), ("exam_number", en), ("student_id", long.Parse(en)), ("student_title", name),
 				("school_id", school), ("exam_room", "0" + school), ("seat_number", en.Substring(4)));
 		tran.Commit();

@@ -49,6 +49,8 @@ namespace MarkFormsControl
                 };
                 Controls.Add(checkBoxes[i]);
             }
+            // Under Mono the 12 px font leaves a button of the default 23 px height blank.
+            btnOk.Size = btnCancel.Size = new Size(75, 32);
             btnOk.Text = "确定";
             btnOk.Location = new Point(100, ClientSize.Height - 40);
             btnOk.Click += btnOk_Click;

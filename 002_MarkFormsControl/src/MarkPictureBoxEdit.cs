@@ -38,9 +38,10 @@ namespace MarkFormsControl
         }
         public void PastImage()
         {
-            if (Clipboard.ContainsImage())
+            // Under Mono the clipboard can report a picture that GetImage does not hand back: that is no picture.
+            System.Drawing.Image image = Clipboard.ContainsImage() ? Clipboard.GetImage() : null;
+            if (image != null)
             {
-                System.Drawing.Image image = Clipboard.GetImage();
                 // Each paste makes a new Area key, so pasting the same clipboard picture twice
                 // gives two separate entries.
                 Area area = new Area(null, 0);

@@ -356,6 +356,15 @@ insert into bc_school values (1, '一中'), (2, '二中');");
 			typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0) });
 		}
 
+		// Enter as the message loop hands it over: asked for as input, not taken by the grid as its dialog key, then KeyDown.
+		static void Enter(ListBox list, string text)
+		{
+			list.SelectedIndex = Array.IndexOf(Texts(list), text);
+			var m = Message.Create(list.Handle, 0x100, (IntPtr)Keys.Enter, IntPtr.Zero);
+			Assert.Equal(PreProcessControlState.MessageNeeded, list.PreProcessControlMessage(ref m));
+			typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { new KeyEventArgs(Keys.Enter) });
+		}
+
 		static string[] Texts(ListBox list) => list.Items.Cast<object>().Select(o => o.ToString()).ToArray();
 
 		// Job 6: the header lists the error types, pages or answer texts of the shown records and filters on a choice.
@@ -389,7 +398,8 @@ insert into bc_school values (1, '一中'), (2, '二中');");
 			g.Focus();
 			list = DropDown(g, 2);
 			Assert.Equal(new[] { "所有", "所有为空", "所有非空", "A", "B" }, Texts(list));
-			Choose(list, "所有为空");
+			Enter(list, "所有为空");
+			Assert.False(list.Visible);
 			Assert.Equal(new[] { sheets[2] }, sheets.Rows);
 			Choose(DropDown(g, 2), "所有");
 			Assert.Equal(4, sheets.Rows.Count);

@@ -247,6 +247,15 @@ namespace Tests.MarkFormsControl
 			box.RemoveCurrentImage();
 			Assert.Null(box.Apply());
 			Assert.All(box.ImageMat.GetRawData(), b => Assert.Equal(128, b));
+			// Ctrl+V with a picture that Mono's clipboard reports but does not hand back: told there is none, nothing pasted.
+			var ui = new ExcelUi().Box("OK");
+			Assert.Null(ui.Run(() =>
+			{
+				Clipboard.SetImage(new Bitmap(4, 4));
+				box.Press(Keys.Control | Keys.V);
+				return box.Apply();
+			}));
+			Assert.Equal(new[] { "|剪切板上没有图片。" }, ui.Messages);
 		}
 
 		class Tabs : KMenuTabControl

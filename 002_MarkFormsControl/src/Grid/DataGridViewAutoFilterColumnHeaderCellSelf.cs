@@ -101,6 +101,7 @@ namespace MarkFormsControl.Grid
             dropDownListBox.Bounds = new Rectangle(header.Left, header.Bottom, Math.Max(header.Width, 120),
                 Math.Max(dropDownListBox.ItemHeight + 4, Math.Min(dropDownListBox.ItemHeight * dropDownListBox.Items.Count + 4, DataGridView.ClientSize.Height - header.Bottom)));
             dropDownListBox.MouseClick += DropDownListBox_MouseClick;
+            dropDownListBox.PreviewKeyDown += DropDownListBox_PreviewKeyDown;
             dropDownListBox.KeyDown += DropDownListBox_KeyDown;
             dropDownListBox.LostFocus += DropDownListBox_LostFocus;
             dropDownShowing = true;
@@ -116,6 +117,7 @@ namespace MarkFormsControl.Grid
             bool wasShowing = dropDownShowing;
             dropDownShowing = false;
             dropDownListBox.MouseClick -= DropDownListBox_MouseClick;
+            dropDownListBox.PreviewKeyDown -= DropDownListBox_PreviewKeyDown;
             dropDownListBox.KeyDown -= DropDownListBox_KeyDown;
             dropDownListBox.LostFocus -= DropDownListBox_LostFocus;
             dropDownListBox.Visible = false;
@@ -130,6 +132,12 @@ namespace MarkFormsControl.Grid
             if (dropDownListBox.IndexFromPoint(e.Location) == ListBox.NoMatches) return;
             UpdateFilter();
             HideDropDownList();
+        }
+
+        // Under Mono the grid takes Enter as its own dialog key; as an input key it reaches the list's KeyDown.
+        private void DropDownListBox_PreviewKeyDown(object sender, PreviewKeyDownEventArgs e)
+        {
+            if (e.KeyCode == Keys.Enter) e.IsInputKey = true;
         }
 
         private void DropDownListBox_KeyDown(object sender, KeyEventArgs e)
