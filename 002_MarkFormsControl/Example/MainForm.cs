@@ -44,7 +44,6 @@ class MainForm : Form
 	{
 		this.paper = paper;
 		sheets = new Sheets(DBHelper.GetReadDatas(Sample.TestPaperId));
-		sheets.FilterChange();
 		Text = "MarkFormsControl 示例 — " + DataHelper.FileName;
 		Font = new Font("WenQuanYi Zen Hei", 9);
 		ClientSize = new Size(1280, 860);

@@ -16,7 +16,11 @@ class Sheets : List<ReadData>, IFilterBindingList<ReadData>, IDatas
 {
 	readonly Dictionary<(FilterTypes, string), CustomFilter> filters = new Dictionary<(FilterTypes, string), CustomFilter>();
 	public Shown Rows { get; }
-	public Sheets(IEnumerable<ReadData> all) : base(all) => Rows = new Shown(this);
+	public Sheets(IEnumerable<ReadData> all) : base(all)
+	{
+		Rows = new Shown(this);
+		FilterChange();
+	}
 
 	public class Shown : BindingList<ReadData>, IFilterListChild
 	{

@@ -92,7 +92,6 @@ insert into mk_test_paper_roster (test_paper_id, exam_number, student_id, studen
 			tran.Commit();
 
 			Datas = new Sheets(DBHelper.GetReadDatas(1));
-			Datas.FilterChange();
 			Grid.Columns.Add(new DataGridViewTextBoxColumn { Name = "ExamNumber", DataPropertyName = "ExamNumber" });
 			foreach (var code in Codes) Grid.Columns.Add(new DataGridViewTextBoxColumn { Name = code.ToString(), ValueType = typeof(object) });
 			Grid.CellValueNeeded += (s, e) =>

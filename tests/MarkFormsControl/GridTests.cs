@@ -309,12 +309,7 @@ insert into bc_school values (1, '一中'), (2, '二中');");
 		}
 
 		// The caller's list: all sheets and, in Rows, the ones its filters let through.
-		static Sheets Caller()
-		{
-			var sheets = new Sheets(new[] { Sheet(0, 0, "A"), Sheet(2, ReadErrorType.考号重复, "B"), Sheet(4, ReadErrorType.缺考 | ReadErrorType.考号不存在, ""), Sheet(2, 0, "A", 0) });
-			sheets.FilterChange();
-			return sheets;
-		}
+		static Sheets Caller() => new Sheets(new[] { Sheet(0, 0, "A"), Sheet(2, ReadErrorType.考号重复, "B"), Sheet(4, ReadErrorType.缺考 | ReadErrorType.考号不存在, ""), Sheet(2, 0, "A", 0) });
 
 		// Job 6: the page column shows each record's sheet; its menu (without the record's own sheet) moves the record.
 		[Fact]
@@ -350,7 +345,7 @@ insert into bc_school values (1, '一中'), (2, '二中');");
 
 		static void Choose(ListBox list, string text)
 		{
-			int i = list.Items.Cast<object>().Select(o => o.ToString()).ToList().IndexOf(text);
+			int i = Array.IndexOf(Texts(list), text);
 			list.SelectedIndex = i;
 			var p = list.GetItemRectangle(i).Location + new Size(2, 2);
 			typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0) });
