@@ -312,7 +312,11 @@ class MainForm : Form
 				foreach (var rd in sheets.Rows.Where(r => r.Selected == 1 || sheets.SelectedCount() == 0 && r == sheets.SelectedItem))
 				{
 					long school = ExamNumberHelper.getSchoolIdByExamNumer(rd.TestPaperId, rd.ExamNumber);
-					if (school != 0) rd.SchoolId = school;
+					if (school != 0)
+					{
+						rd.SchoolId = school;
+						rd.ReadMessage.Remove((uint)(ReadErrorType.学校错误 | ReadErrorType.未匹配学生));
+					}
 					DBHelper.SaveReadData(tran, sheets, rd);
 				}
 				Say("autoSchool：已按考号设置学校");

@@ -38,8 +38,16 @@ namespace MarkFormsControl
         }
         public void PastImage()
         {
-            // Under Mono the clipboard can report a picture that GetImage does not hand back: that is no picture.
-            System.Drawing.Image image = Clipboard.ContainsImage() ? Clipboard.GetImage() : null;
+            // Under Mono the clipboard can report a picture that GetImage does not hand back, or fail to read
+            // another program's picture: that is no picture.
+            System.Drawing.Image image = null;
+            try
+            {
+                image = Clipboard.ContainsImage() ? Clipboard.GetImage() : null;
+            }
+            catch (Exception)
+            {
+            }
             if (image != null)
             {
                 // Each paste makes a new Area key, so pasting the same clipboard picture twice
