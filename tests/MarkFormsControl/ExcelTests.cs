@@ -56,6 +56,8 @@ namespace Tests.MarkFormsControl
             {
                 work.Add(() =>
                 {
+                    // Drops a quit that Application.ExitThread on another thread (SysUp's) posted here, to the first UI thread.
+                    Application.DoEvents();
                     var sw = Stopwatch.StartNew();
                     var timer = new Timer { Interval = 150 };
                     timer.Tick += (s, e) =>
