@@ -151,13 +151,13 @@ class MainForm : Form
 		return new Control[] { grid };
 	}
 
-	// Error titles of a sheet, the messages, and "objective rows / answered ones" for the progress column.
+	// Error titles of a sheet, the messages, and "answered ones / objective rows" for the progress column.
 	static string Errors(ReadData rd) => string.Join(",", ReadErrorType.Strings.Where(e => e.Key > 0 && (rd.ReadState & e.Key) != 0).Select(e => e.Value));
 	static string Messages(ReadData rd) => string.Join("；", rd.ReadMessage.MessageDic.Values);
 	static string Progress(ReadData rd)
 	{
 		var obj = rd.AnswersObj.Values.Where(u => u.blockValueType == RectValueType.SingleSelect || u.blockValueType == RectValueType.MultiSelect).ToList();
-		return obj.Count + "/" + obj.Count(u => u.BlockValue[0] != 0);
+		return obj.Count(u => u.BlockValue[0] != 0) + "/" + obj.Count;
 	}
 
 	// A grid over the filtered sheets whose unbound columns take their values from the sheet.

@@ -69,6 +69,10 @@ namespace MarkFormsControl
 
             Width = (picWidth + controlDis) * perReadCount + thisDis;
             var controls = Controls;
+            for (int i = controls.Count - 1; i > -1; i--)
+            {
+                controls[i].Dispose();
+            }
             controls.Clear();
 
             foreach (Control c in controls)
@@ -98,13 +102,13 @@ namespace MarkFormsControl
             if (direction == 1)
             {
                 // Example: maxHeight 590, 2 rows → 290 high, 406 wide; with 2 per row, 822 > 800,
-                // so 395 wide and 207 high.
+                // so 395 wide and 282 high.
                 picHeight = maxHeight / maxPaperCount - controlDis;
                 picWidth = (int)(picHeight * 1.4);
                 if ((picWidth + controlDis) * perReadCount > maxWidth)
                 {
                     picWidth = maxWidth / perReadCount - controlDis;
-                    picHeight = (int)(picHeight / 1.4);
+                    picHeight = (int)(picWidth / 1.4);
                 }
             }
             else

@@ -146,6 +146,10 @@ namespace MarkFormsControl
         {
             // Rows from the previously selected sheet are discarded. ColIndex is written back only
             // on confirm.
+            for (int i = flp.Controls.Count - 1; i > -1; i--)
+            {
+                flp.Controls[i].Dispose();
+            }
             flp.Controls.Clear();
             var selectSheetName = cmbSheet.Text;
             List<string> excelColumns = null;

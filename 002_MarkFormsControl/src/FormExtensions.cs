@@ -63,8 +63,8 @@ namespace MarkFormsControl
             else
             {
                 MessageBox.Show(frm, msg, "错误信息提示", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                frm.DialogResult = DialogResult.None;
             }
-            frm.DialogResult = DialogResult.None;
         }
         /// <summary>
         /// 请求确认操作

@@ -10,7 +10,7 @@ namespace MarkFormsControl
         [Browsable(true)]
         [Description("选项卡标题字体颜色")]
         [Category("TitleColor")]
-        [DefaultValue(typeof(Color), "Black")]
+        [DefaultValue(typeof(Color), "White")]
         public Color TitleFontColor
         {
             get { return FontColor; }
@@ -28,7 +28,7 @@ namespace MarkFormsControl
         [Browsable(true)]
         [Description("选项卡标题字体悬浮颜色")]
         [Category("TitleColor")]
-        [DefaultValue(typeof(Color), "White")]
+        [DefaultValue(typeof(Color), "LightSeaGreen")]
         public Color TitleMoveColor
         {
             get { return MoveColor; }
@@ -67,13 +67,16 @@ namespace MarkFormsControl
         protected override void OnPaint(PaintEventArgs e)
         {
             Rectangle r = base.ClientRectangle;
-            e.Graphics.FillRectangle(new SolidBrush(TabControlBackColor), r);
+            using (SolidBrush back = new SolidBrush(TabControlBackColor))
+            {
+                e.Graphics.FillRectangle(back, r);
+            }
             if (this.ItemSize != TabControlItemSize)
             {
                 // This is set only on a change, because assigning ItemSize relayouts the tabs.
                 this.ItemSize = TabControlItemSize;
             }
-            StringFormat format = new StringFormat();
+            using StringFormat format = new StringFormat();
             format.LineAlignment = StringAlignment.Center;
             format.Alignment = StringAlignment.Near;
             for (int i = 0; i < this.TabCount; i++)
@@ -95,6 +98,7 @@ namespace MarkFormsControl
                 {
                     textColor = Color.Black;
                     brush = new SolidBrush(this.MoveColor);
+                    brush.Dispose();
                     brush = new LinearGradientBrush(rectangle1.Location,
                     new Point(rectangle1.X, rectangle1.Y + rectangle1.Height),
                     Color.FromArgb(255, 238, 142),
@@ -132,16 +136,18 @@ namespace MarkFormsControl
                     g.FillPolygon(brush, pts, FillMode.Winding);
                 }
 
+                brush.Dispose();
                 brush = new SolidBrush(textColor);
 
                 SizeF sf = g.MeasureString(this.Controls[i].Text, this.Font);
                 // Text is centred horizontally. For example, a 129px width and 60px text move X by
-                // 34. Y becomes (height − text height)/2 + 2, so a 39px band and 21px text give
-                // 11.
+                // 34. Y becomes the tab's own top plus (height − text height)/2 + 2, so a 39px band
+                // and 21px text give 11 below it.
                 rectangle1.X += (int)((rectangle1.Width - sf.Width) / 2);
-                rectangle1.Y = (int)((rectangle1.Height - sf.Height) / 2) + 2;
+                rectangle1.Y = this.GetTabRect(i).Y + (int)((rectangle1.Height - sf.Height) / 2) + 2;
 
                 g.DrawString(this.TabPages[i].Text, this.Font, brush, rectangle1, format);
+                brush.Dispose();
             }
         }
 

@@ -398,7 +398,10 @@ namespace MarkFormsControl
             {
                 if (Image == null)
                 {
-                    pe.Graphics.DrawString("未加载到图片", new Font("宋体", 24), Brushes.Red, new PointF(100, 100));
+                    using (Font font = new Font("宋体", 24))
+                    {
+                        pe.Graphics.DrawString("未加载到图片", font, Brushes.Red, new PointF(100, 100));
+                    }
                 }
                 // Exceptions from base painting are logged only in this untransformed branch.
                 try
@@ -1148,7 +1151,10 @@ namespace MarkFormsControl
                 {
                     _image.Dispose();
                 }
-
+                if (_bitmap != null)
+                {
+                    _bitmap.Dispose();
+                }
 
             }
             base.Dispose(disposing);

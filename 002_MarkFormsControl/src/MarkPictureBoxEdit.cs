@@ -24,6 +24,10 @@ namespace MarkFormsControl
         }
         public void ClearArea()
         {
+            foreach (var image in images.Values)
+            {
+                image.Dispose();
+            }
             images.Clear();
             CurrentArea = null;
         }
@@ -237,7 +241,7 @@ namespace MarkFormsControl
             }
             catch
             {
-                return null;
+                throw;
             }
             finally
             {
@@ -249,14 +253,13 @@ namespace MarkFormsControl
         }
         public void RemoveCurrentImage()
         {
-            // Removing only takes the picture out of the dictionary; its image is not disposed
-            // here.
             if (!(CurrentArea is Area ad))
             {
                 return;
             }
             if (images.ContainsKey(ad))
             {
+                images[ad].Dispose();
                 images.Remove(ad);
             }
             Invalidate();

@@ -31,24 +31,24 @@ namespace SysUp
 				int len = 2048;
 				long fileSize = response.ContentLength;
 				int readSize;
-				byte[] ret = new byte[fileSize];
+				MemoryStream ret = new MemoryStream();
 				byte[] buffer = new byte[len];
 				readSize = stream.Read(buffer, 0, len);
 
 				while (readSize > 0)
 				{
 					Thread.Sleep(10);
-					Buffer.BlockCopy(buffer, 0, ret, count, readSize);
+					ret.Write(buffer, 0, readSize);
 
 					count += readSize;
 					readSize = stream.Read(buffer, 0, len);
 					if (process != null)
-						if (!process.Invoke(fileSize, count))
+						if (!process.Invoke(Math.Max(fileSize, count), count))
 						{
 							return new ReturnRet<byte[]>("下载已取消");
 						}
 				}
-				return new ReturnRet<byte[]>(ret);
+				return new ReturnRet<byte[]>(ret.ToArray());
 			}
 			catch (Exception ex)
 			{

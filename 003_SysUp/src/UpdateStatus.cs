@@ -147,6 +147,7 @@ namespace SysUp
                         if (ret.isError())
                         {
                             isError = true;
+                            item.IsError = true;
                             showError("下载" + item.fileName + "失败:" + ret.Message);
                             showMessage("下载" + item.fileName + "失败:" + ret.Message);
                         }

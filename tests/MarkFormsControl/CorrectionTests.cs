@@ -66,6 +66,10 @@ namespace Tests.MarkFormsControl
 			b.Press("提交");
 			Assert.Equal("考号2024003已经有答题卡", Assert.Single(b.Messages));
 			Assert.Equal(("", ReadErrorType.考号不存在 | ReadErrorType.考号重复), (b.Sheet(1).ExamNumber, b.Sheet(1).ReadState));
+			box.Text = "2024004";   // the list finds a student by exam number too
+			b.Typed(box);
+			Assert.Equal(new[] { "赵六 2024004 一中" }, shown.Items.Cast<global::MarkFormsControl.Menu.AutocompleteItem>().Select(i => i.MenuText));
+			b.Cc.autoMenu.Hide();
 			b.Find<CheckBox>(b.View, "只显示未匹配学生").Checked = true;
 			box.Text = "2024";
 			b.Typed(box);
@@ -74,6 +78,16 @@ namespace Tests.MarkFormsControl
 			b.Press("提交");
 			Assert.Equal(("2024002", 0), (b.Sheet(1).ExamNumber, b.Sheet(1).ReadState));
 			Assert.Equal(("2024002", "2024002"), (b.Saved(1).ExamNumber, b.Saved(1).AnswersObj[1].BlockString));
+		}
+
+		// Job 2: a neighbouring sheet whose exam number is shorter than two digits gives no suggestion.
+		[Fact]
+		public void ExamNumberViewSuggestsNothingFromAShortNeighbour()
+		{
+			using var b = new CorrectionBench();
+			b.Db.ExecuteNonQuery(null, "update mk_user_sheet_pages set exam_number='7' where exam_number='2024001'");
+			b.Click(1, 0);
+			Assert.Equal(("CorrectionNoError", "", "2024099"), (b.ViewName, b.Text("lblSmart"), b.Find<TextBoxValue>(b.View, null).Text));
 		}
 
 		// Job 3: the duplicate view (single-sheet mode) shows the ID blocks of the sheets side by side and loads the one clicked.
@@ -109,6 +123,10 @@ namespace Tests.MarkFormsControl
 			Assert.Equal("确认要把所选择的答题卡设置为非缺考吗", b.Messages[1]);
 			Assert.Equal((0, 0), (b.Ud(3, 6).BlockValue[0], b.Saved(3).AnswersObj[6].BlockValue[0]));
 			Assert.Equal(new[] { "change:3:2024004", "change:3:2024004", "batch" }, b.Calls);
+			b.Click(3, 6);
+			b.View.CurrentReadData = null;   // no open sheet: the mark is still confirmed
+			b.Press("确认本考生缺考(&A)");
+			Assert.Equal(1, b.Ud(3, 6).BlockValue[0]);
 		}
 
 		// Job 4: the optional view ticks the marked options; a click saves the ticked ones and stays.
@@ -142,6 +160,9 @@ namespace Tests.MarkFormsControl
 			Assert.Equal((2L, 20L), (b.Sheet(0).TestPaperId, b.Sheet(0).SheetBlockId));
 			Assert.Equal(new[] { "change:2:2024001", "batch" }, b.Calls);
 			Assert.Equal("2024001", Assert.Single(DBHelper.GetReadDatas(2)).ExamNumber);
+			b.Cc.currentSheets.RemoveAt(1);
+			b.View.SetValue((UploadData)null);   // fewer subjects than buttons: the spare one is hidden
+			Assert.False(b.Find<Button>(b.View, "数学").Visible);
 		}
 
 		// Job 4: the image view clears the image error, calls the caller's reading or deletes the sheet.
@@ -204,6 +225,27 @@ namespace Tests.MarkFormsControl
 			Assert.True(b.Datas.Rows.RaiseListChangedEvents);
 		}
 
+		// Job 5: a write the data file refuses is shown: a single save (提交) stays on its cell, a batch (设置为非缺考 of
+		// two sheets, 批量确认) is rolled back whole.
+		[Fact]
+		public void ARefusedWriteIsShownAndItsBatchRolledBack()
+		{
+			using var b = new CorrectionBench();
+			b.Db.ExecuteNonQuery(null, "create trigger refuse before update on mk_user_sheet_pages when old.exam_number in ('2024001', '2024003', '2024005') begin select raise(abort, '写入失败'); end");
+			b.Click(2, 3);
+			b.Find<TextBox>(b.View, null).Text = "A";
+			b.Press("提交");
+			Assert.Equal((2, "3", "AB"), (b.Grid.CurrentCell.RowIndex, b.Grid.CurrentCell.OwningColumn.Name, b.Saved(2).AnswersObj[3].BlockString));
+			b.Click(3, 6);
+			b.Sheet(0).Selected = b.Sheet(3).Selected = 1;
+			b.Press("本考生不是缺考(&S)");
+			Assert.Equal(1, b.Saved(3).AnswersObj[6].BlockValue[0]);   // saved before the refused sheet, rolled back
+			b.Sheet(4).Selected = 1;
+			b.Cc.Controls.OfType<ToolStrip>().First().Items["tsbForcePass"].PerformClick();
+			Assert.Equal(5, b.Messages.Count);
+			Assert.All(new[] { 0, 2, 4 }, i => Assert.Contains("写入失败", b.Messages[i]));
+		}
+
 		// Job 5: 设空白卷 blanks the current sheet's objective answers; 回退 goes back to the last saved cell;
 		// 水平图片 switches the picture box to GotoPoint; 跳转 sets and saves the jump rules.
 		[Fact]
@@ -248,6 +290,8 @@ namespace Tests.MarkFormsControl
 			string At() => b.Grid.CurrentCell.RowIndex + ":" + b.Grid.CurrentCell.OwningColumn.Name + ":" + b.ViewName;
 			b.Key(Keys.Control | Keys.Down);
 			Assert.Equal("1:1:CorrectionOmr", At());
+			// A handwriting cell is passed when its own sheet has an exam number, though the open one has none.
+			(b.Ud(2, 1).blockValueType, b.Ud(2, 1).readErrorNumber) = (RectValueType.HandWrite, ReadErrorType.选择题错误);
 			b.Key(Keys.Control | Keys.Down);
 			Assert.Equal("2:3:CorrectionOmr", At());
 			b.Key(Keys.Right);

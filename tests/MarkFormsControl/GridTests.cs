@@ -164,7 +164,8 @@ namespace Tests.MarkFormsControl
 			Assert.Equal(5, list[0].ScoreType);
 		}
 
-		// Job 1: the score column shows the score; painted multiple-choice rows become read-only, single-choice rows editable.
+		// Job 1: the score column shows the score; painted multiple-choice rows become read-only, single-choice rows
+		// editable, and painting again flips no cell's read-only state (each flip would paint the cell again).
 		[Fact]
 		public void ScoreColumnShowsTheScore()
 		{
@@ -173,6 +174,15 @@ namespace Tests.MarkFormsControl
 			g.Snap();
 			Assert.Equal((2m, 4m), (g[0, 0].Value, g[0, 1].Value));
 			Assert.Equal((false, true), (g[0, 0].ReadOnly, g[0, 1].ReadOnly));
+			var readOnly = new[] { false, true };
+			int flips = 0;
+			g.CellStateChanged += (s, e) =>
+			{
+				flips += e.Cell.ReadOnly != readOnly[e.Cell.RowIndex] ? 1 : 0;
+				readOnly[e.Cell.RowIndex] = e.Cell.ReadOnly;
+			};
+			g.Snap();
+			Assert.Equal(0, flips);
 		}
 
 		// Job 3: the six subject buttons toggle the row's subjects.
@@ -193,14 +203,14 @@ namespace Tests.MarkFormsControl
 			Assert.Equal("地理,物理", list[0].PreSubject);
 		}
 
-		// Job 4: the progress bar fills its share for a fraction (type 1) and for "a/b" text (type 2, b of a).
+		// Job 4: the progress bar fills its share for a fraction (type 1) and for "a/b" text (type 2, a of b).
 		[Fact]
 		public void ProgressBarFillsItsShare()
 		{
 			var frac = new CustomProgressBarColumn { ProgressTextType = 1, Width = 200 };
 			var text = new CustomProgressBarColumn { ProgressTextType = 2, Width = 200, ProgressBarColor = Color.Blue };
 			using var g = new GridHost(null, frac, text);
-			g.Rows.Add(0.5, "4/1");
+			g.Rows.Add(0.5, "1/4");
 			g.Rows.Add(0, "0/3");
 			var b = g.Snap();
 			Assert.Equal(Color.Green.ToArgb(), g.Pixel(b, 0, 0, 0.1).ToArgb());

@@ -166,7 +166,7 @@ namespace Tests.MarkFormsControl
 		}
 
 		[Theory]
-		[InlineData(true, 2, 820, 600, 395, 207)]   // horizontal sheets, limited by the width
+		[InlineData(true, 2, 820, 600, 395, 282)]   // horizontal sheets, limited by the width
 		[InlineData(true, 1, 2000, 600, 406, 290)]  // limited by the height
 		[InlineData(false, 4, 820, 600, 195, 273)]  // upright sheets, limited by the width
 		public void ThumbnailsFillPerReadCountARowAndScanThumbCountRows(bool horizontal, int perRead, int w, int h, int picW, int picH)
@@ -199,6 +199,8 @@ namespace Tests.MarkFormsControl
 			panel.Clear();
 			Assert.All(boxes, b => Assert.Null(b.Image));
 			Assert.False(panel.Visible);
+			panel.AddPic(new[] { Page(300, 200) });
+			Assert.All(boxes, b => Assert.True(b.IsDisposed));   // the next picture lays the panel out anew
 		}
 
 		class Edit : MarkPictureBoxEdit
@@ -234,6 +236,9 @@ namespace Tests.MarkFormsControl
 			Assert.Equal(255, px[38 * 200 + 55]);  // its grey paper brightened to white
 			Assert.Equal(128, px[38 * 200 + 30]);  // beside it, untouched
 			Assert.Null(box.Apply());
+			using var none = WithPastedPicture();
+			none.ImageMat = null;
+			Assert.ThrowsAny<Exception>(() => none.Apply());   // a failed merge is not "nothing to write"
 		}
 
 		[Fact]

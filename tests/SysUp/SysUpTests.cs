@@ -37,7 +37,8 @@ namespace Tests.SysUp
 		static UpdateStatus Status(FormUpdate f) => Get<UpdateStatus>(f, "updateStatus");
 		static void Click(FormUpdate f, string button) => Get<Button>(f, button).PerformClick();
 		static bool Visible(FormUpdate f, string control) => Get<Control>(f, control).Visible;
-		static void Ended(FormUpdate f) => Until(() => Status(f).status == UpdateStatus.endStatus);
+		// The run has ended and the window has shown it (the status is set before the last showControl).
+		static void Ended(FormUpdate f) => Until(() => Status(f).status == UpdateStatus.endStatus && !Visible(f, "btnStop"));
 		static bool InBigFile(FormUpdate f)
 		{
 			var bar = Get<ProgressBar>(f, "bar");
@@ -60,7 +61,7 @@ namespace Tests.SysUp
 			using var f = Open(env.Url);
 			bool moved = false;
 			Click(f, "btnStart");
-			Until(() => (moved |= InBigFile(f)) & Status(f).status == UpdateStatus.endStatus);
+			Until(() => (moved |= InBigFile(f)) & Status(f).status == UpdateStatus.endStatus & !Visible(f, "btnStop"));
 			Assert.True(moved);
 			Assert.False(Status(f).isError);
 			Assert.True(Visible(f, "btnFinish"));
@@ -173,35 +174,59 @@ namespace Tests.SysUp
 			Assert.Equal(copy, item.needCopy());
 		}
 
-		[Fact]
-		public void FileNameThatWouldLeaveUpdateFolderIsRefused()
+		// Answers the file list, then one file, from a local port (with or without their length); returns its address.
+		static string Serve(string list, byte[] file, bool length = true)
 		{
 			var tcp = new TcpListener(IPAddress.Loopback, 0);
 			tcp.Start();
-			var url = $"http://127.0.0.1:{((IPEndPoint)tcp.LocalEndpoint).Port}/";
-			tcp.Stop();
-			using var http = new HttpListener();
-			http.Prefixes.Add(url);
-			http.Start();
-			var list = $"[{{\"fileName\":\"../{env.Name}.txt\",\"datetime\":\"2020-01-02 03:04:05\",\"md5\":\"{Md5(new byte[] { 1 })}\"}}]";
 			Task.Run(() =>
 			{
 				for (int i = 0; i < 2; i++)
 				{
-					var c = http.GetContext();
-					var body = c.Request.Url.AbsolutePath.EndsWith("listjson.aspx") ? Encoding.UTF8.GetBytes(list) : new byte[] { 1 };
-					c.Response.ContentLength64 = body.Length;
-					c.Response.OutputStream.Write(body, 0, body.Length);
-					c.Response.Close();
+					using var c = tcp.AcceptTcpClient();
+					var stream = c.GetStream();
+					var reader = new StreamReader(stream);
+					var body = reader.ReadLine().Contains("listjson.aspx") ? Encoding.UTF8.GetBytes(list) : file;
+					while (reader.ReadLine() != "") { }
+					var head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nConnection: close\r\n" + (length ? "Content-Length: " + body.Length + "\r\n" : "") + "\r\n");
+					stream.Write(head, 0, head.Length);
+					stream.Write(body, 0, body.Length);
 				}
+				tcp.Stop();
 			});
-			var errors = new List<string>();
+			return $"http://127.0.0.1:{((IPEndPoint)tcp.LocalEndpoint).Port}/";
+		}
+
+		static UpdateStatus Download(string url, List<string> errors)
+		{
 			var st = new UpdateStatus(m => { }, () => { }, e => { lock (errors) errors.Add(e); }, (a, b) => { }, () => { });
 			st.startDownLoad(url);
 			Until(() => st.status == UpdateStatus.endStatus);
+			return st;
+		}
+
+		static string List(string name, byte[] data) => $"[{{\"fileName\":\"{name}\",\"datetime\":\"2020-01-02 03:04:05\",\"md5\":\"{Md5(data)}\"}}]";
+
+		[Fact]
+		public void FileNameThatWouldLeaveUpdateFolderIsRefused()
+		{
+			var errors = new List<string>();
+			var st = Download(Serve(List("../" + env.Name + ".txt", new byte[] { 1 }), new byte[] { 1 }), errors);
 			Assert.True(st.isError && st.files[0].IsError);
 			Assert.Contains("文件路径无效:../" + env.Name + ".txt", errors);
 			Assert.False(File.Exists(env.Local(env.Name + ".txt")));
+		}
+
+		// A server that sends the list and the file without their length.
+		[Fact]
+		public void FileSentWithoutItsLengthIsDownloadedWhole()
+		{
+			var data = Encoding.UTF8.GetBytes(new string('x', 5000));
+			var errors = new List<string>();
+			var st = Download(Serve(List(env.Name + "/c.txt", data), data, false), errors);
+			Assert.All(errors, Assert.Null);
+			Assert.False(st.isError);
+			Assert.Equal(data, File.ReadAllBytes(env.Update(env.Name + "/c.txt")));
 		}
 	}
 }

@@ -121,7 +121,7 @@ namespace MarkFormsControl.ErrorCorrection
             }
             else
             {
-                edtValue.Sql = $"SELECT el.student_title,exam_number,s.school_title FROM mk_test_paper_roster AS el  left JOIN bc_school AS s ON el.school_id = s.school_id where el.test_paper_id = {testPaperId.ToString()} and (el.exam_room like '{{value}}%' or el.student_title like '%{{value}}%'  or el.spellcode like '{{value}}%' {sqlPy}) LIMIT 50";
+                edtValue.Sql = $"SELECT el.student_title,exam_number,s.school_title FROM mk_test_paper_roster AS el  left JOIN bc_school AS s ON el.school_id = s.school_id where el.test_paper_id = {testPaperId.ToString()} and (el.exam_number like '{{value}}%' or el.student_title like '%{{value}}%'  or el.spellcode like '{{value}}%' {sqlPy}) LIMIT 50";
             }
 
             edtValue.SqlEmpty =
@@ -326,7 +326,7 @@ namespace MarkFormsControl.ErrorCorrection
             {
                 string rt = currentUploadData.SetBlockString(value, CorrectionControl.Paper);
                 if (rt == null)
-                    CorrectionControl.SaveReadData(currentUploadData.ReadData);
+                    rt = CorrectionControl.SaveReadData(currentUploadData.ReadData);
                 if (rt != null)
                 {
                     CorrectionControl.MsgBox(rt);
@@ -352,7 +352,7 @@ namespace MarkFormsControl.ErrorCorrection
 
                 string rt = currentUploadData.SetBlockString(value, CorrectionControl.Paper);
                 if (rt == null)
-                    CorrectionControl.SaveReadData(currentUploadData.ReadData, gotoNext);
+                    rt = CorrectionControl.SaveReadData(currentUploadData.ReadData, gotoNext);
                 if (rt != null)
                 {
                     CorrectionControl.MsgBox(rt);
@@ -408,13 +408,17 @@ namespace MarkFormsControl.ErrorCorrection
                     }
                 );
 
-
+                tran.Commit();
                 CorrectionControl.batchFinish();
 
             }
+            catch (Exception ex)
+            {
+                tran.Rollback();
+                CorrectionControl.MsgBox(ex.Message);
+            }
             finally
             {
-                tran.Commit();
                 CorrectionControl.datas.FinishLoad();
 
             }
@@ -477,9 +481,10 @@ namespace MarkFormsControl.ErrorCorrection
                 CorrectionControl.autoSchool(tran);
                 tran.Commit();
             }
-            catch
+            catch (Exception ex)
             {
                 tran.Rollback();
+                CorrectionControl.MsgBox(ex.Message);
             }
 
             if (CorrectionControl.batchFinish != null)

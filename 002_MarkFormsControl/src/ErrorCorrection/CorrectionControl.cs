@@ -892,12 +892,11 @@ namespace MarkFormsControl.ErrorCorrection
                             }
                             if (canJumpTo(ud))
                             {
-                                // A handwriting cell is taken only if the sheet has no exam number
-                                // or has one of the 8288 bits set. The check reads
-                                // currentReadData, not the scanned row.
+                                // A handwriting cell is taken only if its sheet has no exam number
+                                // or has one of the 8288 bits set.
                                 if (ud.blockValueType != RectValueType.HandWrite
-                                    || string.IsNullOrEmpty(currentReadData.ExamNumber)
-                                    || 0 != (currentReadData.ReadState & 8288))
+                                    || string.IsNullOrEmpty(ud.ReadData.ExamNumber)
+                                    || 0 != (ud.ReadData.ReadState & 8288))
                                 {
                                     currentUploadData = targetCell.Value as UploadData;
                                     finded = true;
@@ -1326,6 +1325,7 @@ namespace MarkFormsControl.ErrorCorrection
             catch (Exception e)
             {
                 tran.Rollback();
+                return e.Message;
             }
             // With gotoNext, the saved cell is queued for Ctrl+Right. In batch mode, navigation
             // then moves to the next error from that cell.
@@ -1456,6 +1456,7 @@ namespace MarkFormsControl.ErrorCorrection
             catch (Exception ex)
             {
                 tran.Rollback();
+                MsgBox(ex.Message);
             }
             datas.FinishLoad();
             this.grid.Invalidate();
@@ -1594,6 +1595,7 @@ namespace MarkFormsControl.ErrorCorrection
             catch (Exception ex)
             {
                 tran.Rollback();
+                MsgBox(ex.Message);
             }
             datas.FinishLoad();
             grid.Invalidate();

@@ -108,9 +108,10 @@ namespace MarkFormsControl.ErrorCorrection
                     tran.Commit();
                     CorrectionControl.batchFinish();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     tran.Rollback();
+                    this.CorrectionControl.MsgBox(ex.Message);
                 }
 
                 datas.FinishLoad();
@@ -127,7 +128,7 @@ namespace MarkFormsControl.ErrorCorrection
                 }
             }
 
-            currentReadData.ReadMessage.Remove((uint)type);
+            currentReadData?.ReadMessage.Remove((uint)type);
 
             this.SaveUploadValue(1);
         }
@@ -175,11 +176,16 @@ namespace MarkFormsControl.ErrorCorrection
                     }
                     return true;
                 });
+                tran.Commit();
                 this.CorrectionControl.batchFinish();
+            }
+            catch (Exception ex)
+            {
+                tran.Rollback();
+                this.CorrectionControl.MsgBox(ex.Message);
             }
             finally
             {
-                tran.Commit();
                 this.CorrectionControl.datas.FinishLoad();
             }
             this.CorrectionControl.grid.Invalidate();

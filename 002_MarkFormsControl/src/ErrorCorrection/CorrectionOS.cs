@@ -321,6 +321,7 @@ namespace MarkFormsControl.ErrorCorrection
             this.chk3.Text = "13题 (&C)";
             this.chk3.UseVisualStyleBackColor = true;
             this.chk3.Click += new EventHandler(this.chk0_Click);
+            this.chk3.KeyPress += new KeyPressEventHandler(this.CorrectionOptional_KeyPress);
             // 
             // chk4
             // 
@@ -332,6 +333,7 @@ namespace MarkFormsControl.ErrorCorrection
             this.chk4.Text = "13题 (&C)";
             this.chk4.UseVisualStyleBackColor = true;
             this.chk4.Click += new EventHandler(this.chk0_Click);
+            this.chk4.KeyPress += new KeyPressEventHandler(this.CorrectionOptional_KeyPress);
             // 
             // chk5
             // 
@@ -343,6 +345,7 @@ namespace MarkFormsControl.ErrorCorrection
             this.chk5.Text = "13题 (&C)";
             this.chk5.UseVisualStyleBackColor = true;
             this.chk5.Click += new EventHandler(this.chk0_Click);
+            this.chk5.KeyPress += new KeyPressEventHandler(this.CorrectionOptional_KeyPress);
             // 
             // chk6
             // 
@@ -354,6 +357,7 @@ namespace MarkFormsControl.ErrorCorrection
             this.chk6.Text = "13题 (&C)";
             this.chk6.UseVisualStyleBackColor = true;
             this.chk6.Click += new EventHandler(this.chk0_Click);
+            this.chk6.KeyPress += new KeyPressEventHandler(this.CorrectionOptional_KeyPress);
             // 
             // lblMsg
             // 
@@ -551,7 +555,7 @@ namespace MarkFormsControl.ErrorCorrection
         {
             var datas = CorrectionControl.currentSheets;
             // Buttons are only ever added and are reused on later calls; one is created per sheet
-            // not yet covered.
+            // not yet covered, and those past the current sheets are hidden.
             for (int i = buttons.Count; i < datas.Count; i++)
             {
                 Button b = new Button();
@@ -567,6 +571,11 @@ namespace MarkFormsControl.ErrorCorrection
             for (int i = 0; i < buttons.Count; i++)
             {
                 Button button = buttons[i];
+                button.Visible = i < datas.Count;
+                if (i >= datas.Count)
+                {
+                    continue;
+                }
                 button.Location = new System.Drawing.Point(left, 27);
                 button.Text = datas[i].TestPaperTitle;
                 // The Tag holds the target test paper id that btn_Click reads back.

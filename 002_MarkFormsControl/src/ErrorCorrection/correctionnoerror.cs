@@ -202,10 +202,10 @@ namespace MarkFormsControl.ErrorCorrection
             var pageIndex = Convert.ToInt32(dt.Rows[0]["page_index"]);
             var pageIndex1 = Convert.ToInt32(dt1.Rows[0]["page_index"]);
             int eni;
-            if (!int.TryParse(examNumber.Substring(examNumber.Length - 2), out eni))
+            if (examNumber.Length < 2 || !int.TryParse(examNumber.Substring(examNumber.Length - 2), out eni))
                 return null;
             int eni1;
-            if (!int.TryParse(examNumber1.Substring(examNumber1.Length - 2), out eni1))
+            if (examNumber1.Length < 2 || !int.TryParse(examNumber1.Substring(examNumber1.Length - 2), out eni1))
                 return null;
             // If the previous sheet is on the same page as this one, this sheet sits between two
             // students, so their numbers must differ by 2 and the midpoint is used (07 and 09 give

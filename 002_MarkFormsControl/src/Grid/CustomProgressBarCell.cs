@@ -63,11 +63,11 @@ namespace MarkFormsControl.Grid
                         }
                         progressText = value.ToString();
                         string[] arr = progressText.Split('/');
-                        // In "a/b" the bar fills b divided by a, so "4/3" fills three quarters; a
-                        // zero first part gives an empty bar rather than a division by zero.
-                        if (Convert.ToDouble(arr[0]) != 0)
+                        // In "a/b" the bar fills a divided by b, so "3/4" fills three quarters; a
+                        // zero second part gives an empty bar rather than a division by zero.
+                        if (Convert.ToDouble(arr[1]) != 0)
                         {
-                            ratio = (float)(Convert.ToDouble(arr[1]) / Convert.ToDouble(arr[0]));//比率值等于当前进度比率
+                            ratio = (float)(Convert.ToDouble(arr[0]) / Convert.ToDouble(arr[1]));//比率值等于当前进度比率
                         }
                         else
                         {
@@ -80,7 +80,10 @@ namespace MarkFormsControl.Grid
                     SizeF textSize = graphics.MeasureString(progressText, cellStyle.Font);
                     float tx = cellBounds.X + (cellBounds.Width - textSize.Width) / 2;
                     float ty = cellBounds.Y + (cellBounds.Height - textSize.Height) / 2;
-                    graphics.DrawString(progressText, cellStyle.Font, new SolidBrush(cellStyle.ForeColor), tx, ty);
+                    using (SolidBrush textBrush = new SolidBrush(cellStyle.ForeColor))
+                    {
+                        graphics.DrawString(progressText, cellStyle.Font, textBrush, tx, ty);
+                    }
                 }
             }
             catch(Exception err)

@@ -149,7 +149,7 @@ namespace MarkFormsControl.Grid
         {
             if (!filteringEnabled) return;
             // Choosing the filter that is already picked does nothing.
-            if (dropDownListBox.SelectedItem.ToString().Equals(selectedFilterValue)) return;
+            if (dropDownListBox.SelectedItem is CustomFilter picked && selectedFilterValue != null && picked.ValueType == selectedFilterValue.ValueType && picked.Value == selectedFilterValue.Value) return;
             int result = 0;
             int.TryParse(this.OwningColumn.DataPropertyName, out result);
             selectedFilterValue = dropDownListBox.SelectedItem as CustomFilter;

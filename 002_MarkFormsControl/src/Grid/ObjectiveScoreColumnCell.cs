@@ -35,12 +35,11 @@ namespace MarkFormsControl.Grid {
         /// </summary>
         protected override void Paint(Graphics graphics, Rectangle clipBounds, Rectangle cellBounds, int rowIndex, DataGridViewElementStates elementState, object value, object formattedValue, string errorText, DataGridViewCellStyle cellStyle, DataGridViewAdvancedBorderStyle advancedBorderStyle, DataGridViewPaintParts paintParts) {
             IList<Objective> list = DataGridView.DataSource as IList<Objective>;
-            // Read-only is reset on every paint so a row that turns single choice becomes editable
-            // again. Multiple-choice rows are set back to read-only below.
-            DataGridView.Rows[rowIndex].Cells[ColumnIndex].ReadOnly = false;//设置强制把这个单元格当前是非只读状态
             // Unbound rows, out-of-range rows and single-choice rows paint as a plain editable
-            // text cell.
+            // text cell, so a row that turns single choice becomes editable again. Multiple-choice
+            // rows are set to read-only below.
             if (list == null || list.Count < rowIndex + 1 || list[rowIndex].MaxOptionCount == 1) {
+                DataGridView.Rows[rowIndex].Cells[ColumnIndex].ReadOnly = false;//设置强制把这个单元格当前是非只读状态
                 base.Paint(graphics, clipBounds, cellBounds, rowIndex, elementState, value, formattedValue, errorText, cellStyle, advancedBorderStyle, paintParts);//绘制有关セル
                 return;
             }

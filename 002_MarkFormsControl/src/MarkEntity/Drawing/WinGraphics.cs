@@ -17,7 +17,7 @@ public class WinGraphics : StandardGraphics
 	{
 		// Font(string, float) takes the size in points, so the measured size depends on the
 		// resolution of the wrapped Graphics.
-		Font font = new Font(fontName, fontSize);
+		using Font font = new Font(fontName, fontSize);
 		return g.MeasureString(text, font);
 	}
 	public override void DrawRectangle(Color c, float bold, Rectangle r)
@@ -28,32 +28,36 @@ public class WinGraphics : StandardGraphics
 	public override void DrawRectangle(Color c, float bold, Rectangle r, bool dash)
 	{
 		using Pen pen = new Pen(c, bold);
-		pen.DashStyle = DashStyle.DashDot;
+		pen.DashStyle = dash ? DashStyle.DashDot : DashStyle.Solid;
 		g.DrawRectangle(pen, r);
 	}
 	public override void DrawString(string s, string fontName, int fontSize, int colorAlpha, Color color, Point p)
 	{
-		Font f = new Font(fontName, fontSize);
+		using Font f = new Font(fontName, fontSize);
 		// colorAlpha goes to Color.FromArgb, so it must be 0–255 or an ArgumentException is
 		// thrown; 0 draws invisible text.
-		g.DrawString(s, f, new SolidBrush(Color.FromArgb(colorAlpha, color)), p);
+		using SolidBrush brush = new SolidBrush(Color.FromArgb(colorAlpha, color));
+		g.DrawString(s, f, brush, p);
 	}
 	public override void DrawString(string s, string fontName, int fontSize, int colorAlpha, Color color, RectangleF rect, int algin)
 	{
-		var vcenterStringFormat = new StringFormat();
+		using var vcenterStringFormat = new StringFormat();
 		// Text is centred horizontally and starts at the top edge of rect.
 		vcenterStringFormat.LineAlignment = StringAlignment.Near;
 		vcenterStringFormat.Alignment = StringAlignment.Center;
-		Font f = new Font(fontName, fontSize);
-		g.DrawString(s, f, new SolidBrush(Color.FromArgb(colorAlpha, color)), rect, vcenterStringFormat);
+		using Font f = new Font(fontName, fontSize);
+		using SolidBrush brush = new SolidBrush(Color.FromArgb(colorAlpha, color));
+		g.DrawString(s, f, brush, rect, vcenterStringFormat);
 	}
 	public override void FillRectangle(int colorAlpha, Color color, Rectangle rec)
 	{
-		g.FillRectangle(new SolidBrush(Color.FromArgb(colorAlpha, color)), rec);
+		using SolidBrush brush = new SolidBrush(Color.FromArgb(colorAlpha, color));
+		g.FillRectangle(brush, rec);
 	}
 	public override void FillRectangle(int colorAlpha, Color color, RectangleF rec)
 	{
-		g.FillRectangle(new SolidBrush(Color.FromArgb(colorAlpha, color)), rec);
+		using SolidBrush brush = new SolidBrush(Color.FromArgb(colorAlpha, color));
+		g.FillRectangle(brush, rec);
 	}
 	public override void DrawLine(Color c, float bold, float x1, float y1, float x2, float y2)
 	{
