@@ -239,10 +239,6 @@ namespace MarkFormsControl
 
                 return cvMat;
             }
-            catch
-            {
-                throw;
-            }
             finally
             {
                 if (img != null)
