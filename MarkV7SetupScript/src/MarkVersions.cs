@@ -19,39 +19,39 @@ namespace MarkV7SetupScript
             {
                 string v7Path = Path.Combine(Application.StartupPath, "MarkFormV7.exe");
                 string markKeyPath = "ZensazoMarkv6\\";
-                string strFileName = Path.Combine(Application.StartupPath, "MarkInfo.ini");
+                string iniPath = Path.Combine(Application.StartupPath, "MarkInfo.ini");
    
-                RegistryKey KeyMarkV6 = Registry.ClassesRoot.OpenSubKey(markKeyPath,true);
-                if (KeyMarkV6 == null)
+                RegistryKey key = Registry.ClassesRoot.OpenSubKey(markKeyPath,true);
+                if (key == null)
                 {
-                    KeyMarkV6 = Registry.ClassesRoot.CreateSubKey(markKeyPath,true);
+                    key = Registry.ClassesRoot.CreateSubKey(markKeyPath,true);
                 }
-                object urlProtobcol = KeyMarkV6.GetValue("URL Protocol");
+                object urlProtocol = key.GetValue("URL Protocol");
                 // A URL Protocol value other than "v7" is taken as the path of an older client,
                 // kept in the ini under "v6" so uninstall can restore it.
-                if (urlProtobcol != null && urlProtobcol.ToString() != "v7")
+                if (urlProtocol != null && urlProtocol.ToString() != "v7")
                 {
-                    KeyMarkV6.SetValue("", "网络阅卷系统客户端v6");
-                    WritePrivateProfileString("MarkVersionInfo", "v6", urlProtobcol.ToString(), strFileName);
+                    key.SetValue("", "网络阅卷系统客户端v6");
+                    WritePrivateProfileString("MarkVersionInfo", "v6", urlProtocol.ToString(), iniPath);
                 }
                 else
                 {
                     // No value, or one already set to "v7", means no older client to preserve, so
                     // the key is claimed outright.
-                    KeyMarkV6.SetValue("", "网络阅卷系统客户端v7");
-                    KeyMarkV6.SetValue("URL Protocol", "v7");
+                    key.SetValue("", "网络阅卷系统客户端v7");
+                    key.SetValue("URL Protocol", "v7");
                 }
 
                 markKeyPath = "ZensazoMarkv6\\shell\\open\\command\\";
-                KeyMarkV6 = Registry.ClassesRoot.OpenSubKey(markKeyPath,true);
-                if (KeyMarkV6 == null)
+                key = Registry.ClassesRoot.OpenSubKey(markKeyPath,true);
+                if (key == null)
                 {
-                    KeyMarkV6 = Registry.ClassesRoot.CreateSubKey(markKeyPath,true);
+                    key = Registry.ClassesRoot.CreateSubKey(markKeyPath,true);
                 }
                 // Quoting both the exe path and %1 keeps paths and links containing spaces as
                 // single arguments.
-                KeyMarkV6.SetValue("", "\"" + v7Path + "\" \"%1\"", RegistryValueKind.String);
-                WritePrivateProfileString("MarkVersionInfo", "v7", v7Path, strFileName);
+                key.SetValue("", "\"" + v7Path + "\" \"%1\"", RegistryValueKind.String);
+                WritePrivateProfileString("MarkVersionInfo", "v7", v7Path, iniPath);
             }
             catch (Exception error)
             {
@@ -64,25 +64,25 @@ namespace MarkV7SetupScript
             try
             {
                 string markKeyPath = "ZensazoMarkv6\\";
-                RegistryKey KeyMarkV6 = Registry.ClassesRoot.OpenSubKey(markKeyPath);
-                if (KeyMarkV6 != null)
+                RegistryKey key = Registry.ClassesRoot.OpenSubKey(markKeyPath);
+                if (key != null)
                 {
-                    object urlProtobcol = KeyMarkV6.GetValue("URL Protocol");
-                    if (urlProtobcol != null)
+                    object urlProtocol = key.GetValue("URL Protocol");
+                    if (urlProtocol != null)
                     {
                         // Only the install step writes "v7"; any other value is the older client's
                         // path saved at install time.
-                        if (urlProtobcol.ToString() != "v7")
+                        if (urlProtocol.ToString() != "v7")
                         {
-                            string v6Path = urlProtobcol.ToString();
+                            string v6Path = urlProtocol.ToString();
 
                             markKeyPath = "ZensazoMarkv6\\shell\\open\\command\\";
-                            KeyMarkV6 = Registry.ClassesRoot.OpenSubKey(markKeyPath,true);
-                            if (KeyMarkV6 != null)
+                            key = Registry.ClassesRoot.OpenSubKey(markKeyPath,true);
+                            if (key != null)
                             {
                                 // The command is pointed back at the older client; the root key
                                 // and its URL Protocol value are left as they are.
-                                KeyMarkV6.SetValue("", "\"" + v6Path + "\" \"%1\"", RegistryValueKind.String);
+                                key.SetValue("", "\"" + v6Path + "\" \"%1\"", RegistryValueKind.String);
                             }
                         }
                         else
@@ -129,13 +129,13 @@ namespace MarkV7SetupScript
             {
                 // Only files ending in "_data.db" are deleted; other files and subfolders in data
                 // stay.
-                string[] Files = Directory.GetFiles(dirPath, "*_data.db");
-                foreach (string it in Files)
+                string[] dataFiles = Directory.GetFiles(dirPath, "*_data.db");
+                foreach (string file in dataFiles)
                 {
                     try
                     {
                         // A locked or protected file is skipped so the rest can still be deleted.
-                        File.Delete(it);
+                        File.Delete(file);
                     }
                     catch (Exception)
                     {

@@ -90,10 +90,10 @@ namespace SysUp
 			{
 				_fileName = _fileName.Substring(1);
 			}
-			string s = Path.Combine(Application.StartupPath, _fileName);
-			FileInfo fileInfo = new FileInfo(s);
-			s = Path.Combine(Application.StartupPath, "update", _fileName);
-			this._md5Temp = NetBase.GetMD5HashFromFile(s);
+			string localPath = Path.Combine(Application.StartupPath, _fileName);
+			FileInfo fileInfo = new FileInfo(localPath);
+			string downloadedPath = Path.Combine(Application.StartupPath, "update", _fileName);
+			this._md5Temp = NetBase.GetMD5HashFromFile(downloadedPath);
 			DateTime dateTime = DateTime.ParseExact(this.datetime, "yyyy-MM-dd HH:mm:ss", CultureInfo.CurrentCulture);
 			this._isNewer = dateTime > fileInfo.LastWriteTime;
 		}

@@ -30,7 +30,7 @@ namespace SysUp
 		{
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FormUpdate));
 			this.pic = new System.Windows.Forms.PictureBox();
-			this.label2 = new System.Windows.Forms.Label();
+			this.lblUrl = new System.Windows.Forms.Label();
 			this.txtUrl = new System.Windows.Forms.TextBox();
 			this.btnStart = new System.Windows.Forms.Button();
 			this.pnlStep1 = new System.Windows.Forms.Panel();
@@ -62,14 +62,14 @@ namespace SysUp
 			this.pic.TabStop = false;
 			this.pic.DoubleClick += new System.EventHandler(this.pic_DoubleClick);
 			// 
-			// label2
+			// lblUrl
 			// 
-			this.label2.AutoSize = true;
-			this.label2.Location = new System.Drawing.Point(5, 18);
-			this.label2.Name = "label2";
-			this.label2.Size = new System.Drawing.Size(80, 17);
-			this.label2.TabIndex = 2;
-			this.label2.Text = "服务器地址：";
+			this.lblUrl.AutoSize = true;
+			this.lblUrl.Location = new System.Drawing.Point(5, 18);
+			this.lblUrl.Name = "lblUrl";
+			this.lblUrl.Size = new System.Drawing.Size(80, 17);
+			this.lblUrl.TabIndex = 2;
+			this.lblUrl.Text = "服务器地址：";
 			// 
 			// txtUrl
 			// 
@@ -92,7 +92,7 @@ namespace SysUp
 			// 
 			this.pnlStep1.Controls.Add(this.btnStart);
 			this.pnlStep1.Controls.Add(this.txtUrl);
-			this.pnlStep1.Controls.Add(this.label2);
+			this.pnlStep1.Controls.Add(this.lblUrl);
 			this.pnlStep1.Location = new System.Drawing.Point(135, 272);
 			this.pnlStep1.Name = "pnlStep1";
 			this.pnlStep1.Size = new System.Drawing.Size(471, 227);
@@ -235,7 +235,7 @@ namespace SysUp
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "Form1";
 			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FormUpdate_FormClosing);
-			this.Load += new System.EventHandler(this.Form1_Load);
+			this.Load += new System.EventHandler(this.FormUpdate_Load);
 			((System.ComponentModel.ISupportInitialize)(this.pic)).EndInit();
 			this.pnlStep1.ResumeLayout(false);
 			this.pnlStep1.PerformLayout();
@@ -249,7 +249,7 @@ namespace SysUp
 		#endregion
 
 		private System.Windows.Forms.PictureBox pic;
-		private System.Windows.Forms.Label label2;
+		private System.Windows.Forms.Label lblUrl;
 		private System.Windows.Forms.TextBox txtUrl;
 		private System.Windows.Forms.Button btnStart;
 		private System.Windows.Forms.Panel pnlStep1;

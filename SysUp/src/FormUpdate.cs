@@ -16,7 +16,7 @@ namespace SysUp
 		{
 			InitializeComponent();
 			this.dataGridView1.AutoGenerateColumns = false;
-			this.updateStatus = new UpdateStatus(showMessage, showControl, showError, showProcess, showFiles);
+			this.updateStatus = new UpdateStatus(showMessage, showControl, showError, showProgress, showFiles);
 			this.Height = pic.Top + pic.Height + 10;
 		}
 
@@ -25,14 +25,14 @@ namespace SysUp
 
 		private UpdateStatus updateStatus = null;
 
-		private string ReadIniKeys(string section, string key)
+		private string ReadIniValue(string section, string key)
 		{
 			StringBuilder temp = new StringBuilder(1024);
 			var path = Path.Combine(Application.StartupPath, "sysupdate.ini");
 			GetPrivateProfileString(section, key, "", temp, 1024, path);
 			return temp.ToString();
 		}
-		private void Form1_Load(object sender, EventArgs e)
+		private void FormUpdate_Load(object sender, EventArgs e)
 		{
 			pic_DoubleClick(null, null);
 			pnlStep1.Top = pnlStep2.Top = pic.Top + 5;
@@ -41,8 +41,8 @@ namespace SysUp
 			this.btnResume.Left = this.btnStop.Left;
 			this.showControl();
 			this.showMessage("");
-			this.Text = this.ReadIniKeys("UpdateSet", "SysName");
-			this.txtUrl.Text = this.ReadIniKeys("updateUrl", "中心服务器");
+			this.Text = this.ReadIniValue("UpdateSet", "SysName");
+			this.txtUrl.Text = this.ReadIniValue("updateUrl", "中心服务器");
 		}
 		/// <summary>
 		/// 开始升级
@@ -94,10 +94,10 @@ namespace SysUp
 				if (fileItem.needCopy())
 				{
 					//修改文件时间为数据库时间
-					DateTime dt = DateTime.ParseExact(fileItem.datetime, "yyyy-MM-dd HH:mm:ss", CultureInfo.CurrentCulture);
-					var f = Path.Combine(Application.StartupPath, "update", fileItem.fileName);
-					var f1 = Path.Combine(Application.StartupPath, fileItem.fileName);
-					if (!IsInsideFolder(Path.Combine(Application.StartupPath, "update"), f) || !IsInsideFolder(Application.StartupPath, f1))
+					DateTime serverTime = DateTime.ParseExact(fileItem.datetime, "yyyy-MM-dd HH:mm:ss", CultureInfo.CurrentCulture);
+					var downloadedPath = Path.Combine(Application.StartupPath, "update", fileItem.fileName);
+					var targetPath = Path.Combine(Application.StartupPath, fileItem.fileName);
+					if (!IsInsideFolder(Path.Combine(Application.StartupPath, "update"), downloadedPath) || !IsInsideFolder(Application.StartupPath, targetPath))
 					{
 						continue;
 					}
@@ -108,25 +108,25 @@ namespace SysUp
 						|| (thisName + ".dll").Equals(fileItem.fileName, StringComparison.CurrentCultureIgnoreCase))
 					{
 						delExit = true;
-						sb.AppendLine("copy \"" + f + "\" \"" + f1 + "\"");
-						sb.AppendLine("del \"" + f + "\"");
-						File.SetLastWriteTime(f, dt);
+						sb.AppendLine("copy \"" + downloadedPath + "\" \"" + targetPath + "\"");
+						sb.AppendLine("del \"" + downloadedPath + "\"");
+						File.SetLastWriteTime(downloadedPath, serverTime);
 					}
 					else
 					{
-						string dir = Path.GetDirectoryName(f1);
+						string dir = Path.GetDirectoryName(targetPath);
 						if (!Directory.Exists(dir))
 						{
 							Directory.CreateDirectory(dir);
 						}
-						File.Copy(f, f1, true);
-						File.SetLastWriteTime(f1, dt);
-						File.Delete(f);
+						File.Copy(downloadedPath, targetPath, true);
+						File.SetLastWriteTime(targetPath, serverTime);
+						File.Delete(downloadedPath);
 					}
 				}
 			}
-			var exe = this.ReadIniKeys("UpdateSet", "exe");
-			var param = this.ReadIniKeys("UpdateSet", "param");
+			var exe = this.ReadIniValue("UpdateSet", "exe");
+			var param = this.ReadIniValue("UpdateSet", "param");
 			try
 			{
 				Process.Start(Path.Combine(Application.StartupPath, exe), param);
@@ -140,11 +140,11 @@ namespace SysUp
 				var bat = Path.Combine(Application.StartupPath, "update.bat");
 				sb.AppendLine("del update.bat");
 				File.WriteAllText(bat, sb.ToString());
-				var pw = new Process();
-				pw.StartInfo = new ProcessStartInfo();
-				pw.StartInfo.FileName = bat;
-				pw.StartInfo.CreateNoWindow = true;
-				pw.Start();
+				var batchProcess = new Process();
+				batchProcess.StartInfo = new ProcessStartInfo();
+				batchProcess.StartInfo.FileName = bat;
+				batchProcess.StartInfo.CreateNoWindow = true;
+				batchProcess.Start();
 			}
 
 
@@ -167,16 +167,16 @@ namespace SysUp
 				this.Invoke(ac);
 				return;
 			}
-			this.pnlStep1.Visible = updateStatus.status == UpdateStatus.nonestatus;
-			this.pnlStep2.Visible = updateStatus.status != UpdateStatus.nonestatus;
+			this.pnlStep1.Visible = updateStatus.status == UpdateStatus.noneStatus;
+			this.pnlStep2.Visible = updateStatus.status != UpdateStatus.noneStatus;
 			this.btnPre.Visible = updateStatus.status == UpdateStatus.endStatus && updateStatus.isError;
 			this.btnFinish.Visible = updateStatus.status == UpdateStatus.endStatus && !updateStatus.isError;
 			this.btnStop.Visible = updateStatus.status == UpdateStatus.downStatus;
 			this.btnStop.Enabled = updateStatus.status == UpdateStatus.downStatus && !updateStatus.stoping;
 			this.btnResume.Visible = updateStatus.status != UpdateStatus.downStatus && updateStatus.isError;
-			if (this.txtMessage.Visible != (updateStatus.isError && updateStatus.status != UpdateStatus.nonestatus))
+			if (this.txtMessage.Visible != (updateStatus.isError && updateStatus.status != UpdateStatus.noneStatus))
 			{
-				this.txtMessage.Visible = updateStatus.isError && updateStatus.status != UpdateStatus.nonestatus;
+				this.txtMessage.Visible = updateStatus.isError && updateStatus.status != UpdateStatus.noneStatus;
 				Size size = this.ClientSize;
 				size.Height = this.txtMessage.Visible ? this.txtMessage.Top + this.txtMessage.Height + 10 : this.pic.Top + this.pic.Height + 10;
 				this.ClientSize = size;
@@ -201,11 +201,11 @@ namespace SysUp
 			this.dataGridView1.DataSource = files;
 
 		}
-		private void showProcess(int current, int all)
+		private void showProgress(int current, int all)
 		{
 			if (this.InvokeRequired)
 			{
-				Action<int, int> ac = this.showProcess;
+				Action<int, int> ac = this.showProgress;
 				this.Invoke(ac, current, all);
 				return;
 			}
@@ -271,7 +271,7 @@ namespace SysUp
 		/// <param name="e"></param>
 		private void pic_DoubleClick(object sender, EventArgs e)
 		{
-			this.label2.Visible = this.txtUrl.Visible = !this.txtUrl.Visible;
+			this.lblUrl.Visible = this.txtUrl.Visible = !this.txtUrl.Visible;
 			if (this.txtUrl.Visible && !this.txtUrl.Text.EndsWith("caltevel"))
 			{
 				this.txtUrl.Text = this.txtUrl.Text + "caltevel";

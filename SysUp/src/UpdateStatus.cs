@@ -11,31 +11,31 @@ namespace SysUp
 {
     internal class UpdateStatus
     {
-        internal const int nonestatus = 0, downStatus = 1, endStatus = 2;
-        internal int status = 0;
+        internal const int noneStatus = 0, downStatus = 1, endStatus = 2;
+        internal int status = noneStatus;
         internal bool isError = false;
 
         private Action<string> showMessage;
         private Action showControl;
         private Action<string> showError;
-        private Action<int, int> showProcess;
+        private Action<int, int> showProgress;
         internal bool stoping = false;
         private string rootUrl;
         private Action showFiles;                      //显示列表内容
         internal FileModes files = new FileModes();
 
         internal UpdateStatus(Action<string> showMessage,Action showControl,Action<string> showError
-            ,Action<int,int> showProcess,Action showFiles)
+            ,Action<int,int> showProgress,Action showFiles)
         {
             this.showMessage = showMessage;
             this.showControl = showControl;
             this.showError = showError;
-            this.showProcess = showProcess;
+            this.showProgress = showProgress;
             this.showFiles = showFiles;
         }
         internal void init()
         {
-            status = 0;
+            status = noneStatus;
             isError = false;
             stoping = false;
             // Passing null clears any previously shown error.
@@ -51,7 +51,7 @@ namespace SysUp
             {
                 rootUrl += "/";
             }
-            status = 1;
+            status = downStatus;
             isError = false;
             stoping = false;
             showError.Invoke(null);
@@ -98,9 +98,9 @@ namespace SysUp
                     showError(ex.Message);
                     isError = true;
                 }
-                // Status 2 marks the run as finished whether it succeeded, failed or was stopped;
+                // endStatus marks the run as finished whether it succeeded, failed or was stopped;
                 // the caller reads isError to tell these apart.
-                status = 2;
+                status = endStatus;
                 showControl();
             }
                 );
@@ -118,8 +118,8 @@ namespace SysUp
                     showMessage("下载列表失败:" + ret.Message);
                     return;
                 }
-                var _files = JsonSerializer.Deserialize<List<FileItem>>(Encoding.UTF8.GetString(ret.Data));
-                files.addFiles(_files);
+                var serverFiles = JsonSerializer.Deserialize<List<FileItem>>(Encoding.UTF8.GetString(ret.Data));
+                files.addFiles(serverFiles);
                 showFiles();
             }
             catch (Exception ex)
@@ -142,7 +142,7 @@ namespace SysUp
                     try
                     {
                         showMessage($"下载进度：{i+1}/{files.Count},当前正在下载:{item.fileName} ...");
-                        var ret = NetBase.FileDownload(rootUrl + item.fileName + ".aspx", showDownProcess);
+                        var ret = NetBase.FileDownload(rootUrl + item.fileName + ".aspx", showDownloadProgress);
 
                         if (ret.isError())
                         {
@@ -174,7 +174,7 @@ namespace SysUp
                             File.WriteAllBytes(file, ret.Data);
                             // The checksum is taken from the downloaded bytes, not re-read from
                             // disk.
-                            item.Md5Temp = NetBase.GetMD5HashFromFile(ret.Data);
+                            item.Md5Temp = NetBase.GetMD5Hash(ret.Data);
                         }
 
 
@@ -197,11 +197,11 @@ namespace SysUp
 
             
         }
-        private bool showDownProcess(long all,long current)
+        private bool showDownloadProgress(long all,long current)
         {
             // The byte counts are narrowed to int, so files above about 2 GB would report wrong
             // progress values.
-            showProcess(((int)current), ((int)all));
+            showProgress((int)current, (int)all);
             // Returning false tells the download to stop, so setting stoping from the user
             // interface ends the current file as well as the loop.
             return !stoping;

@@ -15,9 +15,9 @@ namespace SysUp
 		/// 界面取得文件
 		/// </summary>
 		/// <param name="address">文件地址</param>
-		/// <param name="process">处理事件</param>
+		/// <param name="progress">处理事件</param>
 		/// <returns></returns>
-		internal static ReturnRet<byte[]> FileDownload(string address, Func<long, long, bool> process = null)
+		internal static ReturnRet<byte[]> FileDownload(string address, Func<long, long, bool> progress = null)
 		{
 			HttpWebRequest request = null;
 			Stream stream = null;
@@ -31,24 +31,24 @@ namespace SysUp
 				int len = 2048;
 				long fileSize = response.ContentLength;
 				int readSize;
-				MemoryStream ret = new MemoryStream();
+				MemoryStream content = new MemoryStream();
 				byte[] buffer = new byte[len];
 				readSize = stream.Read(buffer, 0, len);
 
 				while (readSize > 0)
 				{
 					Thread.Sleep(10);
-					ret.Write(buffer, 0, readSize);
+					content.Write(buffer, 0, readSize);
 
 					count += readSize;
 					readSize = stream.Read(buffer, 0, len);
-					if (process != null)
-						if (!process.Invoke(Math.Max(fileSize, count), count))
+					if (progress != null)
+						if (!progress.Invoke(Math.Max(fileSize, count), count))
 						{
 							return new ReturnRet<byte[]>("下载已取消");
 						}
 				}
-				return new ReturnRet<byte[]>(ret.ToArray());
+				return new ReturnRet<byte[]>(content.ToArray());
 			}
 			catch (Exception ex)
 			{
@@ -87,12 +87,12 @@ namespace SysUp
 				return null;
 			}
 		}
-		internal static string GetMD5HashFromFile(byte[] bs)
+		internal static string GetMD5Hash(byte[] bytes)
 		{
 			try
 			{
 				MD5 md5 = new MD5CryptoServiceProvider();
-				byte[] retVal = md5.ComputeHash(bs);
+				byte[] retVal = md5.ComputeHash(bytes);
 				StringBuilder sb = new StringBuilder();
 				for (int i = 0; i < retVal.Length; i++)
 				{
