@@ -3,6 +3,7 @@ using MarkBase;
 using MarkBase.Entity;
 using MarkEntity.Constant;
 using MarkEntity.Enums;
+using MarkEntity.Keys;
 using MarkEntity.Papers;
 using MarkEntity.Read;
 using MarkFunction;
@@ -54,7 +55,7 @@ namespace MarkFormsControl.ErrorCorrection
         /// <summary>
         /// 图片检测类错误
         /// </summary>
-        private const uint imageState = 1792u;
+        private const uint imageErrors = 1792u;
 
         /// <summary>
         /// 考号格式化
@@ -70,7 +71,7 @@ namespace MarkFormsControl.ErrorCorrection
 
         /// <summary>
         /// 初始化、加载试卷配置信息
-        /// 重写函数后，需要传入ICorrection对象tContainer 
+        /// 重写函数后，需要传入CorrectionControl对象container 
         /// </summary>
         /// <param name="container"></param>
         public virtual void Init(CorrectionControl container)
@@ -109,14 +110,14 @@ namespace MarkFormsControl.ErrorCorrection
                 }
                 else
                 {
-                    int pageIndex = 0;
+                    int pages = 0;
                     int i = 0;
                     while (i < rr.Data.paper.Count)
                     {
-                        pageIndex += 1 << i;
+                        pages += 1 << i;
                         i += rr.Data.paper.PerReadCount;
                     }
-                    edtValue.Sql = $"SELECT student_title,exam_number,school_title from (select el.student_title,el.exam_number, s.school_title,e.user_sheet_pages_id FROM mk_test_paper_roster AS el left join v_mk_user_sheet e on el.test_paper_id=e.test_paper_id and el.exam_number=e.exam_number and e.pages={pageIndex.ToString()} left JOIN bc_school AS s ON el.school_id = s.school_id where  el.test_paper_id={testPaperId.ToString()} and (el.exam_number like '{{value}}%' or el.student_title like '%{{value}}%' {sqlPy} )) as t where user_sheet_pages_id is null  LIMIT 50";
+                    edtValue.Sql = $"SELECT student_title,exam_number,school_title from (select el.student_title,el.exam_number, s.school_title,e.user_sheet_pages_id FROM mk_test_paper_roster AS el left join v_mk_user_sheet e on el.test_paper_id=e.test_paper_id and el.exam_number=e.exam_number and e.pages={pages.ToString()} left JOIN bc_school AS s ON el.school_id = s.school_id where  el.test_paper_id={testPaperId.ToString()} and (el.exam_number like '{{value}}%' or el.student_title like '%{{value}}%' {sqlPy} )) as t where user_sheet_pages_id is null  LIMIT 50";
                 }
             }
             else
@@ -255,14 +256,14 @@ namespace MarkFormsControl.ErrorCorrection
                 var exam = DBHelper.ReadDataCheckUser(null, rd, act);
 
                 //如果不存在学生
-                if (exam.Code != 0 && exam.Code != (int)ReadErrorType.考号不存在 && exam.Code != (int)ReadErrorType.未匹配学生)
+                if (exam.Code != 0 && exam.Code != ReadErrorType.考号不存在 && exam.Code != ReadErrorType.未匹配学生)
                 {
                     if (!string.IsNullOrEmpty(Global.ParaSys.ExamNumberFormat))
                     {
                         val = examNumberFormater.FormatUserCode(value, Global.ParaSys.ExamNumberFormat);
                         act = new ReadDataSaveAction().ExamNumber(val);
                         exam = DBHelper.ReadDataCheckUser(null, rd, act);
-                        if (exam.Code != 0 && exam.Code != (int)ReadErrorType.考号不存在 && exam.Code != (int)ReadErrorType.未匹配学生)
+                        if (exam.Code != 0 && exam.Code != ReadErrorType.考号不存在 && exam.Code != ReadErrorType.未匹配学生)
                         {
                             rd.ReadMessage.Add(exam.Code, exam.Message);
                             return exam.Message;
@@ -292,7 +293,7 @@ namespace MarkFormsControl.ErrorCorrection
                     }
                     return rt;
                 }
-                else if (exam.Code == (int)ReadErrorType.未匹配学生)//新条码模式下，有可能考号是正确的，却不是自己的卡
+                else if (exam.Code == ReadErrorType.未匹配学生)//新条码模式下，有可能考号是正确的，却不是自己的卡
                 {
                     rd.SchoolId = ExamNumberHelper.getSchoolIdByExamNumer(rd.TestPaperId, val);
                 }
@@ -370,7 +371,7 @@ namespace MarkFormsControl.ErrorCorrection
         /// <param name="e"></param>
         internal void edtValue_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == 13)
+            if (e.KeyChar == (char)Keys.Enter)
             {
                 SaveUploadValue(((TextBoxBase)sender).Text);
                 e.Handled = true;
@@ -438,9 +439,9 @@ namespace MarkFormsControl.ErrorCorrection
                 CorrectionControl.batch("图片设为正确",
                     (rd) =>
                     {
-                        rd.ReadMessage.Remove(imageState & (uint)currentErrorType);
+                        rd.ReadMessage.Remove(imageErrors & (uint)currentErrorType);
                         rd.ReadedFolding = false;
-                        CorrectionControl.readDataChange(tran, rd, 3);
+                        CorrectionControl.readDataChange(tran, rd, EntityHandler.HandlerRefresh);
                         return true;
                     }
                 );
@@ -471,7 +472,7 @@ namespace MarkFormsControl.ErrorCorrection
         /// <param name="e"></param>
         protected void btnSchoolByCode_Click(object sender, EventArgs e)
         {
-            if (this.CorrectionControl.Confirm("确认要按考号设置所选答题卡的归属学校吗？") == false)
+            if (!this.CorrectionControl.Confirm("确认要按考号设置所选答题卡的归属学校吗？"))
             {
                 return;
             }

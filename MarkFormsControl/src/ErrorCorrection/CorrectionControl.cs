@@ -21,8 +21,9 @@ namespace MarkFormsControl.ErrorCorrection
     {
         /// <summary>
         /// Lookup from error code to its correction view. Several codes share one instance
-        /// (256/512, 128/524288, and 16/131072/262144/2), so a view can be registered more than
-        /// once. The 11 is only an initial capacity; the dictionary grows past it.
+        /// (图片尺寸错误/图片方向错误, 定位点错误/标记错误, and 条码错误/无条码信息/信息和学校错误/条码为空),
+        /// so a view can be registered more than once. The 11 is only an initial capacity; the
+        /// dictionary grows past it.
         /// </summary>
         private Dictionary<int, CorrectionBase> corrects = new Dictionary<int, CorrectionBase>(11);
         private UploadData uploadOther = new UploadData(null, 0);
@@ -94,86 +95,86 @@ namespace MarkFormsControl.ErrorCorrection
             // Each view gets Init(this) before registration so it can call back into this control.
             CorrectionBase corr = new CorrectionOmr();
             corr.Init(this);
-            corrects.Add(1, corr);
+            corrects.Add(ReadErrorType.选择题错误, corr);
 
             corr = new CorrectionOmrs();
             corr.Init(this);
-            corrects.Add(-100, corr);
+            corrects.Add(ReadErrorType.客观题批量, corr);
 
             corr = new CorrectionHandwrites();
             corr.Init(this);
-            corrects.Add(-101, corr);
+            corrects.Add(ReadErrorType.主观题批量, corr);
 
-            var corr1 = new CorrectionMiss(4);
-            corr1.Init(this);
-            corrects.Add(4, corr1);
+            var miss = new CorrectionMiss(ReadErrorType.缺考);
+            miss.Init(this);
+            corrects.Add(ReadErrorType.缺考, miss);
 
-            corr1 = new CorrectionMiss(8);
-            corr1.Init(this);
-            corrects.Add(8, corr1);
+            miss = new CorrectionMiss(ReadErrorType.舞弊);
+            miss.Init(this);
+            corrects.Add(ReadErrorType.舞弊, miss);
 
             corr = new CorrectionOptional();
             corr.Init(this);
-            corrects.Add(32768, corr);
+            corrects.Add(ReadErrorType.选做题错误, corr);
 
 
             corr = new CorrectionSubjectError();
             corr.Init(this);
-            corrects.Add(2048, corr);
+            corrects.Add(ReadErrorType.科目错误, corr);
 
 
             corr = new CorrectionNoError();
             corr.Init(this);
-            corrects.Add(64, corr);
+            corrects.Add(ReadErrorType.考号不存在, corr);
 
             if (tabCheckModel)
             {
                 corr = new CorrectionNoDuplicate();
                 corr.Init(this);
             }
-            corrects.Add(32, corr);
+            corrects.Add(ReadErrorType.考号重复, corr);
 
             corr = new CorrectionSchoolError();
             corr.Init(this);
-            corrects.Add(8192, corr);
+            corrects.Add(ReadErrorType.学校错误, corr);
 
 
-            // One view serves both 256 and 512. SetError later passes the actual code so it can
-            // tell them apart.
+            // One view serves both 图片尺寸错误 and 图片方向错误. SetError later passes the actual code
+            // so it can tell them apart.
             corr = new CorrectionSizeError();
             corr.Init(this);
-            corrects.Add(256, corr);
-            corrects.Add(512, corr);
+            corrects.Add(ReadErrorType.图片尺寸错误, corr);
+            corrects.Add(ReadErrorType.图片方向错误, corr);
 
 
 
             corr = new CorrectionMarkError();
             corr.Init(this);
-            corrects.Add(128, corr);
-            corrects.Add(524288, corr);
+            corrects.Add(ReadErrorType.定位点错误, corr);
+            corrects.Add(ReadErrorType.标记错误, corr);
 
 
             corr = new CorrectionFolding();
             corr.Init(this);
-            corrects.Add(1024, corr);
+            corrects.Add(ReadErrorType.试卷折角, corr);
 
             corr = new CorrectionOther();
             corr.Init(this);
-            corrects.Add(16384, corr);
+            corrects.Add(ReadErrorType.其他错误, corr);
 
-            // The barcode view is shared by four codes (16, 131072, 262144, 2). Only 16 and 131072
-            // can come from getEditByCell.
+            // The barcode view is shared by four codes (条码错误, 无条码信息, 信息和学校错误, 条码为空).
+            // Only 条码错误 and 无条码信息 can come from getEditByCell.
             corr = new CorrectionBarcode();
             corr.Init(this);
-            corrects.Add(16, corr);//条码错误
-            corrects.Add(131072, corr);//无条码信息，
+            corrects.Add(ReadErrorType.条码错误, corr);
+            corrects.Add(ReadErrorType.无条码信息, corr);
 
-            corrects.Add(262144, corr);//信息和学校错误
+            corrects.Add(ReadErrorType.信息和学校错误, corr);
 
-            corrects.Add(2, corr);//条码为空
+            corrects.Add(ReadErrorType.条码为空, corr);
             corr = new CorrectionNotIden();
             corr.Init(this);
-            corrects.Add(4096, corr);//未识别
+            corrects.Add(ReadErrorType.未识别, corr);
 
             // Every view becomes a child control and they overlap. Which one shows is decided by
             // Visible and BringToFront. A view registered under several codes is still the same
@@ -284,21 +285,21 @@ namespace MarkFormsControl.ErrorCorrection
         /// </summary>
         private UploadData SetCurrentData(DataGridViewRow readDataRow)
         {
-            var cell = getErrorByRowAndCel(readDataRow);
-            if (cell != null)
+            var error = getErrorByRowAndCel(readDataRow);
+            if (error != null)
             {
-                if (!corrects.ContainsKey(cell.Code))
+                if (!corrects.ContainsKey(error.Code))
                 {
                     // An unregistered code leaves the previous view and data in place and returns
                     // the old upload data unchanged.
-                    MsgBox("未找到纠错类型:" + cell.Code.ToString());
+                    MsgBox("未找到纠错类型:" + error.Code.ToString());
                     return this.currentUploadData;
                 }
-                this.currentCorrect = corrects[cell.Code];
+                this.currentCorrect = corrects[error.Code];
                 this.currentCorrect.Visible = true;
                 this.currentCorrect.BringToFront();
 
-                this.currentUploadData = cell.Data.Value as UploadData;
+                this.currentUploadData = error.Data.Value as UploadData;
                 this.currentReadData = readDataRow.DataBoundItem as ReadData;
                 this.currentCorrect.CurrentReadData = currentReadData;
                 this.currentCorrect.CurrentUploadData = currentUploadData;
@@ -306,7 +307,7 @@ namespace MarkFormsControl.ErrorCorrection
                 // CurrentUploadData is assigned again after SetValue, so any change SetValue made
                 // to that property is overwritten.
                 this.currentCorrect.CurrentUploadData = currentUploadData;
-                this.currentCorrect.SetError(cell.Code);
+                this.currentCorrect.SetError(error.Code);
                 // The panel height follows the chosen view's controlHeight. The width is kept.
                 Size size = this.Size;
                 size.Height = this.currentCorrect.controlHeight;
@@ -333,14 +334,14 @@ namespace MarkFormsControl.ErrorCorrection
 
             // The row qualifies only if its ReadState, the selected type and DealAllType share at
             // least one bit.
-            int tmp = currentErrorType;
-            if (0 < (readData.ReadState & tmp & Global.RunPara.DealAllType))
+            int errorType = currentErrorType;
+            if (0 < (readData.ReadState & errorType & Global.RunPara.DealAllType))
             {
-                ReturnRet<DataGridViewCell> ret = new ReturnRet<DataGridViewCell>() { Code = tmp };
+                ReturnRet<DataGridViewCell> ret = new ReturnRet<DataGridViewCell>() { Code = errorType };
 
                 // 8288 is 32 + 64 + 8192. Those codes are edited on the user-code block, so the
                 // cell comes from getUserBlockByRow and not from the erroring answer.
-                if (0 < (tmp & 8288))
+                if (0 < (errorType & 8288))
                 {
                     cell = getUserBlockByRow(readDataRow);
 
@@ -373,12 +374,12 @@ namespace MarkFormsControl.ErrorCorrection
         }
 
         /// <summary>
-        /// Always uses the view registered under 32. The cast assumes that entry is a
+        /// Always uses the view registered under 考号重复. The cast assumes that entry is a
         /// CorrectionNoDuplicate.
         /// </summary>
         public void showUserExist(string examNumber, List<ReadData> list)
         {
-            this.currentCorrect = corrects[32];
+            this.currentCorrect = corrects[ReadErrorType.考号重复];
             this.currentCorrect.Visible = true;
             this.currentCorrect.BringToFront();
             uploadOther.BlockString = examNumber;
@@ -390,7 +391,7 @@ namespace MarkFormsControl.ErrorCorrection
 
         public void showOmr()
         {
-            this.currentCorrect = corrects[-100];
+            this.currentCorrect = corrects[ReadErrorType.客观题批量];
             this.currentCorrect.Visible = true;
             this.currentCorrect.BringToFront();
             Size size = this.Size;
@@ -400,7 +401,7 @@ namespace MarkFormsControl.ErrorCorrection
 
         public void showHand()
         {
-            this.currentCorrect = corrects[-101];
+            this.currentCorrect = corrects[ReadErrorType.主观题批量];
             this.currentCorrect.Visible = true;
             this.currentCorrect.BringToFront();
             Size size = this.Size;
@@ -425,12 +426,12 @@ namespace MarkFormsControl.ErrorCorrection
             }
 
             //批量模式处理
-            var cell = getErrorByRowAndCel(readDataRow, uploadDataCell);
+            var error = getErrorByRowAndCel(readDataRow, uploadDataCell);
             if (uploadDataCell != null)//点击某一个单元格
             {
                 // A click on a cell with no active error still opens the view for that block's
                 // kind (see getEditByCell), so a correct answer can be edited.
-                if (cell == null || cell.Code == 0)
+                if (error == null || error.Code == 0)
                 {
                     int ty = getEditByCell(uploadDataCell);
                     if (ty > 0)
@@ -454,11 +455,11 @@ namespace MarkFormsControl.ErrorCorrection
                         return this.currentUploadData;
                     }
                     // Cell types that have no edit view fall through to hide every view.
-                    cell = null;
+                    error = null;
                 }               
             }
 
-            if (cell == null)
+            if (error == null)
             {
                 foreach (var item in corrects)
                 {
@@ -468,20 +469,20 @@ namespace MarkFormsControl.ErrorCorrection
                 return null;
             }
 
-            if (!corrects.ContainsKey(cell.Code))
+            if (!corrects.ContainsKey(error.Code))
             {
-                MsgBox("未找到纠错类型:" + cell.Code.ToString());
+                MsgBox("未找到纠错类型:" + error.Code.ToString());
                 return this.currentUploadData;
             }
-            this.currentUploadData = cell.Data.Value as UploadData;
+            this.currentUploadData = error.Data.Value as UploadData;
             this.currentReadData = readDataRow.DataBoundItem as ReadData;
-            this.currentCorrect = corrects[cell.Code];
+            this.currentCorrect = corrects[error.Code];
             this.currentCorrect.Visible = true;
             this.currentCorrect.BringToFront();
             this.currentCorrect.CurrentReadData = currentReadData;
             this.currentCorrect.CurrentUploadData = currentUploadData;
             this.currentCorrect.SetValue(currentUploadData);
-            this.currentCorrect.SetError(cell.Code);
+            this.currentCorrect.SetError(error.Code);
             this.currentCorrect.CurrentUploadData = currentUploadData;
             Size size = this.Size;
             size.Height = this.currentCorrect.controlHeight;
@@ -506,53 +507,53 @@ namespace MarkFormsControl.ErrorCorrection
             {
                 if (ud.readErrorNumber != 0 && 0 != (ud.readErrorNumber & currentErrorTypes & Global.RunPara.DealAllType))
                 {
-                    var ret1 = new ReturnRet<DataGridViewCell>();
-                    // Handwriting blocks flagged 1 or 524288 open the view registered under 64,
-                    // not the OMR or mark views.
+                    var ret = new ReturnRet<DataGridViewCell>();
+                    // Handwriting blocks flagged 选择题错误 or 标记错误 open the view registered under
+                    // 考号不存在, not the OMR or mark views.
                     if (ud.blockValueType == RectValueType.HandWrite
-                        && (ud.readErrorNumber == 1 || ud.readErrorNumber == 524288))
+                        && (ud.readErrorNumber == ReadErrorType.选择题错误 || ud.readErrorNumber == ReadErrorType.标记错误))
                     {
-                        ret1.Code = 64;
+                        ret.Code = ReadErrorType.考号不存在;
                     }
                     else
                     {
-                        ret1.Code = ud.readErrorNumber;
+                        ret.Code = ud.readErrorNumber;
                     }
-                    ret1.Data = uploadDataCell;
-                    return ret1;
+                    ret.Data = uploadDataCell;
+                    return ret;
                 }
                 else if (ud.blockValueType == RectValueType.HandWrite)
                 {
                     // Handwriting cells without their own error fall back to the sheet's
                     // ReadState, limited to the 8288 bits.
-                    int ret = ud.ReadData.ReadState & currentErrorTypes
+                    int userErrors = ud.ReadData.ReadState & currentErrorTypes
                         & 8288 & Global.RunPara.DealAllType;
 
-                    // When all three bits are present the result becomes 64 outright. Otherwise
-                    // the chain below picks one in the order 32, 64, 8192. Example: ret = 32 +
-                    // 8192 = 8224 gives 32.
-                    if (ret == 8288)
+                    // When all three bits are present the result becomes 考号不存在 outright.
+                    // Otherwise the chain below picks one in the order 考号重复, 考号不存在, 学校错误.
+                    // Example: userErrors = 考号重复 + 学校错误 (8224) gives 考号重复.
+                    if (userErrors == 8288)
                     {
-                        ret = 64;
+                        userErrors = ReadErrorType.考号不存在;
                     }
-                    if (ret > 0)
+                    if (userErrors > 0)
                     {
-                        ReturnRet<DataGridViewCell> ret3 = new ReturnRet<DataGridViewCell>();
-                        if (0 != (ret & 32))
+                        ReturnRet<DataGridViewCell> ret = new ReturnRet<DataGridViewCell>();
+                        if (0 != (userErrors & ReadErrorType.考号重复))
                         {
-                            ret = 32;
+                            userErrors = ReadErrorType.考号重复;
                         }
-                        else if (0 != (ret & 64))
+                        else if (0 != (userErrors & ReadErrorType.考号不存在))
                         {
-                            ret = 64;
+                            userErrors = ReadErrorType.考号不存在;
                         }
-                        else if (0 != (ret & 8192))
+                        else if (0 != (userErrors & ReadErrorType.学校错误))
                         {
-                            ret = 8192;
+                            userErrors = ReadErrorType.学校错误;
                         }
-                        ret3.Code = ret;
-                        ret3.Data = uploadDataCell;
-                        return ret3;
+                        ret.Code = userErrors;
+                        ret.Data = uploadDataCell;
+                        return ret;
                     }
                 }
             }
@@ -564,7 +565,7 @@ namespace MarkFormsControl.ErrorCorrection
                 }
                 int ty = currentErrorType;
                 // With no type selected, the first key in ReadErrorType.Strings is used that has
-                // no bit in 557087 and is set in ReadState. Dictionary order decides which one
+                // no bit in AnswerErrors and is set in ReadState. Dictionary order decides which one
                 // wins.
                 if (ty <= 0)
                 {
@@ -572,7 +573,7 @@ namespace MarkFormsControl.ErrorCorrection
                     foreach (var item in ReadErrorType.Strings)
                     {
                         if (item.Key > 0 &&
-                            (item.Key & 557087) <= 0
+                            (item.Key & ReadErrorType.AnswerErrors) <= 0
                             && 0 < (readData.ReadState & item.Key))
                         {
                             ty = item.Key;
@@ -604,7 +605,7 @@ namespace MarkFormsControl.ErrorCorrection
 
         /// <summary>
         /// Maps a block's area kind to a view code for editing without an active error. Handwriting
-        /// always maps to 64. As a side effect it sets currentUploadData, or clears it when the
+        /// always maps to 考号不存在. As a side effect it sets currentUploadData, or clears it when the
         /// result is 0.
         /// </summary>
         private int getEditByCell(DataGridViewCell uploadDataCell)
@@ -617,14 +618,12 @@ namespace MarkFormsControl.ErrorCorrection
 
             if (ud.blockValueType == RectValueType.HandWrite)
             {
-                return 64;
+                return ReadErrorType.考号不存在;
             }
-
-            short BlockCode = ud.BlockCode;
 
             int ty = 0;
             // A block code missing from the paper's areas yields 0, so no view opens.
-            if (Paper.AreasObject.ContainsKey(BlockCode))
+            if (Paper.AreasObject.ContainsKey(ud.BlockCode))
             {
                 var baseArea = Paper.AreasObject[ud.BlockCode];
                 if (baseArea is AreaOmrOptions)
@@ -633,27 +632,27 @@ namespace MarkFormsControl.ErrorCorrection
 
                     if (omr.RectValueType == RectValueType.Char)
                     {
-                        ty = 4;
+                        ty = ReadErrorType.缺考;
                     }
                     else if (omr.RectValueType == RectValueType.Digit)
                     {
-                        ty = 8;
+                        ty = ReadErrorType.舞弊;
                     }
                     else if (omr.RectValueType == RectValueType.MultiSelect)
                     {
-                        ty = 32768;
+                        ty = ReadErrorType.选做题错误;
                     }
                     else if (omr.RectValueType == RectValueType.FillBlank)
                     {
-                        ty = 2048;
+                        ty = ReadErrorType.科目错误;
                     }
                     else if (omr.RectValueType == RectValueType.OmrLocate)
                     {
-                        ty = 2048;
+                        ty = ReadErrorType.科目错误;
                     }
                     else if (omr.RectValueType == RectValueType.SingleSelect)
                     {
-                        ty = 1;
+                        ty = ReadErrorType.选择题错误;
                     }
                     else
                     {
@@ -662,19 +661,19 @@ namespace MarkFormsControl.ErrorCorrection
                 }
                 else if (baseArea is AreaBarcode)
                 {
-                    ty = 16;
+                    ty = ReadErrorType.条码错误;
                 }
                 else if (baseArea is AreaOcr)
                 {
-                    ty = 131072;
+                    ty = ReadErrorType.无条码信息;
                 }
                 else if (baseArea is AreaHandMark)
                 {
-                    ty = 131072;
+                    ty = ReadErrorType.无条码信息;
                 }
                 else if (baseArea is AreaOmr)
                 {
-                    ty = 1;
+                    ty = ReadErrorType.选择题错误;
                 }
                 else
                 {
@@ -706,50 +705,48 @@ namespace MarkFormsControl.ErrorCorrection
             {
                 return null;
             }
-            var readdata = row.DataBoundItem as ReadData;
-            var ps = Paper.PaperSheet[readdata.PageIndex];
+            var readData = row.DataBoundItem as ReadData;
+            var parts = Paper.PaperSheet[readData.PageIndex];
 
-            AreaRead useraa = null;
-            AreaRead tmp = null;
-            foreach (var item in ps)
+            AreaRead userArea = null;
+            AreaRead firstUserArea = null;
+            foreach (var part in parts)
             {
-                if (item.AreasUserCode != null)
+                if (part.AreasUserCode != null)
                 {
-                    foreach (AreaRead item1 in item.AreasUserCode)
+                    foreach (AreaRead area in part.AreasUserCode)
                     {
-                        if (tmp == null)
+                        if (firstUserArea == null)
                         {
-                            tmp = item1;
+                            firstUserArea = area;
                         }
-                        if (readdata.AnswersObj.ContainsKey(item1.BlockCode)
-                            && readdata.AnswersObj[item1.BlockCode].isIdentity)
+                        if (readData.AnswersObj.ContainsKey(area.BlockCode)
+                            && readData.AnswersObj[area.BlockCode].isIdentity)
                         {
-                            useraa = item1;
+                            userArea = area;
                             break;
                         }
                     }
-                    if (useraa != null)
+                    if (userArea != null)
                     {
                         break;
                     }
                 }
             }
-            if (useraa == null)
+            if (userArea == null)
             {
-                useraa = tmp;
+                userArea = firstUserArea;
             }
-            if (useraa == null)
+            if (userArea == null)
             {
                 return null;
             }
 
-            DataGridView dgv = row.DataGridView;
-
-            if (!dgv.Columns.Contains(useraa.BlockCode.ToString()))
+            if (!row.DataGridView.Columns.Contains(userArea.BlockCode.ToString()))
             {
                 return null;
             }
-            return row.Cells[useraa.BlockCode.ToString()];
+            return row.Cells[userArea.BlockCode.ToString()];
         }
         /// <summary>
         /// Returns the first identity answer carrying the current error bit that has a grid column.
@@ -761,10 +758,10 @@ namespace MarkFormsControl.ErrorCorrection
             {
                 return null;
             }
-            var readdata = row.DataBoundItem as ReadData;
-            var ps = Paper.PaperSheet[readdata.PageIndex];
+            var readData = row.DataBoundItem as ReadData;
+            var ps = Paper.PaperSheet[readData.PageIndex];
 
-            foreach (var item in readdata.AnswersObj)
+            foreach (var item in readData.AnswersObj)
             {
                 var ud = item.Value;
                 if ((ud.readErrorNumber & currentErrorType) != 0 && ud.isIdentity)
@@ -811,22 +808,21 @@ namespace MarkFormsControl.ErrorCorrection
 
         internal bool Confirm(string msg, MessageBoxDefaultButton button)
         {
-            Form form = FindForm();
-            return MessageBox.Show(form, msg, "请确认操作", MessageBoxButtons.OKCancel, MessageBoxIcon.Question, button) == DialogResult.OK;
+            return MessageBox.Show(FindForm(), msg, "请确认操作", MessageBoxButtons.OKCancel, MessageBoxIcon.Question, button) == DialogResult.OK;
 
         }
 
         internal bool Confirm(string format, params string[] args)
         {
-            Form form = FindForm(); return MessageBox.Show(form, string.Format(format, args), "请确认操作", MessageBoxButtons.OKCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.OK;
+            return MessageBox.Show(FindForm(), string.Format(format, args), "请确认操作", MessageBoxButtons.OKCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.OK;
         }
 
         /// <summary>
         /// Searches for the next cell to correct in batch mode. A cell from the queue is tried
-        /// first. Otherwise the grid is scanned from rowIndex in the direction given by nextAction,
+        /// first. Otherwise the grid is scanned from rowIndex in the given direction,
         /// which is +1 or -1.
         /// </summary>
-        internal void moveNextErrorCol(int rowIndex, int fromColIndex, int nextAction, FixedQueue<DataGridViewCell> que)
+        internal void moveNextErrorCol(int rowIndex, int fromColIndex, int direction, FixedQueue<DataGridViewCell> que)
         {
             if (tabCheckModel)
             {
@@ -840,12 +836,12 @@ namespace MarkFormsControl.ErrorCorrection
             // The start column is shifted one step in the search direction so the current cell is
             // not found again. The keys pre-offset it: Down passes col - 1, so the scan starts at
             // col in the next row, and Up passes col + 1, so it starts at col in the previous row.
-            fromColIndex = fromColIndex + nextAction;
+            fromColIndex = fromColIndex + direction;
             bool finded = false;
             UploadData ud = null;
             if (que != null)
             {
-                if (nextAction > 0)
+                if (direction > 0)
                 {
                     targetCell = que.Next();
                 }
@@ -865,7 +861,7 @@ namespace MarkFormsControl.ErrorCorrection
             {
                 var columns = grid.Columns;
                 DataGridViewRowCollection rows = grid.Rows;
-                if (nextAction > 0)
+                if (direction > 0)
                 {
 
                     // Forward scan: the row-level error is checked before the row's cells. Later
@@ -957,8 +953,7 @@ namespace MarkFormsControl.ErrorCorrection
             else
             {
                 // Reaching either end shows a message and leaves the current cell unchanged.
-                string msg = nextAction < 0 ? "已经到达第一个" : "已经到达最后一个";
-                MsgBox(msg);
+                MsgBox(direction < 0 ? "已经到达第一个" : "已经到达最后一个");
             }
         }
 
@@ -986,15 +981,15 @@ namespace MarkFormsControl.ErrorCorrection
             {
                 return false;
             }
-            // The cast to ushort keeps only the key code and drops the modifier bits. 131072 is
-            // Keys.Control, so Ctrl+arrow jumps between errors and a plain arrow moves one cell.
+            // The cast to ushort keeps only the key code and drops the modifier bits. With
+            // Keys.Control held, Ctrl+arrow jumps between errors and a plain arrow moves one cell.
             Keys key = (Keys)((ushort)keyData);
-            bool isError = (((int)keyData) & 131072) == 131072;
+            bool withCtrl = (keyData & Keys.Control) == Keys.Control;
 
             switch (key)
             {
                 case Keys.Left:
-                    if (isError)
+                    if (withCtrl)
                     {
                         // Ctrl+Left goes back through the save history rather than searching
                         // backwards.
@@ -1006,7 +1001,7 @@ namespace MarkFormsControl.ErrorCorrection
                     }
                     return true;
                 case Keys.Right:
-                    if (isError)
+                    if (withCtrl)
                     {
                         moveNextErrorCol(cell.RowIndex, cell.ColumnIndex, 1, checkQueue);
                     }
@@ -1016,7 +1011,7 @@ namespace MarkFormsControl.ErrorCorrection
                     }
                     return true;
                 case Keys.Up:
-                    if (isError)
+                    if (withCtrl)
                     {
                         moveNextErrorCol(cell.RowIndex - 1, cell.ColumnIndex + 1, -1, null);
                     }
@@ -1026,7 +1021,7 @@ namespace MarkFormsControl.ErrorCorrection
                     }
                     return true;
                 case Keys.Down:
-                    if (isError)
+                    if (withCtrl)
                     {
                         moveNextErrorCol(cell.RowIndex + 1, cell.ColumnIndex - 1, 1, null);
                     }
@@ -1040,13 +1035,13 @@ namespace MarkFormsControl.ErrorCorrection
                     return false;
             }
         }
-        private void moveNextCol(int action, bool isHor)
+        private void moveNextCol(int direction, bool isHor)
         {
             var cell = grid.CurrentCell;
             DataGridViewCell next = null;
             if (isHor)
             {
-                if (action == -1)
+                if (direction == -1)
                 {
                     // Horizontal moves never go left of colIndexOmrFrom or past the last column.
                     // Vertical moves stop at the first and last row.
@@ -1067,7 +1062,7 @@ namespace MarkFormsControl.ErrorCorrection
             }
             else
             {
-                if (action == -1)
+                if (direction == -1)
                 {
                     if (cell.RowIndex <= 0)
                     {
@@ -1094,13 +1089,13 @@ namespace MarkFormsControl.ErrorCorrection
         /// Returns the first handwriting cell that is proofed or identity. Otherwise it returns the
         /// last handwriting cell seen, or null.
         /// </summary>
-        private DataGridViewCell getUserCell(DataGridViewRow dataRows)
+        private DataGridViewCell getUserCell(DataGridViewRow row)
         {
-            DataGridViewCell first = null;
+            DataGridViewCell lastHandWrite = null;
             UploadData ud = null;
-            for (int i = colIndexOmrFrom, il = dataRows.Cells.Count; i < il; i++)
+            for (int i = colIndexOmrFrom, il = row.Cells.Count; i < il; i++)
             {
-                var cell = dataRows.Cells[i];
+                var cell = row.Cells[i];
                 if (cell.Value is UploadData)
                 {
                     ud = (UploadData)cell.Value;
@@ -1111,10 +1106,10 @@ namespace MarkFormsControl.ErrorCorrection
                     {
                         return cell;
                     }
-                    first = cell;
+                    lastHandWrite = cell;
                 }
             }
-            return first;
+            return lastHandWrite;
         }
 
         /// <summary>
@@ -1177,8 +1172,8 @@ namespace MarkFormsControl.ErrorCorrection
                     var omr = (baseArea as AreaOmrOptions).AreaOmr;
                     // Bit 16 stops when every option is marked. With 4 options, 2^4 - 1 = 15 means
                     // all four bits are set.
-                    int yiWuChuLun = (int)Math.Pow(2, omr.OptionCount) - 1;
-                    if (ud.BlockValue[0] == yiWuChuLun)
+                    int allMarked = (int)Math.Pow(2, omr.OptionCount) - 1;
+                    if (ud.BlockValue[0] == allMarked)
                     {
                         return true;
                     }
@@ -1229,10 +1224,7 @@ namespace MarkFormsControl.ErrorCorrection
             {
                 return null;
             }
-            UploadData ud = rd.AnswersObj[omr.Options[0].BlockCode];
-
-
-            return ChangeSubject(ud);
+            return ChangeSubject(rd.AnswersObj[omr.Options[0].BlockCode]);
         }
 
         /// <summary>
@@ -1253,17 +1245,17 @@ namespace MarkFormsControl.ErrorCorrection
             {
                 return ret.Message;
             }
-            AreaOmrOptions omr = ret.Data.paper.AreasObject[u.BlockCode] as AreaOmrOptions;
-            if (omr == null)
+            AreaOmrOptions row = ret.Data.paper.AreasObject[u.BlockCode] as AreaOmrOptions;
+            if (row == null)
             {
                 return null;
             }
-            var option = omr.AreaOmr;
-            if (option == null || option.PaperSets == null || !option.PaperSets.ContainsKey(blockValue))
+            var omr = row.AreaOmr;
+            if (omr == null || omr.PaperSets == null || !omr.PaperSets.ContainsKey(blockValue))
             {
                 return "没有找到科目";
             }
-            blockValue = option.PaperSets[blockValue];
+            blockValue = omr.PaperSets[blockValue];
             // The same sheet block id means the subject did not change, so nothing is written.
             if (u.ReadData.SheetBlockId == blockValue)
             {
@@ -1280,11 +1272,11 @@ namespace MarkFormsControl.ErrorCorrection
             {
                 return "没有找到科目";
             }
-            // After a move, message 2048 is replaced by 4096 and TestPaperId is set to the new
+            // After a move, message 科目错误 is replaced by 未识别 and TestPaperId is set to the new
             // sheet block id.
             u.ReadData.SetExamPaperID(ret.Data.testPaper.TestPaperId, blockValue);
-            u.ReadData.ReadMessage.Remove(2048u);
-            u.ReadData.ReadMessage.Add(4096);
+            u.ReadData.ReadMessage.Remove(ReadErrorType.科目错误);
+            u.ReadData.ReadMessage.Add(ReadErrorType.未识别);
             u.ReadData.TestPaperId = blockValue;
             return null;
         }
@@ -1445,7 +1437,7 @@ namespace MarkFormsControl.ErrorCorrection
                     }
                     // isUpload is reset so the confirmed sheet is sent again.
                     rd.isUpload = false;
-                    readDataChange(tran, rd, MarkEntity.Keys.EntityHandler.HandlerRefresh);
+                    readDataChange(tran, rd, EntityHandler.HandlerRefresh);
                     return true;
                 });
                 // All selected sheets share one transaction, so a failure rolls back the whole
@@ -1518,12 +1510,12 @@ namespace MarkFormsControl.ErrorCorrection
 
             // Rows returned by RemoveRow are refreshed after the delete is reported.
             ReturnRet<List<ReadData>> ret = datas.RemoveRow(null, rowIndex, true);
-            readDataChange(null, currentReadData, MarkEntity.Keys.EntityHandler.HandlerDelete);
+            readDataChange(null, currentReadData, EntityHandler.HandlerDelete);
             if (ret != null && !ret.isError())
             {
                 foreach (var item in ret.Data)
                 {
-                    readDataChange(null, item, MarkEntity.Keys.EntityHandler.HandlerRefresh);
+                    readDataChange(null, item, EntityHandler.HandlerRefresh);
                 }
             }
         }

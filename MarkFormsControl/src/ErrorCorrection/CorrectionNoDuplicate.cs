@@ -194,7 +194,7 @@ namespace MarkFormsControl.ErrorCorrection
             // The box is cleared first, so any failure caught below leaves it empty rather than
             // showing the previous strip.
             this.pic.DisplayedImage = null;
-            MatSelf img = null, puter;
+            MatSelf img = null, mat;
             var paper = CorrectionControl.Paper;
             var images = new List<MatSelf>(readDatas.Count);
             try
@@ -214,7 +214,7 @@ namespace MarkFormsControl.ErrorCorrection
                         ReadFunc.GetLocalPicturePath(MarkService.Constants.DataHelper, data.readData) + "_" +
                         (data.Area.Part.PartIndex & 1) + ".jpg", paper.ScanPara.PixelDepthScan,
                         paper.ScanPara.ScanSolution);
-                    puter = new MatSelf(img, rect);
+                    mat = new MatSelf(img, rect);
                     // The full page image is released right after cropping, so only the small
                     // block stays in memory.
                     img.Dispose();
@@ -226,8 +226,8 @@ namespace MarkFormsControl.ErrorCorrection
                     {
                         ratio = imageHeight / (double)rect.Height;
                     }
-                    puter.Resize(ratio);
-                    images.Add(puter);
+                    mat.Resize(ratio);
+                    images.Add(mat);
                 }
 
                 // Starting at minus the gap means n images give their widths plus (n - 1) gaps,
@@ -240,8 +240,8 @@ namespace MarkFormsControl.ErrorCorrection
                 }
 
                 // A white single-channel canvas, as wide as all blocks plus the gaps between them.
-                puter = new MatSelf(imageHeight, totalWidth, DepthType.Cv8U, 1);
-                puter.SetTo(new MCvScalar(255, 255, 255));
+                mat = new MatSelf(imageHeight, totalWidth, DepthType.Cv8U, 1);
+                mat.SetTo(new MCvScalar(255, 255, 255));
 
                 int x = 0;
                 for (int i = 0; i < readDatas.Count; i++)
@@ -255,14 +255,14 @@ namespace MarkFormsControl.ErrorCorrection
                     rect.Height = size.Height;
                     // Centres the image vertically inside its slot.
                     rect.Y = (imageHeight - rect.Height) / 2;
-                    images[i].CopyTo(puter, rect);
+                    images[i].CopyTo(mat, rect);
                     x += size.Width + picDis;
                     // Each image is disposed once it is copied, and its slot is set to null so the
                     // finally block does not dispose it again.
                     images[i].Dispose();
                     images[i] = null;
                 }
-                this.pic.DisplayedImage = puter;
+                this.pic.DisplayedImage = mat;
             }
             catch (Exception)
             {
@@ -296,7 +296,7 @@ namespace MarkFormsControl.ErrorCorrection
         {
             // Uses the first ID area whose answer is marked isIdentity. Otherwise it falls back to
             // the first ID area on the page, with no upload.
-            var page = this.CorrectionControl.Paper.PaperSheet[(int)readData.PageIndex];
+            var page = this.CorrectionControl.Paper.PaperSheet[readData.PageIndex];
             Data data = null;
             AreaRead areaRead = null;
             foreach (Part part in page)
@@ -427,8 +427,7 @@ namespace MarkFormsControl.ErrorCorrection
             {
                 return;
             }
-            var data = readDatas[0];
-            this.loadData(data);
+            this.loadData(readDatas[0]);
         }
 
         /// <summary>

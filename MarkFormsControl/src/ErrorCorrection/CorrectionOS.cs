@@ -179,8 +179,8 @@ namespace MarkFormsControl.ErrorCorrection
 
         private void CorrectionOptional_KeyPress(object sender, KeyPressEventArgs e)
         {
-            // Enter (char 13) saves the selection and moves to the next sheet.
-            if (e.KeyChar == 13)
+            // Enter saves the selection and moves to the next sheet.
+            if (e.KeyChar == (char)Keys.Enter)
             {
                 saveValue(true);
                 e.Handled = true;
@@ -192,11 +192,11 @@ namespace MarkFormsControl.ErrorCorrection
             if (!CorrectionControl.Paper.AreasObject.ContainsKey(value.BlockCode)) return;
             Area area = CorrectionControl.Paper.AreasObject[value.BlockCode];
             if (!(area is AreaOmrOptions)) return;
-            AreaOmr aomr = (area as AreaOmrOptions).AreaOmr; ;
+            AreaOmr aomr = (area as AreaOmrOptions).AreaOmr;
             for (byte i = 0; i < aomr.OptionString.Length; i++)
             {
                 // The mnemonic letter follows the index: box 0 gets Alt+A, box 1 Alt+B.
-                checkboxs[i].Text = aomr.OptionString[i] + "(&" + (char)(65 + i) + ")";
+                checkboxs[i].Text = aomr.OptionString[i] + "(&" + (char)('A' + i) + ")";
                 checkboxs[i].Tag = aomr.OptionString[i];
                 checkboxs[i].Visible = true;
                 // A box is ticked when the option's bit is set in the first byte of the read
@@ -208,7 +208,7 @@ namespace MarkFormsControl.ErrorCorrection
                 }
             }
             // Boxes past the area's option count stay hidden, so saveValue ignores them.
-            for (byte i = (byte)aomr.OptionValue.Length; i < 7; i++)
+            for (byte i = (byte)aomr.OptionValue.Length; i < checkboxs.Length; i++)
             {
                 checkboxs[i].Visible = false;
             }
@@ -220,7 +220,7 @@ namespace MarkFormsControl.ErrorCorrection
             // The value is the Tags of the visible ticked boxes in box order, or an empty string
             // when none is ticked.
             var newValue = new System.Text.StringBuilder();
-            for (var i = 0; i < 7; i++)
+            for (var i = 0; i < checkboxs.Length; i++)
             {
                 if (checkboxs[i].Visible && checkboxs[i].Checked)
                 {
@@ -238,12 +238,12 @@ namespace MarkFormsControl.ErrorCorrection
         /// <summary>
         /// All seven boxes share this handler, so sender identifies the box that was clicked.
         /// </summary>
-        private void chk0_Click(object sender, EventArgs e)
+        private void chkOption_Click(object sender, EventArgs e)
         {
             if (!CorrectionControl.Paper.AreasObject.ContainsKey(currentUploadData.BlockCode)) return;
             Area area = CorrectionControl.Paper.AreasObject[currentUploadData.BlockCode];
             if (!(area is AreaOmrOptions)) return;
-            AreaOmr aomr = (area as AreaOmrOptions).AreaOmr; ;
+            AreaOmr aomr = (area as AreaOmrOptions).AreaOmr;
             // When the first option allows one choice, ticking a box clears the others unless Ctrl
             // is held.
             if (aomr.Options[0].MaxOptionCount == 1 && (Control.ModifierKeys & Keys.Control) != Keys.Control)
@@ -284,7 +284,7 @@ namespace MarkFormsControl.ErrorCorrection
             this.chk0.TabIndex = 5;
             this.chk0.Text = "11题 (&A)";
             this.chk0.UseVisualStyleBackColor = true;
-            this.chk0.Click += new EventHandler(this.chk0_Click);
+            this.chk0.Click += new EventHandler(this.chkOption_Click);
             this.chk0.KeyPress += new KeyPressEventHandler(this.CorrectionOptional_KeyPress);
             // 
             // chk1
@@ -296,7 +296,7 @@ namespace MarkFormsControl.ErrorCorrection
             this.chk1.TabIndex = 6;
             this.chk1.Text = "12题 (&B)";
             this.chk1.UseVisualStyleBackColor = true;
-            this.chk1.Click += new EventHandler(this.chk0_Click);
+            this.chk1.Click += new EventHandler(this.chkOption_Click);
             this.chk1.KeyPress += new KeyPressEventHandler(this.CorrectionOptional_KeyPress);
             // 
             // chk2
@@ -308,7 +308,7 @@ namespace MarkFormsControl.ErrorCorrection
             this.chk2.TabIndex = 7;
             this.chk2.Text = "13题 (&C)";
             this.chk2.UseVisualStyleBackColor = true;
-            this.chk2.Click += new EventHandler(this.chk0_Click);
+            this.chk2.Click += new EventHandler(this.chkOption_Click);
             this.chk2.KeyPress += new KeyPressEventHandler(this.CorrectionOptional_KeyPress);
             // 
             // chk3
@@ -320,7 +320,7 @@ namespace MarkFormsControl.ErrorCorrection
             this.chk3.TabIndex = 8;
             this.chk3.Text = "13题 (&C)";
             this.chk3.UseVisualStyleBackColor = true;
-            this.chk3.Click += new EventHandler(this.chk0_Click);
+            this.chk3.Click += new EventHandler(this.chkOption_Click);
             this.chk3.KeyPress += new KeyPressEventHandler(this.CorrectionOptional_KeyPress);
             // 
             // chk4
@@ -332,7 +332,7 @@ namespace MarkFormsControl.ErrorCorrection
             this.chk4.TabIndex = 9;
             this.chk4.Text = "13题 (&C)";
             this.chk4.UseVisualStyleBackColor = true;
-            this.chk4.Click += new EventHandler(this.chk0_Click);
+            this.chk4.Click += new EventHandler(this.chkOption_Click);
             this.chk4.KeyPress += new KeyPressEventHandler(this.CorrectionOptional_KeyPress);
             // 
             // chk5
@@ -344,7 +344,7 @@ namespace MarkFormsControl.ErrorCorrection
             this.chk5.TabIndex = 10;
             this.chk5.Text = "13题 (&C)";
             this.chk5.UseVisualStyleBackColor = true;
-            this.chk5.Click += new EventHandler(this.chk0_Click);
+            this.chk5.Click += new EventHandler(this.chkOption_Click);
             this.chk5.KeyPress += new KeyPressEventHandler(this.CorrectionOptional_KeyPress);
             // 
             // chk6
@@ -356,7 +356,7 @@ namespace MarkFormsControl.ErrorCorrection
             this.chk6.TabIndex = 11;
             this.chk6.Text = "13题 (&C)";
             this.chk6.UseVisualStyleBackColor = true;
-            this.chk6.Click += new EventHandler(this.chk0_Click);
+            this.chk6.Click += new EventHandler(this.chkOption_Click);
             this.chk6.KeyPress += new KeyPressEventHandler(this.CorrectionOptional_KeyPress);
             // 
             // lblMsg
@@ -395,7 +395,7 @@ namespace MarkFormsControl.ErrorCorrection
 
     class CorrectionOther : CorrectionBase
     {
-        private System.Windows.Forms.LinkLabel label1;
+        private System.Windows.Forms.LinkLabel lnkReadStart;
 
         public CorrectionOther()
         {
@@ -405,28 +405,28 @@ namespace MarkFormsControl.ErrorCorrection
         {
             base.Init(container);
             // Hooked here, not in the constructor, because the container is only known after Init.
-            label1.Click += CorrectionControl.btnReadStart_Click;
+            lnkReadStart.Click += CorrectionControl.btnReadStart_Click;
         }
 
         private void InitializeComponent()
         {
-            this.label1 = new LinkLabel();
+            this.lnkReadStart = new LinkLabel();
             this.SuspendLayout();
             // 
-            // label1
+            // lnkReadStart
             // 
-            this.label1.Location = new System.Drawing.Point(3, 35);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(917, 23);
-            this.label1.TabIndex = 1;
-            this.label1.TabStop = true;
-            this.label1.Text = "出现本错误如果您能看到完整图像，请单击这里再次识别；还是无法识别请请重新扫描解决\r\n";
+            this.lnkReadStart.Location = new System.Drawing.Point(3, 35);
+            this.lnkReadStart.Name = "lnkReadStart";
+            this.lnkReadStart.Size = new System.Drawing.Size(917, 23);
+            this.lnkReadStart.TabIndex = 1;
+            this.lnkReadStart.TabStop = true;
+            this.lnkReadStart.Text = "出现本错误如果您能看到完整图像，请单击这里再次识别；还是无法识别请请重新扫描解决\r\n";
             // 
             // CorrectionOther
             // 
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.lnkReadStart);
             this.Name = "CorrectionOther";
-            this.Controls.SetChildIndex(this.label1, 0);
+            this.Controls.SetChildIndex(this.lnkReadStart, 0);
             this.ResumeLayout(false);
             this.PerformLayout();
         }
@@ -434,34 +434,34 @@ namespace MarkFormsControl.ErrorCorrection
 
     class CorrectionSchoolError : CorrectionNoError
     {
-        private Button button1;
+        private Button btnSchoolByCode;
 
         public CorrectionSchoolError()
         {
             InitializeComponent();
-            button1.Click += btnSchoolByCode_Click;
+            btnSchoolByCode.Click += btnSchoolByCode_Click;
         }
 
         private void InitializeComponent()
         {
-            this.button1 = new Button();
+            this.btnSchoolByCode = new Button();
             this.SuspendLayout();
             // 
-            // button1
+            // btnSchoolByCode
             // 
-            this.button1.AutoSize = true;
-            this.button1.Location = new System.Drawing.Point(696, 27);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(192, 32);
-            this.button1.TabIndex = 13;
-            this.button1.Text = "按考号自动归属学校";
-            this.button1.UseVisualStyleBackColor = true;
+            this.btnSchoolByCode.AutoSize = true;
+            this.btnSchoolByCode.Location = new System.Drawing.Point(696, 27);
+            this.btnSchoolByCode.Name = "btnSchoolByCode";
+            this.btnSchoolByCode.Size = new System.Drawing.Size(192, 32);
+            this.btnSchoolByCode.TabIndex = 13;
+            this.btnSchoolByCode.Text = "按考号自动归属学校";
+            this.btnSchoolByCode.UseVisualStyleBackColor = true;
             // 
             // CorrectionSchoolError
             // 
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.btnSchoolByCode);
             this.Name = "CorrectionSchoolError";
-            this.Controls.SetChildIndex(this.button1, 0);
+            this.Controls.SetChildIndex(this.btnSchoolByCode, 0);
             this.ResumeLayout(false);
             this.PerformLayout();
         }
@@ -471,7 +471,7 @@ namespace MarkFormsControl.ErrorCorrection
     {
         private Button btnRemoveError;
         private Button btnDelete;
-        private Button button1;
+        private Button btnRead;
 
         public CorrectionSizeError()
         {
@@ -479,7 +479,7 @@ namespace MarkFormsControl.ErrorCorrection
             btnDelete.Click += btnDelete_Click;
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnRead_Click(object sender, EventArgs e)
         {
             CorrectionControl.readCurrentPos();
         }
@@ -488,7 +488,7 @@ namespace MarkFormsControl.ErrorCorrection
         {
             this.btnRemoveError = new Button();
             this.btnDelete = new Button();
-            this.button1 = new Button();
+            this.btnRead = new Button();
             this.SuspendLayout();
             // 
             // btnRemoveError
@@ -514,27 +514,27 @@ namespace MarkFormsControl.ErrorCorrection
             this.btnDelete.TextImageRelation = TextImageRelation.ImageBeforeText;
             this.btnDelete.UseVisualStyleBackColor = true;
             // 
-            // button1
+            // btnRead
             // 
-            this.button1.Image = Resource.ExamOk;
-            this.button1.Location = new System.Drawing.Point(193, 25);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(150, 32);
-            this.button1.TabIndex = 21;
-            this.button1.Text = "手动识别";
-            this.button1.TextImageRelation = TextImageRelation.ImageBeforeText;
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new EventHandler(this.button1_Click);
+            this.btnRead.Image = Resource.ExamOk;
+            this.btnRead.Location = new System.Drawing.Point(193, 25);
+            this.btnRead.Name = "btnRead";
+            this.btnRead.Size = new System.Drawing.Size(150, 32);
+            this.btnRead.TabIndex = 21;
+            this.btnRead.Text = "手动识别";
+            this.btnRead.TextImageRelation = TextImageRelation.ImageBeforeText;
+            this.btnRead.UseVisualStyleBackColor = true;
+            this.btnRead.Click += new EventHandler(this.btnRead_Click);
             // 
             // CorrectionSizeError
             // 
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.btnRead);
             this.Controls.Add(this.btnRemoveError);
             this.Controls.Add(this.btnDelete);
             this.Name = "CorrectionSizeError";
             this.Controls.SetChildIndex(this.btnDelete, 0);
             this.Controls.SetChildIndex(this.btnRemoveError, 0);
-            this.Controls.SetChildIndex(this.button1, 0);
+            this.Controls.SetChildIndex(this.btnRead, 0);
             this.ResumeLayout(false);
             this.PerformLayout();
         }
@@ -553,35 +553,35 @@ namespace MarkFormsControl.ErrorCorrection
 
         public override void SetValue(UploadData value)
         {
-            var datas = CorrectionControl.currentSheets;
+            var sheets = CorrectionControl.currentSheets;
             // Buttons are only ever added and are reused on later calls; one is created per sheet
             // not yet covered, and those past the current sheets are hidden.
-            for (int i = buttons.Count; i < datas.Count; i++)
+            for (int i = buttons.Count; i < sheets.Count; i++)
             {
-                Button b = new Button();
-                b.UseVisualStyleBackColor = true;
-                b.AutoSize = true;
-                b.Size = new System.Drawing.Size(100, 32);
-                b.Click += btn_Click;
-                Controls.Add(b);
-                buttons.Add(b);
+                Button button = new Button();
+                button.UseVisualStyleBackColor = true;
+                button.AutoSize = true;
+                button.Size = new System.Drawing.Size(100, 32);
+                button.Click += btn_Click;
+                Controls.Add(button);
+                buttons.Add(button);
             }
 
             int left = label1.Left + label1.Width + 1;
             for (int i = 0; i < buttons.Count; i++)
             {
                 Button button = buttons[i];
-                button.Visible = i < datas.Count;
-                if (i >= datas.Count)
+                button.Visible = i < sheets.Count;
+                if (i >= sheets.Count)
                 {
                     continue;
                 }
                 button.Location = new System.Drawing.Point(left, 27);
-                button.Text = datas[i].TestPaperTitle;
+                button.Text = sheets[i].TestPaperTitle;
                 // The Tag holds the target test paper id that btn_Click reads back.
-                button.Tag = datas[i].TestPaperId;
+                button.Tag = sheets[i].TestPaperId;
                 // Red marks the subject the sheet currently belongs to.
-                button.ForeColor = datas[i].TestPaperId == CorrectionControl.testPaperId ? System.Drawing.Color.Red : System.Drawing.Color.Black;
+                button.ForeColor = sheets[i].TestPaperId == CorrectionControl.testPaperId ? System.Drawing.Color.Red : System.Drawing.Color.Black;
                 left += button.Width + 10;
             }
             Focus();
@@ -590,9 +590,9 @@ namespace MarkFormsControl.ErrorCorrection
         protected void btn_Click(object sender, EventArgs e)
         {
             var btn = sender as Button;
-            long subject = Convert.ToInt64(btn.Tag);
+            long targetTestPaperId = Convert.ToInt64(btn.Tag);
 
-            var rr = MarkService.Constants.Projects.getDefaultPaperByTestPaperId(subject);
+            var rr = MarkService.Constants.Projects.getDefaultPaperByTestPaperId(targetTestPaperId);
             // Nothing changes if no default paper exists for the chosen subject.
             if (rr.isError()) return;
 
@@ -602,18 +602,18 @@ namespace MarkFormsControl.ErrorCorrection
                 CorrectionControl.datas.StartLoad();
                 CorrectionControl.batch("转到\"" + btn.Text + "\"科目", (ReadData rd) =>
                 {
-                    var ret = rd.ChangeSubject(subject, rr.Data.sheetBlock.SheetBlockId);
+                    var changed = rd.ChangeSubject(targetTestPaperId, rr.Data.sheetBlock.SheetBlockId);
                     // This message is cleared before the sheet is checked again against the new
                     // subject's paper.
                     rd.ReadMessage.Remove(131073u);
                     rd.CheckErrorObject(rr.Data.paper);
-                    if (ret)
+                    if (changed)
                     {
                         // Only a sheet whose subject actually changed is written back.
                         MarkService.DBHelper.SaveReadData(tran, CorrectionControl.datas, rd);
                     }
                     // Reports 2 when the subject change succeeded and 3 when it did not.
-                    CorrectionControl.readDataChange(tran, rd, ret ? 2 : 3);
+                    CorrectionControl.readDataChange(tran, rd, changed ? 2 : 3);
                     return true;
                 });
                 CorrectionControl.batchFinish();

@@ -5,15 +5,16 @@ namespace MarkFormsControl.ErrorCorrection
     using System.Windows.Forms;
 
     using MarkBase;
+    using MarkEntity.Enums;
 
 
     internal class CorrectionMiss : MarkFormsControl.ErrorCorrection.CorrectionBase
     {
 
         /// <summary>
-        /// 4 缺考标记，其他为舞弊标记
+        /// ReadErrorType.缺考 为缺考标记，其他为舞弊标记
         /// </summary>
-        private int type;
+        private int errorType;
 
         /// <summary>
         /// The btn no.
@@ -33,11 +34,11 @@ namespace MarkFormsControl.ErrorCorrection
         /// <summary>
         /// Initializes a new instance of the <see cref= "CorrectionMiss" /> class.
         /// </summary>
-        public CorrectionMiss(int type)
+        public CorrectionMiss(int errorType)
         {
-            this.type = type;
+            this.errorType = errorType;
             this.InitializeComponent();
-            if (type == 4)
+            if (errorType == ReadErrorType.缺考)
             {
                 this.btnYes.Text = "确认本考生缺考(&A)";
                 this.btnNo.Text = "本考生不是缺考(&S)";
@@ -66,12 +67,12 @@ namespace MarkFormsControl.ErrorCorrection
         {
             var datas = this.CorrectionControl.datas;
 
-            var selecteds = datas.SelectedCount();
+            var selectedCount = datas.SelectedCount();
 
-            if (type == 4 && selecteds > 0)
+            if (errorType == ReadErrorType.缺考 && selectedCount > 0)
             {
-                if (! this.CorrectionControl.Confirm("确认要把所选择的" + (selecteds > 1 ? selecteds + "张" : null) + "答题卡确认缺考吗？" +
-                                                    (selecteds > 1 ? "批量只会确认客观题没有填涂的数据" : null)))
+                if (! this.CorrectionControl.Confirm("确认要把所选择的" + (selectedCount > 1 ? selectedCount + "张" : null) + "答题卡确认缺考吗？" +
+                                                    (selectedCount > 1 ? "批量只会确认客观题没有填涂的数据" : null)))
                 {
                     return;
                 }
@@ -92,7 +93,7 @@ namespace MarkFormsControl.ErrorCorrection
                         {
                             continue;
                         }
-                        rd.ReadMessage.Remove((uint)type);
+                        rd.ReadMessage.Remove((uint)errorType);
                         String error = null;
                         if (rd.AnswersObj.ContainsKey(blockCode))
                         {
@@ -118,7 +119,7 @@ namespace MarkFormsControl.ErrorCorrection
                 return;
             }
 
-            if (type == 4 && currentReadData != null &&
+            if (errorType == ReadErrorType.缺考 && currentReadData != null &&
                 !currentReadData.IsEmptyObj())
             {
                 if (!this.CorrectionControl.Confirm("本答题卡存在客观题填涂，确认是缺考吗？",
@@ -128,7 +129,7 @@ namespace MarkFormsControl.ErrorCorrection
                 }
             }
 
-            currentReadData?.ReadMessage.Remove((uint)type);
+            currentReadData?.ReadMessage.Remove((uint)errorType);
 
             this.SaveUploadValue(1);
         }
@@ -162,7 +163,7 @@ namespace MarkFormsControl.ErrorCorrection
             {
                 this.CorrectionControl.batch("设置为非缺考", rd =>
                 {
-                    rd.ReadMessage.Remove((uint)type);
+                    rd.ReadMessage.Remove((uint)errorType);
                     var blockCode = currentUploadData.BlockCode;
                     String error = null;
                     if (rd.AnswersObj.ContainsKey(blockCode))

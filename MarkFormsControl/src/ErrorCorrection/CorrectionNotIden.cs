@@ -27,7 +27,7 @@ namespace MarkFormsControl.ErrorCorrection
             // 
             // btnRead
             // 
-            this.btnRead.Image = (System.Drawing.Image)Resource.ExamOk;
+            this.btnRead.Image = Resource.ExamOk;
             this.btnRead.Location = new System.Drawing.Point(452, 26);
             this.btnRead.Name = "btnRead";
             this.btnRead.Size = new System.Drawing.Size(203, 32);

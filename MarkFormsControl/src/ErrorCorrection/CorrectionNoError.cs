@@ -86,16 +86,16 @@ namespace MarkFormsControl.ErrorCorrection
         private void getInfo(string value)
         {
             if (CorrectionControl.currentReadData == null) return;
-            string value1 = null;
+            string formattedValue = null;
             if (MarkEntity.Constant.Global.ParaSys.ExamNumberFormat != null && MarkEntity.Constant.Global.ParaSys.ExamNumberFormat.Length > 0)
-                value1 = examNumberFormater.FormatUserCode(value,
+                formattedValue = examNumberFormater.FormatUserCode(value,
                     MarkEntity.Constant.Global.ParaSys.ExamNumberFormat);
             var sql =
                 "SELECT  el.student_title, el.exam_number,el.exam_room, el.seat_number, s.school_title FROM mk_test_paper_roster AS el left JOIN bc_school AS s ON el.school_id = s.school_id where el.test_paper_id=" +
                 testPaperId + " and (exam_number=@exam_number or exam_number=@exam_number1) limit 1";
             var dt = MarkService.Constants.DataHelper.ExecuteDataset(sql,
                 new DataPara("@exam_number", value),
-                new DataPara("@exam_number1", value1)).Tables[0];
+                new DataPara("@exam_number1", formattedValue)).Tables[0];
             if(dt.Rows.Count==1)
             {
                 this.lblUserCode.Text = dt.Rows[0]["student_title"].ToString();
@@ -152,7 +152,7 @@ namespace MarkFormsControl.ErrorCorrection
         {
             // Enter submits. Marking the key handled stops the text box from processing it
             // further.
-            if (e.KeyChar == 13)
+            if (e.KeyChar == (char)Keys.Enter)
             {
                 saveUploadValue(CurrentReadData, edtValue.Text);
                 e.Handled = true;
@@ -182,57 +182,56 @@ namespace MarkFormsControl.ErrorCorrection
         private MarkEntity.EntityClient.TestPaperRoster matchMarkNoSmart(ReadData rd)
         {
             //找出之前的1张卡
-            var dt =MarkService.Constants.DataHelper.ExecuteDataset(
+            var prevSheet =MarkService.Constants.DataHelper.ExecuteDataset(
                 "select exam_number,page_index from mk_user_sheet_pages where test_paper_id=" +rd.TestPaperId +
                 " and user_sheet_pages_id<" + rd.UserSheetPagesId + " and (read_state_id & " +
                 8288.ToString() + ")=0 order by user_sheet_pages_id desc  limit 1").Tables[0];
-            if (dt.Rows.Count == 0) return null;
-            var examNumber = dt.Rows[0]["exam_number"].ToString();
-            if (string.IsNullOrEmpty(examNumber)) return null;
+            if (prevSheet.Rows.Count == 0) return null;
+            var prevExamNumber = prevSheet.Rows[0]["exam_number"].ToString();
+            if (string.IsNullOrEmpty(prevExamNumber)) return null;
             //找出之后的1张卡 
-            var dt1 =  MarkService.Constants.DataHelper.ExecuteDataset(
+            var nextSheet =  MarkService.Constants.DataHelper.ExecuteDataset(
                 "select exam_number,page_index from mk_user_sheet_pages where test_paper_id=" +
                 rd.TestPaperId +
                 " and  user_sheet_pages_id>" + rd.UserSheetPagesId + " and (read_state_id & " +
                 8288.ToString() +
                 ")=0 order by user_sheet_pages_id asc limit 1").Tables[0];
-            if (dt1.Rows.Count == 0) return null;
-            var examNumber1 = dt1.Rows[0]["exam_number"].ToString();
-            if (string.IsNullOrEmpty(examNumber1)) return null;
-            var pageIndex = Convert.ToInt32(dt.Rows[0]["page_index"]);
-            var pageIndex1 = Convert.ToInt32(dt1.Rows[0]["page_index"]);
-            int eni;
-            if (examNumber.Length < 2 || !int.TryParse(examNumber.Substring(examNumber.Length - 2), out eni))
+            if (nextSheet.Rows.Count == 0) return null;
+            var nextExamNumber = nextSheet.Rows[0]["exam_number"].ToString();
+            if (string.IsNullOrEmpty(nextExamNumber)) return null;
+            var prevPageIndex = Convert.ToInt32(prevSheet.Rows[0]["page_index"]);
+            int tail;
+            if (prevExamNumber.Length < 2 || !int.TryParse(prevExamNumber.Substring(prevExamNumber.Length - 2), out tail))
                 return null;
-            int eni1;
-            if (examNumber1.Length < 2 || !int.TryParse(examNumber1.Substring(examNumber1.Length - 2), out eni1))
+            int nextTail;
+            if (nextExamNumber.Length < 2 || !int.TryParse(nextExamNumber.Substring(nextExamNumber.Length - 2), out nextTail))
                 return null;
             // If the previous sheet is on the same page as this one, this sheet sits between two
             // students, so their numbers must differ by 2 and the midpoint is used (07 and 09 give
             // 08). Otherwise they must differ by 1 and the previous number is kept (12 then 13
             // gives 12).
-            if (pageIndex == rd.PageIndex)
+            if (prevPageIndex == rd.PageIndex)
             {
-                if (Math.Abs(eni1 - eni) != 2) return null; //如果是正反面中间卡，则给前后变化2
-                eni = (eni1 + eni) / 2;
+                if (Math.Abs(nextTail - tail) != 2) return null; //如果是正反面中间卡，则给前后变化2
+                tail = (nextTail + tail) / 2;
             }
             else
             {
-                if (Math.Abs(eni1 - eni) != 1) return null;
+                if (Math.Abs(nextTail - tail) != 1) return null;
             }
             //拼凑出来的考号，再查询一次是否可以匹配，如果无法匹配，则不显示
-            var smart=examNumber.Substring(0, examNumber.Length - 2) + eni.ToString().PadLeft(2, '0');
+            var suggestedExamNumber=prevExamNumber.Substring(0, prevExamNumber.Length - 2) + tail.ToString().PadLeft(2, '0');
             var result = MarkService.Constants.DataHelper.ExecuteScalar("select count(*) from mk_user_sheet_pages where test_paper_id=" +
                 rd.TestPaperId +
                 " and page_index=" + rd.PageIndex + " and exam_number=@exam_number",
-                new DataPara("exam_number", smart));
+                new DataPara("exam_number", suggestedExamNumber));
             if (result == null) return null;
             // No suggestion is made if a sheet on this page already carries that number, so one
             // number is not given to two sheets.
             if (result.ToString() != "0") return null;
             var tpr=MarkService.Constants.DataHelper.ExecuteDataset(
                     "select el.*,s.school_title from mk_test_paper_roster el left join bc_school s on el.school_id=s.school_id where test_paper_id=" +
-                    rd.TestPaperId + " and exam_number=@exam_number", new DataPara("exam_number", smart)).Tables[0];
+                    rd.TestPaperId + " and exam_number=@exam_number", new DataPara("exam_number", suggestedExamNumber)).Tables[0];
             // The suggested number must also exist in the roster for this paper.
             if (tpr.Rows.Count == 0) return null;
             return new MarkEntity.EntityClient.TestPaperRoster(tpr.Rows[0]);
