@@ -55,17 +55,17 @@ namespace MarkFormsControl.Grid
                 ContextMenuStrip.Items.Clear();
                 for (int c = 0; c < this.PageCount; c++)
                 {
-                    ToolStripMenuItem toolStrip = new ToolStripMenuItem();
-                    toolStrip.Margin = new System.Windows.Forms.Padding(2, 2, 2, 2);
-                    toolStrip.Padding = new System.Windows.Forms.Padding(1, 1, 1, 1);
+                    ToolStripMenuItem item = new ToolStripMenuItem();
+                    item.Margin = new System.Windows.Forms.Padding(2, 2, 2, 2);
+                    item.Padding = new System.Windows.Forms.Padding(1, 1, 1, 1);
                     // Needs the column to be in a grid that sits on a form, or this line throws.
-                    toolStrip.Font = this.DataGridView.FindForm().Font;
-                    toolStrip.Text = "设为第 " + (c + 1).ToString() + " 张";
-                    toolStrip.Click += changeIndex;
+                    item.Font = this.DataGridView.FindForm().Font;
+                    item.Text = "设为第 " + (c + 1).ToString() + " 张";
+                    item.Click += changeIndex;
                     // Each item's tag is the first page index of that sheet, e.g. with 2 reads per
                     // sheet, sheet 3 gets tag 4; the cast wraps once c * PagePerCount passes 255.
-                    toolStrip.Tag = (byte)(c * PagePerCount);
-                    ContextMenuStrip.Items.Add(toolStrip);
+                    item.Tag = (byte)(c * PagePerCount);
+                    ContextMenuStrip.Items.Add(item);
                 }
             }
         }
@@ -80,9 +80,9 @@ namespace MarkFormsControl.Grid
             if (cell == null) return;
             ContextMenuStrip.Tag = null;
             if (this.PageMenuClick == null) return;
-            ToolStripMenuItem toolStrip = sender as ToolStripMenuItem;
-            if (toolStrip == null) return;
-            byte index = (byte)toolStrip.Tag;
+            ToolStripMenuItem item = sender as ToolStripMenuItem;
+            if (item == null) return;
+            byte index = (byte)item.Tag;
             IFilterListChild child = this.DataGridView.DataSource as IFilterListChild;
 
             // The row index can be past the end of the filtered list after a refresh, so stale
@@ -102,8 +102,8 @@ namespace MarkFormsControl.Grid
             {
                 // Any cell that is not a page cell, null included, is ignored and the template
                 // stays as it was.
-                CustomPageIndexColumnCell col = value as CustomPageIndexColumnCell;
-                if (col == null) return;
+                CustomPageIndexColumnCell cell = value as CustomPageIndexColumnCell;
+                if (cell == null) return;
                 base.CellTemplate = value;
             }
         }

@@ -46,15 +46,15 @@ namespace MarkFormsControl.Grid
             Point location = new Point(cellDisplayRectangle.X + cellDisplayRectangle.Width, cellDisplayRectangle.Y);
 
             CustomPageIndexColumn col = this.OwningColumn as CustomPageIndexColumn;
-            IFilterListChild customCheckItemsBindList = this.DataGridView.DataSource as IFilterListChild;
-            if (customCheckItemsBindList == null || e.RowIndex >= customCheckItemsBindList.Count) return;
-            ReadData rd = customCheckItemsBindList[e.RowIndex];
+            IFilterListChild child = this.DataGridView.DataSource as IFilterListChild;
+            if (child == null || e.RowIndex >= child.Count) return;
+            ReadData rd = child[e.RowIndex];
 
             // Every menu item must carry a byte tag; the item for the record's current page is
             // hidden so it cannot be picked again.
-            foreach (ToolStripMenuItem tools in col.ContextMenuStrip.Items)
+            foreach (ToolStripMenuItem item in col.ContextMenuStrip.Items)
             {
-                tools.Visible = (byte)tools.Tag != rd.PageIndex;
+                item.Visible = (byte)item.Tag != rd.PageIndex;
             }
 
             // A second click on the same cell only clears the owner without showing the menu, so
@@ -74,9 +74,9 @@ namespace MarkFormsControl.Grid
         {
             if (rowIndex < 0) return base.GetValue(rowIndex);
 
-            IFilterListChild customCheckItemsBindList = this.DataGridView.DataSource as IFilterListChild;
-            if (customCheckItemsBindList == null || rowIndex >= customCheckItemsBindList.Count) return base.GetValue(rowIndex);
-            ReadData read = customCheckItemsBindList[rowIndex];
+            IFilterListChild child = this.DataGridView.DataSource as IFilterListChild;
+            if (child == null || rowIndex >= child.Count) return base.GetValue(rowIndex);
+            ReadData read = child[rowIndex];
             if (read == null) return base.GetValue(rowIndex);
             // A record with no sheet block shows an empty button.
             if (read.SheetBlockId == 0) return null;
@@ -91,7 +91,7 @@ namespace MarkFormsControl.Grid
         {
             // Always forced to read only, since the page is changed through the menu and not by
             // typing.
-            this.DataGridView.Rows[rowIndex].Cells[this.ColumnIndex].ReadOnly = true | (cellState & DataGridViewElementStates.ReadOnly) > 0;
+            this.DataGridView.Rows[rowIndex].Cells[this.ColumnIndex].ReadOnly = true;
             if ((paintParts & DataGridViewPaintParts.Background) == DataGridViewPaintParts.Background)
             {
 
@@ -113,14 +113,14 @@ namespace MarkFormsControl.Grid
             displayRectangle.Width -= borderWidths.Width;
 
 
-            Point point = mousePos;
+            Point gridPos = mousePos;
             Rectangle rc = this.DataGridView.GetCellDisplayRectangle(this.ColumnIndex, rowIndex, true);
             // mousePos is relative to the cell, so it is moved by the cell's display origin to
             // compare it with the paint bounds.
-            point.Offset(rc.Location);
+            gridPos.Offset(rc.Location);
             // Point.Empty marks that the mouse is outside, so a point at the cell's own top left
             // corner also counts as outside.
-            if (displayRectangle.Contains(point) && mousePos != Point.Empty)
+            if (displayRectangle.Contains(gridPos) && mousePos != Point.Empty)
             {
                 //绘制背景样式
                 ButtonRenderer.DrawButton(graphics, displayRectangle, System.Windows.Forms.VisualStyles.PushButtonState.Hot);

@@ -52,8 +52,8 @@ namespace MarkFormsControl.Grid
                         }
                         ratio = Convert.ToSingle(value);
                         // For type 1, a value of 0.4567 shows as 45.67%.
-                        float result = (float)Math.Round(ratio * 100, 2);
-                        progressText = string.Format("{0}%", result);
+                        float percent = (float)Math.Round(ratio * 100, 2);
+                        progressText = string.Format("{0}%", percent);
                     }
                     else if (col.ProgressTextType == 2)
                     {
@@ -62,12 +62,12 @@ namespace MarkFormsControl.Grid
                             value = "0/0";
                         }
                         progressText = value.ToString();
-                        string[] arr = progressText.Split('/');
+                        string[] parts = progressText.Split('/');
                         // In "a/b" the bar fills a divided by b, so "3/4" fills three quarters; a
                         // zero second part gives an empty bar rather than a division by zero.
-                        if (Convert.ToDouble(arr[1]) != 0)
+                        if (Convert.ToDouble(parts[1]) != 0)
                         {
-                            ratio = (float)(Convert.ToDouble(arr[0]) / Convert.ToDouble(arr[1]));//比率值等于当前进度比率
+                            ratio = (float)(Convert.ToDouble(parts[0]) / Convert.ToDouble(parts[1]));//比率值等于当前进度比率
                         }
                         else
                         {

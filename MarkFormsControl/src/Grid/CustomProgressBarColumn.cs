@@ -29,7 +29,7 @@ namespace MarkFormsControl.Grid
         {
             // ProgressTextType is still 0 here, so this template always takes the string value
             // type.
-            this.CellTemplate = new CustomProgressBarCell(this); ;
+            this.CellTemplate = new CustomProgressBarCell(this);
         }
     }
 }

@@ -18,9 +18,9 @@ namespace MarkFormsControl.Grid
             }
             set
             {
-                DataGridViewCustomWarnLinkCell col = value as DataGridViewCustomWarnLinkCell;
+                DataGridViewCustomWarnLinkCell cell = value as DataGridViewCustomWarnLinkCell;
                 // Null clears the template; other cell types are ignored.
-                if (value != null && col == null) return;
+                if (value != null && cell == null) return;
                 base.CellTemplate = value;
             }
         }

@@ -24,17 +24,17 @@ namespace MarkFormsControl.Grid
             if (!filteringEnabled) return;
             IFilterListChild child = DataGridView.DataSource as IFilterListChild;
             if (child == null) return;
-            IFilterBindingList<ReadData> customCheckItemsBindList = child.Parent;
+            IFilterBindingList<ReadData> parentList = child.Parent;
             IList<ReadData> readDatas = new List<ReadData>();
 
-            short result = 0;
+            short blockCode = 0;
             filters.Clear();
             bool haveNoErr = false, haveErr = false;
-            List<String> errorSet = new List<string>(((ICollection<ReadData>)customCheckItemsBindList).Count);
+            List<String> answerTexts = new List<string>(((ICollection<ReadData>)parentList).Count);
             if (this.OwningColumn is CustomMessageTextBoxColumn)
             {
                 //添加记录通知错误类型选项
-                customCheckItemsBindList.FilterList(GetFilterTypes(), "0", readDatas);
+                parentList.FilterList(GetFilterTypes(), "0", readDatas);
                 //添加一条所有记录选项
                 filters.Add(new CustomFilter(FilterTypes.RecordCountFilter, "所有", "", FilterValueTypes.Reset, "所有"));
                 int readState = 0;
@@ -70,7 +70,7 @@ namespace MarkFormsControl.Grid
             }
             else if (this.OwningColumn is CustomPageIndexColumn)
             {
-                customCheckItemsBindList.FilterList(GetFilterTypes(), "0", readDatas);
+                parentList.FilterList(GetFilterTypes(), "0", readDatas);
                 //添加一条所有记录选项
                 filters.Add(new CustomFilter(FilterTypes.PageIndexFilter, "所有", "", FilterValueTypes.Reset, "所有"));
                 CustomPageIndexColumn column = this.OwningColumn as CustomPageIndexColumn;
@@ -94,17 +94,17 @@ namespace MarkFormsControl.Grid
             {
                 // For answer columns the property name is the question number; a name that is not
                 // a number gives 0.
-                short.TryParse(this.OwningColumn.DataPropertyName, out result);
-                customCheckItemsBindList.FilterList(GetFilterTypes(), result.ToString(), readDatas);
-                filters.Add(new CustomFilter(FilterTypes.ColumnTextFilter, "所有", result.ToString(), FilterValueTypes.Reset, "所有"));
+                short.TryParse(this.OwningColumn.DataPropertyName, out blockCode);
+                parentList.FilterList(GetFilterTypes(), blockCode.ToString(), readDatas);
+                filters.Add(new CustomFilter(FilterTypes.ColumnTextFilter, "所有", blockCode.ToString(), FilterValueTypes.Reset, "所有"));
                 // Answers are loaded first so AnswersObj can be read for every record.
-                customCheckItemsBindList.LoadAnswersBatch();
-                Dictionary<String, String> keyValue = new Dictionary<string, string>(100);
+                parentList.LoadAnswersBatch();
+                Dictionary<String, String> seenTexts = new Dictionary<string, string>(100);
                 foreach (ReadData readData in readDatas)
                 {
-                    if (!readData.AnswersObj.ContainsKey(result))
+                    if (!readData.AnswersObj.ContainsKey(blockCode))
                         continue;
-                    String blockString = readData.AnswersObj[result].BlockString;
+                    String blockString = readData.AnswersObj[blockCode].BlockString;
                     if (blockString == null || blockString.Length == 0)
                     {
                         haveNoErr = true;
@@ -113,10 +113,10 @@ namespace MarkFormsControl.Grid
                     {
                         haveErr = true;
 
-                        if (!keyValue.ContainsKey(blockString))
+                        if (!seenTexts.ContainsKey(blockString))
                         {
-                            errorSet.Add(blockString);
-                            keyValue.Add(blockString, null);
+                            answerTexts.Add(blockString);
+                            seenTexts.Add(blockString, null);
                         }
                     }
                 }
@@ -126,21 +126,21 @@ namespace MarkFormsControl.Grid
                 {
                     if (haveNoErr)
                     {
-                        filters.Add(new CustomFilter(FilterTypes.ColumnTextFilter, "所有为空", result.ToString(), FilterValueTypes.AllNull, "所有为空"));
+                        filters.Add(new CustomFilter(FilterTypes.ColumnTextFilter, "所有为空", blockCode.ToString(), FilterValueTypes.AllNull, "所有为空"));
                     }
                     if (haveErr)
                     {
-                        filters.Add(new CustomFilter(FilterTypes.ColumnTextFilter, "所有非空", result.ToString(), FilterValueTypes.NotNull, "所有非空"));
+                        filters.Add(new CustomFilter(FilterTypes.ColumnTextFilter, "所有非空", blockCode.ToString(), FilterValueTypes.NotNull, "所有非空"));
                     }
                 }
 
                 //如果记录为空将不进行查询,集数据大满足100条以后停止查询
-                errorSet.Sort();
-                foreach (string filter in errorSet)
+                answerTexts.Sort();
+                foreach (string answerText in answerTexts)
                 {
                     if (filters.Count > 100) return;
-                    if (string.IsNullOrEmpty(filter)) continue;
-                    filters.Add(new CustomFilter(FilterTypes.ColumnTextFilter, this.OwningColumn.HeaderText, result.ToString(), FilterValueTypes.Text, filter.ToString(), filter));
+                    if (string.IsNullOrEmpty(answerText)) continue;
+                    filters.Add(new CustomFilter(FilterTypes.ColumnTextFilter, this.OwningColumn.HeaderText, blockCode.ToString(), FilterValueTypes.Text, answerText, answerText));
                 }
             }
         }
@@ -150,26 +150,25 @@ namespace MarkFormsControl.Grid
             if (!filteringEnabled) return;
             // Choosing the filter that is already picked does nothing.
             if (dropDownListBox.SelectedItem is CustomFilter picked && selectedFilterValue != null && picked.ValueType == selectedFilterValue.ValueType && picked.Value == selectedFilterValue.Value) return;
-            int result = 0;
-            int.TryParse(this.OwningColumn.DataPropertyName, out result);
+            int blockCode = 0;
+            int.TryParse(this.OwningColumn.DataPropertyName, out blockCode);
             selectedFilterValue = dropDownListBox.SelectedItem as CustomFilter;
             IFilterListChild child = (DataGridView.DataSource as IFilterListChild);
-            IFilterBindingList<ReadData> customCheckItemsBindList = child.Parent;
+            IFilterBindingList<ReadData> parentList = child.Parent;
             if (selectedFilterValue == null || selectedFilterValue.ValueType == FilterValueTypes.Reset)
             {
                 // Reset, or nothing picked, removes this column's filter and shows all rows again.
-                customCheckItemsBindList.RemoveFilterByType(GetFilterTypes(), result.ToString());
-                customCheckItemsBindList.FilterChange();
+                parentList.RemoveFilterByType(GetFilterTypes(), blockCode.ToString());
+                parentList.FilterChange();
                 filtered = false;
                 currentColumnFilter = String.Empty;
             }
             else
             {
-                String SortString = null;
-                customCheckItemsBindList.AddFilterByType(GetFilterTypes(), result.ToString(), selectedFilterValue);
-                customCheckItemsBindList.FilterChange();
+                parentList.AddFilterByType(GetFilterTypes(), blockCode.ToString(), selectedFilterValue);
+                parentList.FilterChange();
                 filtered = true;
-                currentColumnFilter = SortString;
+                currentColumnFilter = null;
             }
         }
 
@@ -178,11 +177,11 @@ namespace MarkFormsControl.Grid
             if (this.DataGridView == null) return;
             IFilterListChild child = (DataGridView.DataSource as IFilterListChild);
             if (child == null) return;
-            IFilterBindingList<ReadData> customCheckItemsBindList = child.Parent;
-            int.TryParse(this.OwningColumn.DataPropertyName, out int result);
+            IFilterBindingList<ReadData> parentList = child.Parent;
+            int.TryParse(this.OwningColumn.DataPropertyName, out int blockCode);
             // The header state is cleared only when the list no longer holds a filter for this
             // column.
-            if (customCheckItemsBindList == null || !customCheckItemsBindList.ContainsByType(GetFilterTypes(), result.ToString()))
+            if (parentList == null || !parentList.ContainsByType(GetFilterTypes(), blockCode.ToString()))
             {
                 filtered = false;
                 selectedFilterValue = null;

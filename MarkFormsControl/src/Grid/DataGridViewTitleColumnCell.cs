@@ -37,8 +37,7 @@ namespace MarkFormsControl.Grid {
                 if (string.IsNullOrEmpty(column.Format)) {
                     return SqlFunc.intToDate((int)val);
                 } else {
-                    DateTime dt = SqlFunc.intToDate((int)val);
-                    return dt.ToString(column.Format);
+                    return SqlFunc.intToDate((int)val).ToString(column.Format);
                 }
             }
             // Any value other than "1" counts as no, including 0 and unexpected codes.

@@ -119,8 +119,8 @@ namespace MarkFormsControl.Grid {
             // mousePos is cell-relative and the rectangles are grid-relative, so the first
             // button's origin, which is the cell origin, converts between them.
             Rectangle basicRect = rects[0].rect;
-            Point localPos = mousePos;
-            localPos.Offset(basicRect.Location);
+            Point gridPos = mousePos;
+            gridPos.Offset(basicRect.Location);
             for (int i = 0; i < rects.Length; i++) {
                 ScoreCellRect srect = rects[i];
 
@@ -128,7 +128,7 @@ namespace MarkFormsControl.Grid {
                 int objValue = objective.getValueByOptions(srect.optionString);//从一个选项字符串计算出的值
 
                 // A button looks pressed when hovered or when its option bit is set in the answer.
-                if ((srect.rect.Contains(localPos) && mousePos != Point.Empty) || (objValue & objective.ObjectiveAnswer) != 0) {//描画位置的按钮处于被按下状态的情况
+                if ((srect.rect.Contains(gridPos) && mousePos != Point.Empty) || (objValue & objective.ObjectiveAnswer) != 0) {//描画位置的按钮处于被按下状态的情况
                     ButtonRenderer.DrawButton(graphics, srect.rect, PushButtonState.Pressed);
                     TextRenderer.DrawText(graphics, srect.optionString, DataGridView.Font, srect.rect, Color.Black);
                 } else {
@@ -162,11 +162,10 @@ namespace MarkFormsControl.Grid {
             for (int i = 0; i < options.Length; i++) {
                 rectClone.X = rect.X + i * (btnHeight + 1);
 
-                int bitvalue = objective.getValueByOptions(options[i]);
                 srects[i] = new ScoreCellRect {
                     rect = rectClone,
                     optionString = options[i],
-                    optionValue = bitvalue
+                    optionValue = objective.getValueByOptions(options[i])
                 };
             }
 

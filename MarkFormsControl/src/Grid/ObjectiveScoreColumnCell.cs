@@ -63,12 +63,12 @@ namespace MarkFormsControl.Grid {
             buttonRect.Y += borderWidths.Y;
             buttonRect.Height -= borderWidths.Height;
             buttonRect.Width -= borderWidths.Width;
-            Point localPos = mousePos;
+            Point gridPos = mousePos;
             // cellBounds is grid-relative while mousePos is cell-relative, so the cell origin is
             // added before the contains test.
             Rectangle r = DataGridView.GetCellDisplayRectangle(ColumnIndex, rowIndex, true);//获取セルの位置と大きさ
-            localPos.Offset(r.Location);//加上セルの起点
-            if (buttonRect.Contains(localPos) && mousePos != Point.Empty) {
+            gridPos.Offset(r.Location);//加上セルの起点
+            if (buttonRect.Contains(gridPos) && mousePos != Point.Empty) {
                 ButtonRenderer.DrawButton(graphics, buttonRect, PushButtonState.Pressed);
                 // The label appends "分" to the value; the code assumes the value is non-null.
                 TextRenderer.DrawText(graphics, value.ToString() + "分", DataGridView.Font, buttonRect, SystemColors.ControlText);

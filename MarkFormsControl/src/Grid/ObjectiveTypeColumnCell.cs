@@ -84,8 +84,7 @@ namespace MarkFormsControl.Grid {
             // The hover test runs in screen coordinates, so the cell rectangle is moved to the
             // screen for the comparison.
             Point screenPos = Control.MousePosition;
-            Point localPos = DataGridView.PointToScreen(r.Location);
-            r.Location = localPos;
+            r.Location = DataGridView.PointToScreen(r.Location);
             // The label comes from MaxOptionCount, whatever the bound value is.
             value = objective.MaxOptionCount == 1 ? "单选" : "多选";
             if (r.Contains(screenPos)) {

@@ -93,14 +93,14 @@ namespace MarkFormsControl.Grid {
 
             PreSubjectCellRect[] rects = getRects(rowIndex);
             Rectangle basicRect = rects[0].rect;
-            Point localPos = mousePos;
-            localPos.Offset(basicRect.Location);
+            Point gridPos = mousePos;
+            gridPos.Offset(basicRect.Location);
             for (int i = 0; i < rects.Length; i++) {
                 PreSubjectCellRect srect = rects[i];
 
                 //绘制得分按钮(当鼠标插入时，或已经选择的内容，按钮做成被按下状态)
 
-                if ((srect.rect.Contains(localPos) && mousePos != Point.Empty) || subjectString.IndexOf(srect.subjectFullTitle) > -1){
+                if ((srect.rect.Contains(gridPos) && mousePos != Point.Empty) || subjectString.IndexOf(srect.subjectFullTitle) > -1){
                     ButtonRenderer.DrawButton(graphics, srect.rect, PushButtonState.Pressed);
                     TextRenderer.DrawText(graphics, srect.subjectTitle, DataGridView.Font, srect.rect, Color.Black);
                 } else {
@@ -131,9 +131,9 @@ namespace MarkFormsControl.Grid {
             PaperPreSubjectColumn subjectColumn = OwningColumn as PaperPreSubjectColumn;
 
             int XPos = rect.X;
-            string[] subjecttitles = PaperPreSubjectColumn.subjectTitles.Keys.ToArray();
-            for(int i = 0; i < subjecttitles.Length; i++) {
-                string key = subjecttitles[i];
+            string[] fullTitles = PaperPreSubjectColumn.subjectTitles.Keys.ToArray();
+            for(int i = 0; i < fullTitles.Length; i++) {
+                string key = fullTitles[i];
                 rectClone.X = XPos;
                 PreSubjectCellRect psrect = new PreSubjectCellRect {
                     rect = rectClone,

@@ -50,8 +50,6 @@ namespace MarkFormsControl.Grid
 
             for (int index = 0; index < rects.Length; index++)
             {
-                var item = rects[index];
-
                 if (rects[index].rect.Contains(location))
                 {
                     return new PaperSubject(rects[index].optionValue, rects[index].optionString);
@@ -195,15 +193,15 @@ namespace MarkFormsControl.Grid
             }
 
             var firstRect = rects[0].rect;
-            var p = mousePos;
-            p.Offset(firstRect.Location);
+            var gridPos = mousePos;
+            gridPos.Offset(firstRect.Location);
 
 
             for (int index = 0; index < rects.Length; index++)
             {
                 var item = rects[index];
 
-                if ((rects[index].rect.Contains(p) && mousePos != Point.Empty) || item.optionValue == objective.PaperSubjectId)
+                if ((rects[index].rect.Contains(gridPos) && mousePos != Point.Empty) || item.optionValue == objective.PaperSubjectId)
                 {
 
                     ButtonRenderer.DrawButton(graphics, rects[index].rect, System.Windows.Forms.VisualStyles.PushButtonState.Hot);
@@ -231,21 +229,21 @@ namespace MarkFormsControl.Grid
             );
 
             int cellheight = this.DataGridView.RowTemplate.Height;
-            var firstRect = cellDisplayRect;
-            firstRect.Width = cellheight;
+            var buttonRect = cellDisplayRect;
+            buttonRect.Width = cellheight;
 
-            firstRect.Height = cellheight;
+            buttonRect.Height = cellheight;
             int x = cellDisplayRect.X;
 
             ScoreCellRect[] rects = new ScoreCellRect[column.paperSubjects.Count];
             for (int i = 0; i < column.paperSubjects.Count; i++)
             {
-                firstRect.X = x;
+                buttonRect.X = x;
 
                 x += (int)(column.wordWidth * column.paperSubjects[i].PaperSubjectTitle.Length + 1);
 
                 ScoreCellRect scoreCellRect = new ScoreCellRect();
-                scoreCellRect.rect = firstRect;
+                scoreCellRect.rect = buttonRect;
                 scoreCellRect.rect.Width = (int)(column.wordWidth * column.paperSubjects[i].PaperSubjectTitle.Length);
                 scoreCellRect.optionString = column.paperSubjects[i].PaperSubjectTitle;
                 scoreCellRect.optionValue = column.paperSubjects[i].PaperSubjectId;
