@@ -60,7 +60,7 @@ namespace MarkFormsControl
             }
         }
 
-        void changeSize()
+        void rebuildBoxes()
         {
             // Read from the global settings on every rebuild, so a changed setting applies after
             // the next Clear.
@@ -149,15 +149,15 @@ namespace MarkFormsControl
         /// </summary>
         public void AddPic(MatSelf[] readFile)
         {
-            if (visibleSelf == false)
+            if (!visibleSelf)
             {
                 // With no parts on the paper, the first image picks the layout: wider than tall
                 // means horizontal.
-                if (direction == 0 && readFile[0] != null && readFile[0].IsEmpty == false)
+                if (direction == 0 && readFile[0] != null && !readFile[0].IsEmpty)
                 {
                     direction = readFile[0].Width > readFile[0].Height ? 1 : 2;
                 }
-                changeSize();
+                rebuildBoxes();
                 Visible = visibleSelf = true;
             }
 
@@ -171,15 +171,15 @@ namespace MarkFormsControl
 
                     // The previous bitmap is disposed before it is replaced, and the resized Mat
                     // right after conversion.
-                    var s = Graphi.ResizeImage(readFile[i], picWidth, picHeight);
+                    var thumb = Graphi.ResizeImage(readFile[i], picWidth, picHeight);
 
                     if (pb.Image != null)
                     {
                         pb.Image.Dispose();
                     }
-                    pb.Image = s.ToBitmap(false);
+                    pb.Image = thumb.ToBitmap(false);
 
-                    s.Dispose();
+                    thumb.Dispose();
                 }
             }
             for (int i = 0; i < readFile.Length; i++)
@@ -189,9 +189,7 @@ namespace MarkFormsControl
                     // Each new image moves the front box to the end, so the newest images sit last
                     // and the oldest boxes are refilled next; the target is the last box only when
                     // readFile.Length equals perReadCount.
-                    var temp = controls[0] as PictureBox;
-
-                    controls.SetChildIndex(temp, maxPaperCount * readFile.Length - 1);
+                    controls.SetChildIndex(controls[0], maxPaperCount * readFile.Length - 1);
                 }
             }
             ResumeLayout();

@@ -42,7 +42,7 @@ namespace MarkFormsControl
         {
             // With selectFirst the file is chosen before the dialog opens, so pnlSelect is hidden
             // and the user cannot switch files inside the dialog.
-            if (selectFirst == true)
+            if (selectFirst)
             {
                 var dlg = new OpenFileDialog();
                 dlg.Filter = "excel 文件|*.xlsx;*.xls";
@@ -116,8 +116,7 @@ namespace MarkFormsControl
             }
             // This reads from the shared form the fileName picked in the dialog, plus the
             // SheetName and ColIndex values that btnOk wrote into columns.
-            var retExcel = ExcelFunction.ExcelToDataTable(form.fileName, columns.SheetName,true, columns, justSelectColumn);
-            return retExcel;
+            return ExcelFunction.ExcelToDataTable(form.fileName, columns.SheetName,true, columns, justSelectColumn);
         }
 
 
@@ -128,7 +127,6 @@ namespace MarkFormsControl
         void SetExcelColumns(Dictionary<string, List<string>> excel)
         {
             this.excel = excel;
-            var strlist = new List<string>(excel.Count);
             cmbSheet.Items.Clear();
             foreach (var sheet in excel)
             {
@@ -142,7 +140,7 @@ namespace MarkFormsControl
             }
         }
 
-        void addCtrol()
+        void addColumnRows()
         {
             // Rows from the previously selected sheet are discarded. ColIndex is written back only
             // on confirm.
@@ -245,7 +243,7 @@ namespace MarkFormsControl
 
         private void cmbSheet_SelectedIndexChanged(object sender, EventArgs e)
         {
-            addCtrol();
+            addColumnRows();
         }
 
         private void btnOk_Click(object sender, EventArgs e)
@@ -255,7 +253,7 @@ namespace MarkFormsControl
                 MessageBox.Show(this, "请先选择文件");
                 return;
             }
-            // The cast relies on addCtrol adding only Panel rows to flp.
+            // The cast relies on addColumnRows adding only Panel rows to flp.
             foreach (Panel item in flp.Controls)
             {
                 if (item == null)
@@ -269,7 +267,7 @@ namespace MarkFormsControl
                 if (!(cmb.Tag is ExcelColumn col))
                 {
                     continue;
-                };
+                }
                 // Checking stops at the first unmapped required field. Rows before it already have
                 // their ColIndex written.
                 if (col.ColumnName.StartsWith("*") && cmb.SelectedIndex <= 0)
@@ -310,7 +308,7 @@ namespace MarkFormsControl
         {
             if (fileName == null)
             {
-                addCtrol();
+                addColumnRows();
                 // btnSelect_Click ignores its arguments, so null is passed. If the picker is
                 // cancelled, the dialog stays open with empty rows.
                 btnSelect_Click(null, null);

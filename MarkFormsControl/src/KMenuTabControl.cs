@@ -60,8 +60,8 @@ namespace MarkFormsControl
             // This is the default tab size. OnPaint re-applies TabControlItemSize whenever
             // ItemSize differs.
             TabControlItemSize = new Size(130, 55);
-            this.DrawItem += new DrawItemEventHandler(this.tabMenu_DrawItem);
-            this.MouseMove += tabControl1_MouseMove;
+            this.DrawItem += new DrawItemEventHandler(this.KMenuTabControl_DrawItem);
+            this.MouseMove += KMenuTabControl_MouseMove;
         }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -82,12 +82,12 @@ namespace MarkFormsControl
             for (int i = 0; i < this.TabCount; i++)
             {
                 Graphics g = e.Graphics;
-                Rectangle rectangle1 = this.GetTabRect(i);
+                Rectangle tabRect = this.GetTabRect(i);
 
                 // Dropping 1px leaves a gap between tabs. Inflate(0, -8) trims 8px from top and
                 // bottom: a 55px tab becomes a 39px band starting 8px lower.
-                rectangle1.Width = rectangle1.Width - 1;
-                rectangle1.Inflate(0, -8);
+                tabRect.Width = tabRect.Width - 1;
+                tabRect.Inflate(0, -8);
 
                 Brush brush = null;
                 Color textColor;
@@ -97,31 +97,29 @@ namespace MarkFormsControl
                 if (this.SelectedIndex == i)
                 {
                     textColor = Color.Black;
-                    brush = new SolidBrush(this.MoveColor);
-                    brush.Dispose();
-                    brush = new LinearGradientBrush(rectangle1.Location,
-                    new Point(rectangle1.X, rectangle1.Y + rectangle1.Height),
+                    brush = new LinearGradientBrush(tabRect.Location,
+                    new Point(tabRect.X, tabRect.Y + tabRect.Height),
                     Color.FromArgb(255, 238, 142),
                         Color.FromArgb(255, 233, 106));
 
-                    g.FillRectangle(brush, rectangle1);
+                    g.FillRectangle(brush, tabRect);
                 }
                 else
                 {
                     textColor = this.FontColor;
 
-                    brush = new LinearGradientBrush(rectangle1.Location,
-                new Point(rectangle1.X, rectangle1.Y + rectangle1.Height),
+                    brush = new LinearGradientBrush(tabRect.Location,
+                new Point(tabRect.X, tabRect.Y + tabRect.Height),
                 Color.FromArgb(41, 182, 173),
                     Color.FromArgb(41, 158, 148));
-                    g.FillRectangle(brush, rectangle1);
+                    g.FillRectangle(brush, tabRect);
                 }
                 // Every tab but the first gets a white notch 7px deep cut into its left edge.
                 if (i > 0)
                 {
-                    Point p1 = new Point(rectangle1.X, rectangle1.Y);
-                    Point p2 = new Point(rectangle1.X + 7, rectangle1.Y + rectangle1.Height / 2);
-                    Point p3 = new Point(rectangle1.X, rectangle1.Height + rectangle1.Y);
+                    Point p1 = new Point(tabRect.X, tabRect.Y);
+                    Point p2 = new Point(tabRect.X + 7, tabRect.Y + tabRect.Height / 2);
+                    Point p3 = new Point(tabRect.X, tabRect.Height + tabRect.Y);
                     Point[] pts = { p1, p2, p3 };
                     g.FillPolygon(Brushes.White, pts, FillMode.Winding);
                 }
@@ -129,9 +127,9 @@ namespace MarkFormsControl
                 // brush. Later tabs paint over earlier ones.
                 if (i < this.TabCount - 1)
                 {
-                    Point p1 = new Point(rectangle1.X + rectangle1.Width, rectangle1.Y);
-                    Point p2 = new Point(rectangle1.X + rectangle1.Width + 7, rectangle1.Y + rectangle1.Height / 2);
-                    Point p3 = new Point(rectangle1.X + rectangle1.Width, rectangle1.Height + rectangle1.Y);
+                    Point p1 = new Point(tabRect.X + tabRect.Width, tabRect.Y);
+                    Point p2 = new Point(tabRect.X + tabRect.Width + 7, tabRect.Y + tabRect.Height / 2);
+                    Point p3 = new Point(tabRect.X + tabRect.Width, tabRect.Height + tabRect.Y);
                     Point[] pts = { p1, p2, p3 };
                     g.FillPolygon(brush, pts, FillMode.Winding);
                 }
@@ -139,14 +137,14 @@ namespace MarkFormsControl
                 brush.Dispose();
                 brush = new SolidBrush(textColor);
 
-                SizeF sf = g.MeasureString(this.Controls[i].Text, this.Font);
+                SizeF textSize = g.MeasureString(this.Controls[i].Text, this.Font);
                 // Text is centred horizontally. For example, a 129px width and 60px text move X by
                 // 34. Y becomes the tab's own top plus (height − text height)/2 + 2, so a 39px band
                 // and 21px text give 11 below it.
-                rectangle1.X += (int)((rectangle1.Width - sf.Width) / 2);
-                rectangle1.Y = this.GetTabRect(i).Y + (int)((rectangle1.Height - sf.Height) / 2) + 2;
+                tabRect.X += (int)((tabRect.Width - textSize.Width) / 2);
+                tabRect.Y = this.GetTabRect(i).Y + (int)((tabRect.Height - textSize.Height) / 2) + 2;
 
-                g.DrawString(this.TabPages[i].Text, this.Font, brush, rectangle1, format);
+                g.DrawString(this.TabPages[i].Text, this.Font, brush, tabRect, format);
                 brush.Dispose();
             }
         }
@@ -161,7 +159,7 @@ namespace MarkFormsControl
             }
         }
 
-        private void tabMenu_DrawItem(object sender, DrawItemEventArgs e)
+        private void KMenuTabControl_DrawItem(object sender, DrawItemEventArgs e)
         {
             // After the first owner-draw call, WinForms stops its own tab painting and OnPaint
             // takes over. Double buffering limits flicker.
@@ -169,7 +167,7 @@ namespace MarkFormsControl
             UpdateStyles();
         }
 
-        private void tabControl1_MouseMove(object sender, MouseEventArgs e)
+        private void KMenuTabControl_MouseMove(object sender, MouseEventArgs e)
         {
         }
     }

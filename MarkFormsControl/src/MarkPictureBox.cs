@@ -185,7 +185,7 @@ namespace MarkFormsControl
             {
                 // A nonzero currentActionPrivate takes precedence. The setter writes only
                 // currentAction, so a subclass's private state wins until it is reset to 0.
-                if (currentActionPrivate != 0)
+                if (currentActionPrivate != PictureAction.None)
                 {
                     return currentActionPrivate;
                 }
@@ -524,7 +524,7 @@ namespace MarkFormsControl
         {
             int action = CurrentAction;
             if (_mouseDownButton == MouseButtons.Middle || _mouseDownButton == MouseButtons.Right
-                || (action == 0 && Cursor == Cursors.Default && _mouseDownButton == MouseButtons.Left))
+                || (action == PictureAction.None && Cursor == Cursors.Default && _mouseDownButton == MouseButtons.Left))
             {
                 // Panning only happens while a scroll bar is shown; otherwise the event falls
                 // through to the code below.
@@ -594,7 +594,7 @@ namespace MarkFormsControl
 
                 if (_currentArea != null)
                 {
-                    if (action == 0 && _currentArea.IsVisible(p))
+                    if (action == PictureAction.None && _currentArea.IsVisible(p))
                     {
                         Cursor = Cursors.SizeAll;
                         return;
@@ -636,10 +636,10 @@ namespace MarkFormsControl
 
         private void OnMouseDblClick(object sender, MouseEventArgs e)
         {
-            mouseClickOrDouble = true;
+            afterDoubleClick = true;
 
         }
-        bool mouseClickOrDouble = false;
+        bool afterDoubleClick = false;
         Point _bufferPoint = Point.Empty;
         /// <summary>
         /// 按下鼠标
@@ -658,10 +658,9 @@ namespace MarkFormsControl
             }
             else if (Cursor == Cursors.SizeAll && e.Button != MouseButtons.Middle && e.Button != MouseButtons.Right)
             {
-                Point p = new Point(e.X, e.Y);
                 // Stores the grab point relative to the area's top-left, in area coordinates
                 // (image point − Rect + Offset).
-                this._mouseDownPosition = PointNoScale(p);
+                this._mouseDownPosition = PointNoScale(e.Location);
                 this._mouseDownPosition.Offset(-_currentArea.Rect.X, -_currentArea.Rect.Y);
                 this._mouseDownPosition.Offset(Offset.X, Offset.Y);
             }
@@ -682,8 +681,7 @@ namespace MarkFormsControl
 
         public void MoveStart(MouseEventArgs e)
         {
-            Point p = new Point(e.X, e.Y);
-            _mouseDownPosition = PointNoScale(p);
+            _mouseDownPosition = PointNoScale(e.Location);
             _mouseDownPosition.Offset(-_currentArea.Rect.X, -_currentArea.Rect.Y);
             _mouseDownPosition.Offset(Offset.X, Offset.Y);
         }
@@ -692,34 +690,34 @@ namespace MarkFormsControl
         {
             // Centers the image point fixPoint in the control. Example: zoom 2 and width 800 give
             // a half-width of 200 image pixels, so fix.X 1000 scrolls to 800.
-            int xwidth = (int)(fixPoint.X - Width / _zoomScale / 2F);
-            int yheight = (int)(fixPoint.Y - Height / _zoomScale / 2F);
+            int scrollX = (int)(fixPoint.X - Width / _zoomScale / 2F);
+            int scrollY = (int)(fixPoint.Y - Height / _zoomScale / 2F);
             // The limits are recomputed before clamping so they match the current zoom.
             SetScrollBarVisibilityAndMaxMin();
-            horizontalScrollBar.Value = Math.Min(Math.Max(horizontalScrollBar.Minimum, xwidth), horizontalScrollBar.Maximum);
-            verticalScrollBar.Value = Math.Min(Math.Max(verticalScrollBar.Minimum, yheight), verticalScrollBar.Maximum);
+            horizontalScrollBar.Value = Math.Min(Math.Max(horizontalScrollBar.Minimum, scrollX), horizontalScrollBar.Maximum);
+            verticalScrollBar.Value = Math.Min(Math.Max(verticalScrollBar.Minimum, scrollY), verticalScrollBar.Maximum);
             Invalidate();
         }
 
-        public void ChangeScale(int action, Point postion)
+        public void ChangeScale(int delta, Point position)
         {
-            double changevalue = 1;
+            double zoomFactor = 1;
             // Each notch multiplies by 1.25 or 0.75. A step that crosses 1 snaps to exactly 1, so
             // the unscaled paint path can always be reached. Example: 0.9 × 1.25 becomes 1, not
             // 1.125.
-            if (action > 0)
+            if (delta > 0)
             {
-                changevalue = 1.25;
+                zoomFactor = 1.25;
             }
-            else if (action < 0)
+            else if (delta < 0)
             {
-                changevalue = 0.75;
+                zoomFactor = 0.75;
             }
             else
             {
                 return;
             }
-            double zoom = ZoomScale * changevalue;
+            double zoom = ZoomScale * zoomFactor;
             if (ZoomScale > 1 && zoom < 1)
             {
                 zoom = 1;
@@ -728,17 +726,17 @@ namespace MarkFormsControl
             {
                 zoom = 1;
             }
-            SetZoomScale(zoom, postion);
+            SetZoomScale(zoom, position);
         }
 
         private void OnMouseUp(object sender, MouseEventArgs e)
         {
             // WinForms sends down, click, up, down, double-click, up. The up that follows a double
             // click only resets state, so no frame is recomputed.
-            if (mouseClickOrDouble)
+            if (afterDoubleClick)
             {
                 this._mouseDownButton = MouseButtons.None;
-                mouseClickOrDouble = false;
+                afterDoubleClick = false;
                 return;
             }
             int action = CurrentAction;
@@ -1084,8 +1082,8 @@ namespace MarkFormsControl
                         // The floor here is 80% of the scale that fits the whole image in the
                         // client, capped at 1. Example: client 800×600 and image 2000×1000 give
                         // min(0.4, 0.6) × 0.8 = 0.32, so a request of 0.2 becomes 0.32.
-                        double xscale = (double)ClientSize.Width / (double)imageSize.Width;
-                        double yscale = (double)ClientSize.Height / (double)imageSize.Height;
+                        double xscale = (double)ClientSize.Width / imageSize.Width;
+                        double yscale = (double)ClientSize.Height / imageSize.Height;
                         double scale = Math.Min(xscale, yscale) * 0.8;
                         if (zoomScale < scale)
                         {

@@ -82,16 +82,16 @@ namespace MarkFormsControl
         }
         void selectArea(Area newArea)
         {
-            foreach (var mousedown in images)
+            foreach (var entry in images)
             {
-                mousedown.Key.Selected = false;
+                entry.Key.Selected = false;
             }
             CurrentArea = newArea;
             if (newArea != null)
             {
-                foreach (var mousedown in images)
+                foreach (var entry in images)
                 {
-                    mousedown.Key.Selected = false;
+                    entry.Key.Selected = false;
                 }
                 newArea.Selected = true;
             }
@@ -119,11 +119,11 @@ namespace MarkFormsControl
         private Area selectByMouse(System.Drawing.Point newPoint)
         {
             List<Area> list = new List<Area>();
-            foreach (var mousedown in images)
+            foreach (var entry in images)
             {
-                if (mousedown.Key.IsVisible(newPoint))
+                if (entry.Key.IsVisible(newPoint))
                 {
-                    list.Add(mousedown.Key);
+                    list.Add(entry.Key);
                 }
             }
 
@@ -150,24 +150,24 @@ namespace MarkFormsControl
         {
             base.OnPaint(pe);
             WinGraphics winGraphics = new WinGraphics(pe.Graphics);
-            foreach (var mousedown in images)
+            foreach (var entry in images)
             {
-                mousedown.Key.Draw(winGraphics, null);
-                var rect = mousedown.Key.Rect;
+                entry.Key.Draw(winGraphics, null);
+                var rect = entry.Key.Rect;
                 // The picture is drawn one pixel inside each edge so the area's border drawn above
                 // stays visible.
                 rect.Inflate(-1, -1);
-                pe.Graphics.DrawImage(mousedown.Value, rect);
+                pe.Graphics.DrawImage(entry.Value, rect);
             }
         }
-        public Mat getImage(Area area, System.Drawing.Image image, int chanels)
+        public Mat getImage(Area area, System.Drawing.Image image, int channels)
         {
             System.Drawing.Bitmap bm = null;
-            Mat mat2 = null;
+            Mat original = null;
             try
             {
                 bm = new System.Drawing.Bitmap(image);
-                Mat mat = BitmapExtension.ToMat(bm);
+                Mat mat = bm.ToMat();
                 // A same-size Mat is returned as is; every other size is resized to the area
                 // rectangle with linear interpolation, so a 200x100 picture in a 100x50 area is
                 // halved.
@@ -176,13 +176,13 @@ namespace MarkFormsControl
                     return mat;
                 }
 
-                // From here on the original Mat is owned by mat2, so the finally block disposes it
+                // From here on original owns the original Mat, so the finally block disposes it
                 // if Resize throws; on success it is disposed twice, once here and once in
                 // finally.
-                mat2 = mat;
+                original = mat;
                 mat = new Mat();
-                CvInvoke.Resize(mat2, mat, area.Rect.Size, 0, 0, Emgu.CV.CvEnum.Inter.Linear);
-                mat2.Dispose();
+                CvInvoke.Resize(original, mat, area.Rect.Size, 0, 0, Emgu.CV.CvEnum.Inter.Linear);
+                original.Dispose();
 
                 return mat;
             }
@@ -196,9 +196,9 @@ namespace MarkFormsControl
                 {
                     bm.Dispose();
                 }
-                if (mat2 != null)
+                if (original != null)
                 {
-                    mat2.Dispose();
+                    original.Dispose();
                 }
             }
         }
@@ -214,23 +214,23 @@ namespace MarkFormsControl
                     return null;
                 }
                 MatSelf cvMat = ImageMat;
-                foreach (var mousedown in images)
+                foreach (var entry in images)
                 {
                     // Each picture is resized to its area, brightened, then copied into the page
                     // Mat at that area's rectangle; pictures later in the dictionary overwrite
                     // earlier ones where they overlap.
-                    img = getImage(mousedown.Key, mousedown.Value, cvMat.NumberOfChannels);
+                    img = getImage(entry.Key, entry.Value, cvMat.NumberOfChannels);
                     MatSelf.Brightening(img);
-                    MatSelf.CopyTo(img, cvMat, mousedown.Key.Rect);
+                    MatSelf.CopyTo(img, cvMat, entry.Key.Rect);
                     img.Dispose();
                 }
                 DisplayedImage = cvMat;
 
                 // Picture images are disposed only after every one has been merged, and the
                 // dictionary is cleared so OnPaint never draws a disposed image.
-                foreach (var mousedown in images)
+                foreach (var entry in images)
                 {
-                    mousedown.Value.Dispose();
+                    entry.Value.Dispose();
                 }
                 images.Clear();
                 CurrentArea = null;
@@ -249,14 +249,14 @@ namespace MarkFormsControl
         }
         public void RemoveCurrentImage()
         {
-            if (!(CurrentArea is Area ad))
+            if (!(CurrentArea is Area area))
             {
                 return;
             }
-            if (images.ContainsKey(ad))
+            if (images.ContainsKey(area))
             {
-                images[ad].Dispose();
-                images.Remove(ad);
+                images[area].Dispose();
+                images.Remove(area);
             }
             Invalidate();
         }

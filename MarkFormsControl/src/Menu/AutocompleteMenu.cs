@@ -75,8 +75,7 @@ namespace MarkFormsControl.Menu
                 Hide();
                 return;
             }
-            Form form = target.FindForm();
-            Control host = (Control)form ?? target.Parent;
+            Control host = target.FindForm() ?? target.Parent;
             if (host == null)
             {
                 return;
@@ -89,8 +88,7 @@ namespace MarkFormsControl.Menu
             {
                 host.Controls.Add(list);
             }
-            Point p = host.PointToClient(target.PointToScreen(new Point(0, target.Height)));
-            list.Location = p;
+            list.Location = host.PointToClient(target.PointToScreen(new Point(0, target.Height)));
             list.Width = Math.Min(MaximumSize.Width, Math.Max(target.Width, 200));
             list.Height = Math.Min(MaximumSize.Height, list.ItemHeight * items.Count + 4);
             list.SelectedIndex = 0;
@@ -106,7 +104,7 @@ namespace MarkFormsControl.Menu
 
         private void target_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == 13 || e.KeyChar == 27)
+            if (e.KeyChar == (char)Keys.Enter || e.KeyChar == (char)Keys.Escape)
             {
                 return;
             }
