@@ -156,8 +156,8 @@ class MainForm : Form
 	static string Messages(ReadData rd) => string.Join("；", rd.ReadMessage.MessageDic.Values);
 	static string Progress(ReadData rd)
 	{
-		var obj = rd.AnswersObj.Values.Where(u => u.blockValueType == RectValueType.SingleSelect || u.blockValueType == RectValueType.MultiSelect).ToList();
-		return obj.Count(u => u.BlockValue[0] != 0) + "/" + obj.Count;
+		var objectives = rd.AnswersObj.Values.Where(u => u.blockValueType == RectValueType.SingleSelect || u.blockValueType == RectValueType.MultiSelect).ToList();
+		return objectives.Count(u => u.BlockValue[0] != 0) + "/" + objectives.Count;
 	}
 
 	// A grid over the filtered sheets whose unbound columns take their values from the sheet.
@@ -315,7 +315,7 @@ class MainForm : Form
 					if (school != 0)
 					{
 						rd.SchoolId = school;
-						rd.ReadMessage.Remove((uint)(ReadErrorType.学校错误 | ReadErrorType.未匹配学生));
+						rd.ReadMessage.Remove(ReadErrorType.学校错误 | ReadErrorType.未匹配学生);
 					}
 					DBHelper.SaveReadData(tran, sheets, rd);
 				}

@@ -30,7 +30,7 @@ static class Sample
 
 	static List<AreaSpec> Layout()
 	{
-		var l = new List<AreaSpec>
+		var specs = new List<AreaSpec>
 		{
 			new(1, 0, "omr", null, new Rectangle(60, 150, 240, 240), RectValueType.Exam_number, "0123456789", 0, true, "考号"),
 			new(2, 0, "omr", null, new Rectangle(400, 150, 100, 30), RectValueType.Char, "缺", 0, false, "缺考"),
@@ -39,10 +39,10 @@ static class Sample
 			new(3, 1, "barcode", null, new Rectangle(60, 120, 360, 100), RectValueType.Exam_number, "", 0, true, "条码"),
 			new(20, 1, "omr", null, new Rectangle(60, 300, 260, 120), RectValueType.MultiSelect, Options, 0, false, "多选题"),
 		};
-		for (short i = 0; i < 6; i++) l.Add(new((short)(101 + i), 0, "option", 1, new Rectangle(60 + i * 40, 150, 30, 240), RectValueType.Exam_number, "", 1, false, null));
-		for (short i = 0; i < 5; i++) l.Add(new((short)(11 + i), 0, "option", 10, new Rectangle(60, 450 + i * 40, 260, 30), RectValueType.SingleSelect, "", 1, false, (i + 1).ToString()));
-		for (short i = 0; i < 3; i++) l.Add(new((short)(16 + i), 1, "option", 20, new Rectangle(60, 300 + i * 40, 260, 30), RectValueType.MultiSelect, "", 3, false, (i + 6).ToString()));
-		return l;
+		for (short i = 0; i < 6; i++) specs.Add(new((short)(101 + i), 0, "option", 1, new Rectangle(60 + i * 40, 150, 30, 240), RectValueType.Exam_number, "", 1, false, null));
+		for (short i = 0; i < 5; i++) specs.Add(new((short)(11 + i), 0, "option", 10, new Rectangle(60, 450 + i * 40, 260, 30), RectValueType.SingleSelect, "", 1, false, (i + 1).ToString()));
+		for (short i = 0; i < 3; i++) specs.Add(new((short)(16 + i), 1, "option", 20, new Rectangle(60, 300 + i * 40, 260, 30), RectValueType.MultiSelect, "", 3, false, (i + 6).ToString()));
+		return specs;
 	}
 
 	// exam number, page, school of the scan batch, answers: exam number / barcode text, then the marks of the rows; an error the reader found on the scan.

@@ -1,4 +1,4 @@
-// Stand-in for the OpenCV wrapper Emgu.CV (not served here): only the members the project calls.
+// Stand-in for the OpenCV wrapper Emgu.CV: only the members the project calls.
 // Converts between System.Drawing bitmaps and Mat: gray (8-bit indexed) 1 channel, alpha 4, else 3.
 using System;
 using System.Drawing;

@@ -1,4 +1,4 @@
-// Stand-in for the OpenCV wrapper Emgu.CV (not served here): only the members the project calls.
+// Stand-in for the OpenCV wrapper Emgu.CV: only the members the project calls.
 using System;
 using System.Drawing;
 using Emgu.CV.CvEnum;

@@ -1,4 +1,4 @@
-// Stand-in for the OpenCV wrapper Emgu.CV (not served here): only the members the project calls.
+// Stand-in for the OpenCV wrapper Emgu.CV: only the members the project calls.
 // A Mat holds 8-bit pixels, row by row, channels interleaved in OpenCV's order (gray, BGR or BGRA).
 using System;
 using System.Drawing;

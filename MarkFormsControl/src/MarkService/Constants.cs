@@ -52,55 +52,55 @@ public static class Constants
 				+ "select * from mk_paper_part where sheet_block_id=@id order by part_index;"
 				+ "select * from mk_paper_area where sheet_block_id=@id order by block_code", id);
 			if (ds.Tables[0].Rows.Count == 0) return new ReturnRet<SheetPaper>("没有找到答题卡：" + sheetBlockId);
-			var b = ds.Tables[0].Rows[0];
+			var block = ds.Tables[0].Rows[0];
 			var sp = new SheetPaper
 			{
 				sheetBlock = new SheetBlock { SheetBlockId = sheetBlockId },
-				testPaper = new TestPaper { TestPaperId = l(b["test_paper_id"]), TestPaperTitle = b["test_paper_title"].ToString() },
+				testPaper = new TestPaper { TestPaperId = ToLong(block["test_paper_id"]), TestPaperTitle = block["test_paper_title"].ToString() },
 			};
 			var paper = sp.paper = new Paper
 			{
-				PerReadCount = Math.Max(1, (int)l(b["per_read_count"])),
-				ScanPara = new ScanPara { PixelDepthScan = (int)l(b["pixel_depth_scan"]), ScanSolution = (int)l(b["scan_solution"]) },
+				PerReadCount = Math.Max(1, (int)ToLong(block["per_read_count"])),
+				ScanPara = new ScanPara { PixelDepthScan = (int)ToLong(block["pixel_depth_scan"]), ScanSolution = (int)ToLong(block["scan_solution"]) },
 			};
 			foreach (DataRow r in ds.Tables[1].Rows)
-				paper.Add(new Part { PartIndex = (int)l(r["part_index"]), IsHorizontal = l(r["is_horizontal"]) != 0 });
+				paper.Add(new Part { PartIndex = (int)ToLong(r["part_index"]), IsHorizontal = ToLong(r["is_horizontal"]) != 0 });
 			var rows = ds.Tables[2].Rows.Cast<DataRow>().ToList();
 			foreach (var r in rows)
 			{
-				var part = paper.FirstOrDefault(p => p.PartIndex == l(r["part_index"]));
+				var part = paper.FirstOrDefault(p => p.PartIndex == ToLong(r["part_index"]));
 				AreaRead area = r["area_type"].ToString() switch
 				{
 					"omr" => new AreaOmr
 					{
-						RectValueType = (RectValueType)l(r["value_type"]), OptionString = r["option_string"].ToString(),
+						RectValueType = (RectValueType)ToLong(r["value_type"]), OptionString = r["option_string"].ToString(),
 						OptionValue = r["option_value"] is string ov && ov.Length > 0 ? ov.Split(',').Select(int.Parse).ToArray() : null,
 						PaperSets = r["paper_sets"] is string ps && ps.Length > 0 ? ps.Split(',').Select(x => x.Split(':')).ToDictionary(x => int.Parse(x[0]), x => int.Parse(x[1])) : null,
 					},
-					"option" => new AreaOmrOptions { MaxOptionCount = (int)l(r["max_option_count"]) },
+					"option" => new AreaOmrOptions { MaxOptionCount = (int)ToLong(r["max_option_count"]) },
 					"barcode" => new AreaBarcode(),
 					"ocr" => new AreaOcr(),
 					"handmark" => new AreaHandMark(),
 					_ => new AreaRead(),
 				};
 				area.Part = part;
-				area.BlockCode = (short)l(r["block_code"]);
-				area.Rect = new System.Drawing.Rectangle((int)l(r["x"]), (int)l(r["y"]), (int)l(r["width"]), (int)l(r["height"]));
+				area.BlockCode = (short)ToLong(r["block_code"]);
+				area.Rect = new System.Drawing.Rectangle((int)ToLong(r["x"]), (int)ToLong(r["y"]), (int)ToLong(r["width"]), (int)ToLong(r["height"]));
 				paper.AreasObject[area.BlockCode] = area;
 				if (r["title"] is string t) paper.Titles[area.BlockCode] = t;
-				if (l(r["is_user_code"]) != 0) (part.AreasUserCode ??= new List<AreaRead>()).Add(area);
+				if (ToLong(r["is_user_code"]) != 0) (part.AreasUserCode ??= new List<AreaRead>()).Add(area);
 			}
 			foreach (var r in rows.Where(r => r["parent_code"] is not DBNull))
 			{
-				var row = (AreaOmrOptions)paper.AreasObject[(short)l(r["block_code"])];
-				var omr = (AreaOmr)paper.AreasObject[(short)l(r["parent_code"])];
+				var row = (AreaOmrOptions)paper.AreasObject[(short)ToLong(r["block_code"])];
+				var omr = (AreaOmr)paper.AreasObject[(short)ToLong(r["parent_code"])];
 				row.AreaOmr = omr;
 				omr.Options.Add(row);
 			}
 			return new ReturnRet<SheetPaper>(sp);
 		}
 
-		static long l(object o) => o is DBNull ? 0 : Convert.ToInt64(o);
+		static long ToLong(object o) => o is DBNull ? 0 : Convert.ToInt64(o);
 	}
 
 	public static class Client

@@ -6,11 +6,11 @@ namespace MarkEntity.Drawing;
 public abstract class StandardGraphics
 {
 	public abstract SizeF MeasureString(string text, string fontName, int fontSize);
-	public abstract void DrawRectangle(Color c, float bold, Rectangle r);
-	public abstract void DrawRectangle(Color c, float bold, Rectangle r, bool dash);
+	public abstract void DrawRectangle(Color c, float width, Rectangle r);
+	public abstract void DrawRectangle(Color c, float width, Rectangle r, bool dash);
 	public abstract void DrawString(string s, string fontName, int fontSize, int colorAlpha, Color color, Point p);
-	public abstract void DrawString(string s, string fontName, int fontSize, int colorAlpha, Color color, RectangleF rect, int algin);
+	public abstract void DrawString(string s, string fontName, int fontSize, int colorAlpha, Color color, RectangleF rect, int align);
 	public abstract void FillRectangle(int colorAlpha, Color color, Rectangle rec);
 	public abstract void FillRectangle(int colorAlpha, Color color, RectangleF rec);
-	public abstract void DrawLine(Color c, float bold, float x1, float y1, float x2, float y2);
+	public abstract void DrawLine(Color c, float width, float x1, float y1, float x2, float y2);
 }

@@ -20,14 +20,14 @@ public class WinGraphics : StandardGraphics
 		using Font font = new Font(fontName, fontSize);
 		return g.MeasureString(text, font);
 	}
-	public override void DrawRectangle(Color c, float bold, Rectangle r)
+	public override void DrawRectangle(Color c, float width, Rectangle r)
 	{
-		using Pen pen = new Pen(c, bold);
+		using Pen pen = new Pen(c, width);
 		g.DrawRectangle(pen, r);
 	}
-	public override void DrawRectangle(Color c, float bold, Rectangle r, bool dash)
+	public override void DrawRectangle(Color c, float width, Rectangle r, bool dash)
 	{
-		using Pen pen = new Pen(c, bold);
+		using Pen pen = new Pen(c, width);
 		pen.DashStyle = dash ? DashStyle.DashDot : DashStyle.Solid;
 		g.DrawRectangle(pen, r);
 	}
@@ -39,15 +39,15 @@ public class WinGraphics : StandardGraphics
 		using SolidBrush brush = new SolidBrush(Color.FromArgb(colorAlpha, color));
 		g.DrawString(s, f, brush, p);
 	}
-	public override void DrawString(string s, string fontName, int fontSize, int colorAlpha, Color color, RectangleF rect, int algin)
+	public override void DrawString(string s, string fontName, int fontSize, int colorAlpha, Color color, RectangleF rect, int align)
 	{
-		using var vcenterStringFormat = new StringFormat();
+		using var topCenterFormat = new StringFormat();
 		// Text is centred horizontally and starts at the top edge of rect.
-		vcenterStringFormat.LineAlignment = StringAlignment.Near;
-		vcenterStringFormat.Alignment = StringAlignment.Center;
+		topCenterFormat.LineAlignment = StringAlignment.Near;
+		topCenterFormat.Alignment = StringAlignment.Center;
 		using Font f = new Font(fontName, fontSize);
 		using SolidBrush brush = new SolidBrush(Color.FromArgb(colorAlpha, color));
-		g.DrawString(s, f, brush, rect, vcenterStringFormat);
+		g.DrawString(s, f, brush, rect, topCenterFormat);
 	}
 	public override void FillRectangle(int colorAlpha, Color color, Rectangle rec)
 	{
@@ -59,9 +59,9 @@ public class WinGraphics : StandardGraphics
 		using SolidBrush brush = new SolidBrush(Color.FromArgb(colorAlpha, color));
 		g.FillRectangle(brush, rec);
 	}
-	public override void DrawLine(Color c, float bold, float x1, float y1, float x2, float y2)
+	public override void DrawLine(Color c, float width, float x1, float y1, float x2, float y2)
 	{
-		using Pen p = new Pen(c, bold);
+		using Pen p = new Pen(c, width);
 		g.DrawLine(p, x1, y1, x2, y2);
 	}
 

@@ -98,7 +98,7 @@ public class ReadData
 	public void SetExamNumber(string examNumber)
 	{
 		ExamNumber = examNumber ?? "";
-		ReadMessage.Remove((uint)(ReadErrorType.考号重复 | ReadErrorType.考号不存在));
+		ReadMessage.Remove(ReadErrorType.考号重复 | ReadErrorType.考号不存在);
 		isUpload = false;
 	}
 }
